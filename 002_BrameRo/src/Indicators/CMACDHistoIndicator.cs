@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+
+namespace BrameRo.Indicators
+{
+    /// <summary>
+    /// Вычисление и вывод индикатора "MACD Histogramm".
+    /// </summary>
+    class CMACDHistoIndicator : CIndicator
+    {
+        private Label Signallabel;
+        private Label LongPeriodLabel;
+        private Label ShortPeriodLabel;
+        private Label SignalPeriodlabel;
+        private Label WidthLabel1;
+        private Label ColorLabel1;
+        private PictureBox ColorBox1;
+        private TextBox SignalPeriodUpDown;
+        private TextBox WidthUpDown1;
+        private TextBox LongPeriodUpDown;
+        private TextBox ShortPeriodUpDown;
+        private ComboBox SourceFieldCombo;
+        private ComboBox TypeCombo;
+        private Label SourceFieldLabel;
+        /// <summary>
+        /// Метод аппроксимации.
+        /// </summary>
+        private MA_TYPE m_nType;
+        /// <summary>
+        /// Поле из свечи, используемое для расчета.
+        /// </summary>
+        private SOURCE_FIELD m_nField = SOURCE_FIELD.CLOSE;
+        /// <summary>
+        /// Первый период (короткий).
+        /// </summary>
+        private int m_nPeriod1 = 5;
+        /// <summary>
+        /// Второй период (длинный).
+        /// </summary>
+        private int m_nPeriod2 = 7;
+        /// <summary>
+        /// Третий период (сигнальный).
+        /// </summary>
+        private int m_nPeriod3 = 3;
+        private Label TypeLabel;
+        /// <summary>
+        /// Массив с данными MACD.
+        /// </summary>
+        private ArrayList arMACDData;
+        /// <summary>
+        /// Массив с данными сигнальной линии.
+        /// </summary>
+        private ArrayList arMACDSignalData;
+
+        /// <summary>
+        /// Draws a single histogram line: MACD minus its signal line, with a zero guide level.
+        /// </summary>
+        public CMACDHistoIndicator(CGraphic oGraphic)
+            : base("MACDHisto", oGraphic, false)
+        {
+            m_arIndicatorLines.Add(new CIndicatorLine(this));
+            m_arIndicatorLines[0].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_nLineType = LINE_TYPE.HISTOGRAM;
+            m_arIndicatorLines[0].AddHorisontalLine(0);
+            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+
+            Signallabel = new Label();
+            LongPeriodLabel = new Label();
+            ShortPeriodLabel = new Label();
+            SignalPeriodlabel = new Label();
+            ColorLabel1 = new Label();
+            WidthLabel1 = new Label();
+            TypeLabel = new Label();
+            SourceFieldLabel = new Label();
+            ShortPeriodUpDown = new TextBox();
+            LongPeriodUpDown = new TextBox();
+            ColorBox1 = new PictureBox();
+            WidthUpDown1 = new TextBox();
+            SignalPeriodUpDown = new TextBox();
+            TypeCombo = new ComboBox();
+            SourceFieldCombo = new ComboBox();
+
+            Page.Controls.Add(SourceFieldCombo);
+            Page.Controls.Add(TypeCombo);
+            Page.Controls.Add(ColorBox1);
+            Page.Controls.Add(SignalPeriodUpDown);
+            Page.Controls.Add(WidthUpDown1);
+            Page.Controls.Add(LongPeriodUpDown);
+            Page.Controls.Add(ShortPeriodUpDown);
+
+            Page.Controls.Add(Signallabel);
+            Page.Controls.Add(SignalPeriodlabel);
+            Page.Controls.Add(SourceFieldLabel);
+            Page.Controls.Add(TypeLabel);
+            Page.Controls.Add(WidthLabel1);
+            Page.Controls.Add(ColorLabel1);
+            Page.Controls.Add(LongPeriodLabel);
+            Page.Controls.Add(ShortPeriodLabel);
+
+            ColorBox1.Location = new Point(50, 84);
+            ColorBox1.Name = "ColorBox1";
+            ColorBox1.Size = new Size(61, 20);
+
+            SignalPeriodUpDown.Location = new Point(130, 128);
+            SignalPeriodUpDown.Size = new Size(85, 22);
+            SignalPeriodUpDown.TabIndex = 9;
+            
+            WidthUpDown1.Location = new Point(180, 84);
+            WidthUpDown1.Name = "WidthUpDown1";
+            WidthUpDown1.Size = new Size(49, 22);
+            WidthUpDown1.TabIndex = 9;
+
+            LongPeriodUpDown.Location = new Point(133, 33);
+            LongPeriodUpDown.Size = new Size(85, 22);
+            LongPeriodUpDown.TabIndex = 9;
+
+            ShortPeriodUpDown.Location = new Point(133, 10);
+            ShortPeriodUpDown.Name = "ShorPeriodUpDown";
+            ShortPeriodUpDown.Size = new Size(85, 22);
+            ShortPeriodUpDown.TabIndex = 9;
+
+            Signallabel.Location = new Point(8, 111);
+            Signallabel.Size = new Size(159, 17);
+
+            SignalPeriodlabel.Location = new Point(11, 130);
+            SignalPeriodlabel.Size = new Size(110, 16);
+
+            WidthLabel1.Location = new Point(116, 86);
+            WidthLabel1.Size = new Size(58, 17);
+
+            ColorLabel1.Location = new Point(12, 85);
+            ColorLabel1.Size = new Size(34, 17);
+
+            LongPeriodLabel.Location = new Point(13, 37);
+            LongPeriodLabel.Size = new Size(110, 16);
+
+            ShortPeriodLabel.Location = new Point(13, 14);
+            ShortPeriodLabel.Size = new Size(110, 16);
+
+            TypeCombo.Items.Add("SMA");
+            TypeCombo.Items.Add("WMA");
+            TypeCombo.Items.Add("EMA");
+            TypeCombo.Location = new Point(118, 156);
+            TypeCombo.Size = new Size(100, 22);
+            TypeCombo.TabIndex = 19;
+
+            TypeLabel.Location = new Point(11, 156);
+            TypeLabel.Size = new Size(51, 22);
+
+            SourceFieldLabel.Location = new Point(14, 60);
+            SourceFieldLabel.Size = new Size(51, 22);
+
+            // Item order must match SOURCE_FIELD, since the selected index is cast directly to the
+            // field.
+            SourceFieldCombo.Items.Add("Open");
+            SourceFieldCombo.Items.Add("High");
+            SourceFieldCombo.Items.Add("Low");
+            SourceFieldCombo.Items.Add("Close");
+            SourceFieldCombo.Location = new Point(118, 57);
+            SourceFieldCombo.Name = "SourceFieldCombo";
+            SourceFieldCombo.Size = new Size(100, 22);
+            SourceFieldCombo.TabIndex = 19;
+            
+            Signallabel.Text = Program.m_oLocalization.sSignalLine;
+            LongPeriodLabel.Text = Program.m_oLocalization.sLongPeriod;
+            ShortPeriodLabel.Text = Program.m_oLocalization.sShortPeriod;
+            SignalPeriodlabel.Text = Program.m_oLocalization.sPeriod;
+            ColorLabel1.Text = Program.m_oLocalization.sColor;
+            WidthLabel1.Text = Program.m_oLocalization.sLineWidth;
+            TypeLabel.Text = Program.m_oLocalization.sType;
+            SourceFieldLabel.Text = Program.m_oLocalization.sSourceField;
+           
+            m_oGraphic.m_oPropertiesForm.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Builds MACD from the two period settings, then a signal line of type m_nType over it.
+        /// Each bar is MACD minus signal, or float.MinValue if either side is empty.
+        /// </summary>
+        public override void CalculateData()
+        {
+            base.CalculateData();
+            arMACDData = new ArrayList();
+            arMACDSignalData = new ArrayList();
+            CMACDIndicator.CalculateMACDIndicator(m_oGraphic.m_oSymbol, m_nField, arMACDData, m_nPeriod1, m_nPeriod2);
+            CMAIndicator.CalculateMAIndicator(arMACDData, arMACDSignalData, m_nType, m_nPeriod3, 0);
+            for (int i = 0; i < arMACDData.Count; i++)
+            {
+                float l_Value = float.MinValue;
+                // Bars are added only where a signal value exists, so the histogram can be shorter
+                // than the MACD list.
+                if (i <= (arMACDSignalData.Count - 1))
+                {
+                    float temp1 = (float)arMACDData[i];
+                    float temp2 = (float)arMACDSignalData[i];
+                    if (temp1 != float.MinValue && temp2 != float.MinValue)
+                    {
+                        l_Value = temp1 - temp2;
+                    }
+                    m_arIndicatorLines[0].m_arData.Add(l_Value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Replaces or appends the newest histogram bar. It relies on the lists built by
+        /// CalculateData, and exceptions are only logged.
+        /// </summary>
+        public override void CalculateLastValue()
+        {
+            base.CalculateLastValue();
+            try
+            {
+                // Equal counts mean the last candle was updated in place, so its MACD, signal and
+                // bar are removed before recomputing.
+                if (m_oGraphic.m_oSymbol.m_arData.Count == arMACDData.Count)
+                {
+                    arMACDData.RemoveAt(arMACDData.Count - 1);
+                    arMACDSignalData.RemoveAt(arMACDSignalData.Count - 1);
+                    m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
+                }
+                ArrayList arMA1 = new ArrayList();
+                ArrayList arMA2 = new ArrayList();
+                // Both averages here are always exponential, whatever m_nType is, and are computed
+                // only over the last m_nPeriod1 or m_nPeriod2 candles. Example: with 100 candles
+                // and period 5, candles 95..99 are used.
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA1, MA_TYPE.EXPONENTIAL, m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA2, MA_TYPE.EXPONENTIAL, m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                float l_MacdData = float.MinValue;
+                // Only the final average value is kept. An empty marker from either average makes
+                // the new MACD point empty too.
+                float l_MacdFastMaValue = (float)arMA1[arMA1.Count - 1];
+                float l_MacdFastMaValue1 = (float)arMA2[arMA2.Count - 1];
+                if (l_MacdFastMaValue != float.MinValue && l_MacdFastMaValue1 != float.MinValue)
+                {
+                    l_MacdData = l_MacdFastMaValue - l_MacdFastMaValue1;
+                }
+                arMACDData.Add(l_MacdData);
+                // The signal point here is always exponential over the last m_nPeriod3 MACD
+                // values, while CalculateData uses m_nType.
+                List<float> temp = CMathematics.CalculateMA(arMACDData, MA_TYPE.EXPONENTIAL, m_nPeriod3, arMACDData.Count - m_nPeriod3, arMACDData.Count - 1);
+                arMACDSignalData.Add(temp[temp.Count - 1]);
+                // This loop runs once, for the last index. It expects the signal list to be the
+                // same length as the MACD list.
+                for (int i = arMACDData.Count - 1; i < arMACDData.Count; i++)
+                {
+                    float l_Value = float.MinValue;
+                    float temp1 = (float)arMACDData[i];
+                    float temp2 = (float)arMACDSignalData[i];
+                    if (temp1 != float.MinValue && temp2 != float.MinValue)
+                    {
+                        l_Value = temp1 - temp2;
+                    }
+                    m_arIndicatorLines[0].m_arData.Add(l_Value);
+                }
+            }
+            catch (Exception ex)
+            {
+                Program.Log("Ошибка при попытке обновления MACDHist-индикатора " + ex.Message.ToString());
+            }
+        }
+
+        public override void ShowProperties()
+        {
+            ShortPeriodUpDown.Text = m_nPeriod1.ToString();
+            LongPeriodUpDown.Text = m_nPeriod2.ToString();
+            SignalPeriodUpDown.Text = m_nPeriod3.ToString();
+            TypeCombo.SelectedIndex = (int)m_nType;
+            SourceFieldCombo.SelectedIndex = (int)m_nField;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
+            WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
+        }
+
+        /// <summary>
+        /// The histogram's color and width are also copied to the zero guide level. int.Parse
+        /// throws on bad text.
+        /// </summary>
+        public override void OnApplyProperties(object sender, EventArgs e)
+        {
+            m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
+            m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
+            m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
+            m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
+            m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+            m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
+            m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
+            CalculateData();
+            m_oGraphic.m_oForm.UpdateGraphic();
+        }
+    }
+}

@@ -1,0 +1,203 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Collections;
+
+namespace BrameRo.Indicators
+{
+    /// <summary>
+    /// RAVI line: the gap between a fast and a slow simple moving average of closes, in hundredths
+    /// of a percent of the slow one.
+    /// </summary>
+    class CRAVIIndicator : CIndicator
+    {
+        private int m_nPeriod1 = 7;  //Fast
+        private int m_nPeriod2 = 65; //Slow
+        private MA_TYPE m_nType;
+
+        Label Periodlabel1;
+        TextBox Period1UpDown;
+        PictureBox ColorBox1;
+        TextBox WidthUpDown1;
+        TextBox Period2UpDown;
+        Label Periodlabel2;
+        Label ColorLabel1;
+        Label WidthLabel1;
+        ComboBox TypeComboBox;
+        Label TypeLabel;
+
+        public CRAVIIndicator(CGraphic oGraphic)
+            : base("RAVI", oGraphic, false)
+        {
+            // Values are shown with no decimals because they are already scaled by 10000.
+            m_nPrecisionDigits = 0;
+            m_arIndicatorLines.Add(new CIndicatorLine(this));
+            m_arIndicatorLines[0].m_nColor = Color.Red;
+            TypeComboBox = new ComboBox();
+            ColorBox1 = new PictureBox();
+            Period2UpDown = new TextBox();
+            Period1UpDown = new TextBox();
+            WidthUpDown1 = new TextBox();
+            TypeLabel = new Label();
+            WidthLabel1 = new Label();
+            ColorLabel1 = new Label();
+            Periodlabel2 = new Label();
+            Periodlabel1 = new Label();
+            Page.Controls.Add(TypeComboBox);
+            Page.Controls.Add(ColorBox1);
+            Page.Controls.Add(Period2UpDown);
+            Page.Controls.Add(Period1UpDown);
+            Page.Controls.Add(WidthUpDown1);
+            Page.Controls.Add(TypeLabel);
+            Page.Controls.Add(WidthLabel1);
+            Page.Controls.Add(ColorLabel1);
+            Page.Controls.Add(Periodlabel2);
+            Page.Controls.Add(Periodlabel1);
+            TypeComboBox.Items.Add("SMA");
+            TypeComboBox.Items.Add("WMA");
+            TypeComboBox.Items.Add("EMA");
+            TypeComboBox.Location = new System.Drawing.Point(80, 110);
+            TypeComboBox.Size = new System.Drawing.Size(100, 22);
+            TypeComboBox.TabIndex = 26;
+            ColorBox1.Location = new System.Drawing.Point(58, 77);
+            ColorBox1.Size = new System.Drawing.Size(61, 20);
+            Period2UpDown.Location = new System.Drawing.Point(132, 46);
+            Period2UpDown.Size = new System.Drawing.Size(85, 22);
+            Period2UpDown.TabIndex = 9;
+            Period1UpDown.Location = new System.Drawing.Point(133, 17);
+            Period1UpDown.Size = new System.Drawing.Size(85, 22);
+            Period1UpDown.TabIndex = 9;
+            WidthUpDown1.Location = new System.Drawing.Point(185, 76);
+            WidthUpDown1.Size = new System.Drawing.Size(49, 22);
+            WidthUpDown1.TabIndex = 9;
+            TypeLabel.Location = new System.Drawing.Point(10, 112);
+            TypeLabel.Size = new System.Drawing.Size(64, 16);
+            TypeLabel.Text = Program.m_oLocalization.sType;
+            WidthLabel1.Location = new System.Drawing.Point(123, 79);
+            WidthLabel1.Size = new System.Drawing.Size(56, 16);
+            WidthLabel1.Text = Program.m_oLocalization.sLineWidth;
+            ColorLabel1.Location = new System.Drawing.Point(10, 79);
+            ColorLabel1.Size = new System.Drawing.Size(45, 16);
+            ColorLabel1.Text = Program.m_oLocalization.sColor;
+            // Periodlabel2
+            Periodlabel2.Location = new System.Drawing.Point(10, 46);
+            Periodlabel2.Size = new System.Drawing.Size(79, 16);
+            Periodlabel2.Text = Program.m_oLocalization.sPeriod + " 2";
+            // Periodlabel1
+            Periodlabel1.Location = new System.Drawing.Point(10, 19);
+            Periodlabel1.Size = new System.Drawing.Size(82, 16);
+            Periodlabel1.Text = Program.m_oLocalization.sPeriod + " 1";
+
+            // Layout of the shared properties form resumes only after this page's controls are
+            // added.
+            m_oGraphic.m_oPropertiesForm.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Builds one output value per bar. A bar gets float.MinValue when either average is
+        /// missing, is float.MinValue itself, or the slow one is zero.
+        /// </summary>
+        public override void CalculateData()
+        {
+            base.CalculateData();
+
+            CSymbol oSymbol = m_oGraphic.m_oSymbol;
+            ArrayList arMA1 = new ArrayList();
+            ArrayList arMA2 = new ArrayList();
+
+            // Both averages are simple whatever type is stored in m_nType.
+            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA1, MA_TYPE.SIMPLE, m_nPeriod1, 0);
+            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA2, MA_TYPE.SIMPLE, m_nPeriod2, 0);
+            for (int i = 0; i<m_oGraphic.m_oSymbol.m_arData.Count; i++)
+            {
+                float ind = float.MinValue;
+                // The strict "Count - 1" bound means the last entry of each average list is never
+                // used here.
+                if (i < arMA1.Count - 1)
+                {
+                    float f1 = (float)arMA1[i];
+                    if (i < arMA2.Count - 1)
+                    {
+                        float f2 = (float)arMA2[i];
+                        if (f1 != float.MinValue && f2 != float.MinValue && f2 != 0)
+                        {
+                            // Example: fast 1.1050 and slow 1.1000 give 10000 * 0.005 / 1.1 ≈
+                            // 45.45.
+                            ind = 10000 * (f1 - f2) / f2;
+                        }
+                    }
+                }
+                m_arIndicatorLines[0].m_arData.Add(ind);
+                
+            }
+        }
+
+        /// <summary>
+        /// Recomputes only the value for the newest bar. Failures are logged and do not propagate.
+        /// </summary>
+        public override void CalculateLastValue()
+        {
+            base.CalculateLastValue();
+
+            try
+            {
+                CSymbol oSymbol = m_oGraphic.m_oSymbol;
+                ArrayList arMA1 = new ArrayList();
+                ArrayList arMA2 = new ArrayList();
+
+                // When the line already covers every bar, its last value belongs to the bar now
+                // being updated, so it is dropped before being replaced.
+                if (m_arIndicatorLines[0].m_arData.Count == oSymbol.m_arData.Count)
+                {
+                    m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
+                }
+
+                // Each average is computed only over the last window of its period. That takes at
+                // least m_nPeriod bars; with fewer, the start index goes negative.
+                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA1, MA_TYPE.SIMPLE, m_nPeriod1, oSymbol.m_arData.Count - m_nPeriod1, oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA2, MA_TYPE.SIMPLE, m_nPeriod2, oSymbol.m_arData.Count - m_nPeriod2, oSymbol.m_arData.Count - 1);
+                // A zero slow average would divide by zero, so float.MinValue marks the value as
+                // missing instead.
+                if ((float)arMA2[arMA2.Count - 1]!=0)
+                {
+                    m_arIndicatorLines[0].m_arData.Add(10000 * ((float)arMA1[arMA1.Count - 1] - (float)arMA2[arMA2.Count - 1]) / ((float)arMA2[arMA2.Count - 1]));
+                    
+                }
+                else
+                {
+                    m_arIndicatorLines[0].m_arData.Add(float.MinValue);
+                }
+            }
+            catch (Exception oException)
+            {
+                Program.Log("Ошибка при попытке обновления RAVI " + oException.Message.ToString());
+            }
+        }
+
+        public override void ShowProperties()
+        {
+            Period1UpDown.Text = m_nPeriod1.ToString();
+            Period2UpDown.Text = m_nPeriod2.ToString();
+            // The selected index maps straight onto MA_TYPE, so the combo items must stay in enum
+            // order.
+            TypeComboBox.SelectedIndex = (int)m_nType;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
+            WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
+        }
+
+        /// <summary>
+        /// A non-numeric period or width makes int.Parse throw before anything else is applied.
+        /// </summary>
+        public override void OnApplyProperties(object sender, EventArgs e)
+        {
+            m_nPeriod1 = int.Parse(Period1UpDown.Text);
+            m_nPeriod2 = int.Parse(Period2UpDown.Text);
+            m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
+            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);            
+            // The whole series is recalculated so that the new periods take effect.
+            CalculateData();
+            m_oGraphic.m_oForm.UpdateGraphic();
+        }
+    }
+}
