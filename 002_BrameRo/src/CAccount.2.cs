@@ -6,32 +6,7 @@ namespace BrameRo
 {
     public partial class CAccount
     {
-        public string sLogin;
-        public string sPassword;
-        public LANGUAGE language;
-        public ACCOUNT_TYPE nType;
-
-        public List<COrder> m_arOrders;
-        public List<CPosition> m_arPositions;
-        public List<CRestrict> m_arRectricts;
-
-        public float fDeposit;
         public bool bConnectedInRTMode;
-
-        public string sGroupName;
-        public bool IsLogined;
-        public ushort nLoginID;
-
-        public CAccount()
-        {
-            IsLogined = false;
-            language = LANGUAGE.RUSSIAN;
-            nType = ACCOUNT_TYPE.REAL;
-            m_arOrders = new List<COrder>();
-            m_arPositions = new List<CPosition>();
-            m_arRectricts = new List<CRestrict>();
-            fDeposit = 0;
-        }
 
         ~CAccount()
         {
@@ -62,42 +37,9 @@ namespace BrameRo
             Program.m_oQuotesServer.SubscribeInstruments(arInstruments);
         }
 
-        /// <summary>
-        /// Same as above, but for positions; this is called after every position change.
-        /// </summary>
-        public void SubscribePositionsInstruments()
-        {
-            List<CInstrument> arInstruments = new List<CInstrument>();
-            arInstruments.Clear();
-
-            foreach (CPosition oPosition in m_arPositions)
-            {
-                CInstrument oInstrument = Program.m_oDataServer.GetInstrument(oPosition.nInstrumentID);
-                if (oInstrument != null)
-                {
-                    if (!arInstruments.Contains(oInstrument))
-                    {
-                        arInstruments.Add(oInstrument);
-                    }
-                }
-            }
-            Program.m_oQuotesServer.SubscribeInstruments(arInstruments);
-        }
-
-        public CPosition GetPosition(CInstrument oInstrument)
-        {
-            if (oInstrument == null) return null;
-            return GetPosition(oInstrument.nID);
-        }
-
 	    public CPosition GetPosition(int nInstrumentID)
 	    {
             return m_arPositions.Find(delegate(CPosition oPosition) { return oPosition.nInstrumentID == nInstrumentID; });
-	    }
-
-	    public void DeletePosition(CPosition oPosition)
-	    {
-		    m_arPositions.Remove(oPosition);
 	    }
 
         /// <summary>

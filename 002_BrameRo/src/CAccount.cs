@@ -6,7 +6,7 @@ namespace BrameRo
     /// <summary>
     /// Represents account object.
     /// </summary>
-    public class CAccount
+    public partial class CAccount
     {
         /// <summary>
         /// Login validation flag.
@@ -216,15 +216,6 @@ namespace BrameRo
         #region Position manipulation operations
 
         /// <summary>
-        /// Adds existing position into positions array.
-        /// </summary>
-        /// <param name="oPosition">Position object.</param>
-        public void AddPosition(CPosition oPosition)
-        {
-            m_arPositions.Add(oPosition);
-        }
-
-        /// <summary>
         /// Gets position for specified instrument..
         /// </summary>
         /// <param name="oInstrument">Instrument.</param>
@@ -333,17 +324,5 @@ namespace BrameRo
         {
             m_arOrders.Remove(oOrder);
         }
-
-        /// <summary>
-        /// Account types.
-        /// </summary>
-        public enum ACCOUNT_TYPE
-        {
-            VIRTUAL = 0,
-            REAL,
-            BUKA,
-            RM,
-            CHGK
-        };
     }
 }

@@ -820,8 +820,8 @@ namespace BrameRo
                                     CInstrument oInstrument = new CInstrument();
                                     oInstrument.sName = Program.m_oEncoding.GetString(binReader.ReadBytes(7), 0, 7).TrimEnd('\0');
                                     oInstrument.sXQuote = Program.m_oEncoding.GetString(binReader.ReadBytes(7), 0, 7).TrimEnd('\0');
-                                    oInstrument.nDivisor = (int)binReader.ReadUInt16();
-                                    oInstrument.nReverse = (int)binReader.ReadByte();
+                                    oInstrument.nDivisor = binReader.ReadUInt16();
+                                    oInstrument.nReverse = binReader.ReadByte();
                                     oInstrument.nPrecisionDigits = (int)binReader.ReadByte();
                                     oInstrument.nID = (int)binReader.ReadByte();
                                     Program.m_oDataServer.m_arInstruments.Add(oInstrument);

@@ -537,6 +537,20 @@ namespace BrameRo
             Program.m_config.arSubscribedInstruments.Add(sValue);
         }
 
+        /// <summary>
+        /// Subscribes fields 'A' and 'B' of each instrument and of its cross quote, if it has one.
+        /// </summary>
+        public void SubscribeInstruments(List<CInstrument> arInstruments)
+        {
+            foreach (CInstrument oInstrument in arInstruments)
+                foreach (string sName in new string[] { oInstrument.sName, oInstrument.sXQuote.Trim() })
+                    if (sName != "")
+                    {
+                        SubscribeInstrument(sName, 'A');
+                        SubscribeInstrument(sName, 'B');
+                    }
+        }
+
         public void UnsubscribeInstrument(string sName, char cField)
         {
             if (sName[0] == '.' && cField == 'A')

@@ -59,13 +59,13 @@ namespace BrameRo.Indicators
         /// Cast to and from the type combo's SelectedIndex, so the enum order must match the "SMA",
         /// "WMA", "EMA" item order.
         /// </summary>
-        BrameRo.LogicMehanic.MA_TYPE m_nType1 = MA_TYPE.EXPONENTIAL;
+        MA_TYPE m_nType1 = MA_TYPE.EXPONENTIAL;
         int m_nAverangingPeriod2 = 8;
         int m_nTimeShift2 = 5;
-        BrameRo.LogicMehanic.MA_TYPE m_nType2 = MA_TYPE.EXPONENTIAL;
+        MA_TYPE m_nType2 = MA_TYPE.EXPONENTIAL;
         int m_nAverangingPeriod3 = 5;
         int m_nTimeShift3 = 3;
-        BrameRo.LogicMehanic.MA_TYPE m_nType3 = MA_TYPE.EXPONENTIAL;
+        MA_TYPE m_nType3 = MA_TYPE.EXPONENTIAL;
        public CAlligatorIndicator(CGraphic oGraphic)
             : base("Alligator", oGraphic, true)
         {

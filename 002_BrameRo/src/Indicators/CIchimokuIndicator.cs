@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-using BrameRo.Prototypes;
-using BrameRo.Display;
-using BrameRo.Types;
-using BrameRo.Instruments;
-using BrameRo.Data;
 
 namespace BrameRo.Indicators
 {

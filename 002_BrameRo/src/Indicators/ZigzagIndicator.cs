@@ -32,17 +32,6 @@ namespace BrameRo.Indicators
     }
 
     /// <summary>
-    /// SOURCE_FIELD enumeration
-    /// </summary>
-    internal enum SOURCE_FIELD
-    {
-        OPEN = 0,
-        HIGH,
-        LOW,
-        CLOSE
-    }
-
-    /// <summary>
     /// CZigzagIndicator class
     /// </summary>
     internal class CZigzagIndicator : CIndicator
