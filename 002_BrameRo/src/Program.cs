@@ -211,6 +211,7 @@ namespace BrameRo
 				if (mbCreateQuotesList)
 				{
 					createQuotesList();
+					ticksListView.Items.Clear();
 					mbCreateQuotesList = false;
 				}
 				List<ListViewItem> arListViewItemToRemove = new List<ListViewItem>();
@@ -1153,7 +1154,7 @@ namespace BrameRo
 			if(Program.m_oClient != null && Program.m_oClient.oAccount.m_arRectricts.Count!=0)
 			{
 				AccountRestrictsForm oForm = new AccountRestrictsForm();
-				oForm.ShowDialog();
+				oForm.UpdateForm();
 			}
 		}
 
