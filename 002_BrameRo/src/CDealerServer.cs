@@ -419,6 +419,8 @@ namespace BrameRo
                                         if (oPosition == null)
                                         {
                                             oPosition = new CPosition();
+                                            // AddPosition keeps one position per instrument id, so the id is set first.
+                                            oPosition.nInstrumentID = nInstrumentID;
                                             m_oAccount.AddPosition(oPosition);
                                         }
 

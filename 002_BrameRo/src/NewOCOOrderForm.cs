@@ -50,6 +50,10 @@ namespace BrameRo
 
         public void UpdateForm()
         {            
+            // An open form keeps its list and the user's choices: it is filled only while its list
+            // differs from the known instruments.
+            if (comboBox5.Items.Count > 0 && comboBox5.Items.Count == Program.m_oDataServer.m_arInstruments.Count) return;
+            comboBox5.Items.Clear();
             foreach (CInstrument con_InstrReqParams in Program.m_oDataServer.m_arInstruments)
             {
                 comboBox5.Items.Add(con_InstrReqParams.sName);

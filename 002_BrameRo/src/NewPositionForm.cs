@@ -258,11 +258,13 @@ namespace BrameRo
 
 		#region UpdateForm
 		/// <summary>
-		/// Instrument names are appended without clearing the list first. Lot index 0 is "0.001",
-		/// the smallest size offered.
+		/// The list is filled only while it differs from the known instruments, so an open form
+		/// keeps the user's choices. Lot index 0 is "0.001", the smallest size offered.
 		/// </summary>
 		public void UpdateForm()
 		{
+			if (comboBox1.Items.Count > 0 && comboBox1.Items.Count == Program.m_oDataServer.m_arInstruments.Count) return;
+			comboBox1.Items.Clear();
 			foreach (CInstrument instrument in Program.m_oDataServer.m_arInstruments)
 			{
 				comboBox1.Items.Add(instrument.sName);

@@ -316,6 +316,11 @@ namespace BrameRo
 				{
 					if (oInstrument.bIsSubscribed && oInstrument.bValidValue)
 					{
+						// The open dealing forms showing this instrument get its quote as well.
+						if (Program.m_oNewPositionForm != null && Program.m_oNewPositionForm.sCurrentInstrumentName == oInstrument.sName) Program.m_oNewPositionForm.SetCurrentInstrumentData(oInstrument);
+						if (Program.m_oNewOrderForm != null && Program.m_oNewOrderForm.sCurrentInstrumentName == oInstrument.sName) Program.m_oNewOrderForm.SetCurrentInstrumentData(oInstrument);
+						if (Program.m_oNewOCOOrderForm != null && Program.m_oNewOCOOrderForm.sCurrentInstrumentName == oInstrument.sName) Program.m_oNewOCOOrderForm.SetCurrentInstrumentData(oInstrument);
+						if (Program.m_oNewIDOrderForm != null && Program.m_oNewIDOrderForm.sCurrentInstrumentName == oInstrument.sName) Program.m_oNewIDOrderForm.SetCurrentInstrumentData(oInstrument);
 						ListViewItem oItem = GetTickListViewItem(oInstrument.sName);
 						if (oItem != null)
 						{

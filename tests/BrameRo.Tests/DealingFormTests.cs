@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BrameRo.Tests
+{
+    public class DealingFormTests
+    {
+        // Program is internal to the terminal, so its fields are reached by reflection.
+        static readonly Type tProgram = typeof(MainForm).Assembly.GetType("BrameRo.Program");
+
+        static void SetProgram(string sField, object oValue)
+        {
+            tProgram.GetField(sField).SetValue(null, oValue);
+        }
+
+        static CQuotesInstrument Quote(string sName, char cField)
+        {
+            return (CQuotesInstrument)tProgram.GetMethod("GetInstrument").Invoke(null, new object[] { sName, cField });
+        }
+
+        public DealingFormTests()
+        {
+            SetProgram("m_config", Config.Instance);
+            SetProgram("m_oLocalization", CLocalization.Instance);
+            CClient oClient = new CClient(LANGUAGE.RUSSIAN);
+            oClient.CreateAccount("1234", "pw");
+            CDataServer oDataServer = new CDataServer(oClient.oAccount);
+            SetProgram("m_oDataServer", oDataServer);
+            foreach (string sName in new[] { "EUR", "GBP" })
+            {
+                oDataServer.m_arInstruments.Add(new CInstrument(sName, oDataServer.m_arInstruments.Count + 1));
+                // Subscribed already, so choosing the instrument asks nothing of the quotes server.
+                Quote(sName, 'A').bIsSubscribed = true;
+                Quote(sName, 'B').bIsSubscribed = true;
+            }
+        }
+
+        static Form Create(Type oFormType)
+        {
+            return (Form)Activator.CreateInstance(oFormType);
+        }
+
+        static Control Find(Form oForm, string sName)
+        {
+            return oForm.Controls.Find(sName, false)[0];
+        }
+
+        [Theory]
+        [InlineData(typeof(NewPositionForm), "comboBox1", "comboBox2")]
+        [InlineData(typeof(NewOrderForm), "comboBox5", "comboBox1")]
+        [InlineData(typeof(NewOCOOrderForm), "comboBox5", "comboBox1")]
+        [InlineData(typeof(NewIDOrderForm), "comboBox7", "comboBox1")]
+        public void OpenFormKeepsItsListAndChoicesAcrossUpdateForm(Type oFormType, string sInstrumentBox, string sLotBox)
+        {
+            using (Form oForm = Create(oFormType))
+            {
+                ComboBox oInstruments = (ComboBox)Find(oForm, sInstrumentBox);
+                ComboBox oLots = (ComboBox)Find(oForm, sLotBox);
+                oInstruments.SelectedIndex = 1;
+                oLots.SelectedIndex = 5;
+
+                oFormType.GetMethod("UpdateForm").Invoke(oForm, null);
+
+                Assert.Equal(new object[] { "EUR", "GBP" }, oInstruments.Items.Cast<object>());
+                Assert.Equal("GBP", oInstruments.Text);
+                Assert.Equal("0.006", oLots.Text);
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(NewPositionForm))]
+        [InlineData(typeof(NewOrderForm))]
+        [InlineData(typeof(NewOCOOrderForm))]
+        [InlineData(typeof(NewIDOrderForm))]
+        public void TickReachesOpenDealingFormOfItsInstrument(Type oFormType)
+        {
+            // The form shows the quote held when it opens; the tick below must reach it afterwards.
+            Quote("EUR", 'B').fValue = 1.0000f;
+            using (MainForm oMainForm = new MainForm())
+            using (Form oForm = Create(oFormType))
+            {
+                SetProgram("m_o" + oFormType.Name, oForm);
+                try
+                {
+                    Quote("GBP", 'B').fValue = 1.2650f;
+                    Quote("EUR", 'B').fValue = 1.0850f;
+
+                    oMainForm.UpdateSubscribedInstrument();
+
+                    string[] arTexts = oForm.Controls.Cast<Control>().Select(oControl => oControl.Text).ToArray();
+                    Assert.Contains("Bid: 1.0850", arTexts);
+                    Assert.DoesNotContain("Bid: 1.2650", arTexts);
+                }
+                finally
+                {
+                    SetProgram("m_o" + oFormType.Name, null);
+                }
+            }
+        }
+    }
+}
