@@ -7,33 +7,20 @@ namespace BrameRo.Tests
 {
     public class DealingFormTests
     {
-        // Program is internal to the terminal, so its fields are reached by reflection.
-        static readonly Type tProgram = typeof(MainForm).Assembly.GetType("BrameRo.Program");
-
-        static void SetProgram(string sField, object oValue)
-        {
-            tProgram.GetField(sField).SetValue(null, oValue);
-        }
-
-        static CQuotesInstrument Quote(string sName, char cField)
-        {
-            return (CQuotesInstrument)tProgram.GetMethod("GetInstrument").Invoke(null, new object[] { sName, cField });
-        }
-
         public DealingFormTests()
         {
-            SetProgram("m_config", Config.Instance);
-            SetProgram("m_oLocalization", CLocalization.Instance);
+            Program.m_config = Config.Instance;
+            Program.m_oLocalization = CLocalization.Instance;
             CClient oClient = new CClient(LANGUAGE.RUSSIAN);
             oClient.CreateAccount("1234", "pw");
             CDataServer oDataServer = new CDataServer(oClient.oAccount);
-            SetProgram("m_oDataServer", oDataServer);
+            Program.m_oDataServer = oDataServer;
             foreach (string sName in new[] { "EUR", "GBP" })
             {
                 oDataServer.m_arInstruments.Add(new CInstrument(sName, oDataServer.m_arInstruments.Count + 1));
                 // Subscribed already, so choosing the instrument asks nothing of the quotes server.
-                Quote(sName, 'A').bIsSubscribed = true;
-                Quote(sName, 'B').bIsSubscribed = true;
+                Program.GetInstrument(sName, 'A').bIsSubscribed = true;
+                Program.GetInstrument(sName, 'B').bIsSubscribed = true;
             }
         }
 
@@ -77,15 +64,15 @@ namespace BrameRo.Tests
         public void TickReachesOpenDealingFormOfItsInstrument(Type oFormType)
         {
             // The form shows the quote held when it opens; the tick below must reach it afterwards.
-            Quote("EUR", 'B').fValue = 1.0000f;
+            Program.GetInstrument("EUR", 'B').fValue = 1.0000f;
             using (MainForm oMainForm = new MainForm())
             using (Form oForm = Create(oFormType))
             {
-                SetProgram("m_o" + oFormType.Name, oForm);
+                typeof(Program).GetField("m_o" + oFormType.Name).SetValue(null, oForm);
                 try
                 {
-                    Quote("GBP", 'B').fValue = 1.2650f;
-                    Quote("EUR", 'B').fValue = 1.0850f;
+                    Program.GetInstrument("GBP", 'B').fValue = 1.2650f;
+                    Program.GetInstrument("EUR", 'B').fValue = 1.0850f;
 
                     oMainForm.UpdateSubscribedInstrument();
 
@@ -95,7 +82,7 @@ namespace BrameRo.Tests
                 }
                 finally
                 {
-                    SetProgram("m_o" + oFormType.Name, null);
+                    typeof(Program).GetField("m_o" + oFormType.Name).SetValue(null, null);
                 }
             }
         }
