@@ -69,14 +69,10 @@ namespace BrameRo
             }
             m_oSymbol.Load();
             m_oSymbol.RequestData(100);
+            m_nShowType = Program.m_config.m_nShowType;
 
             m_nScreenDataPoints = 30;
-            // Opens on the newest 30 candles, or from index 0 when there are fewer.
-            m_nStartIndex = m_oSymbol.m_arData.Count - m_nScreenDataPoints;
-            if (m_nStartIndex < 0)
-            {
-                m_nStartIndex = 0;
-            }
+            ShowNewestCandles();
 
             // Sentinel values, so the first real candle sets both bounds.
             m_fLocalMin = Single.MaxValue;
@@ -176,6 +172,19 @@ namespace BrameRo
             oItem.Click += new EventHandler(OnProperties);
             m_oForm.m_oGraphicContextMenu.MenuItems.Add(oItem);
 
+        }
+
+        /// <summary>
+        /// Opens the window on the newest candles, or from index 0 when there are fewer. Called
+        /// for a new series and when its history arrives.
+        /// </summary>
+        public void ShowNewestCandles()
+        {
+            m_nStartIndex = m_oSymbol.m_arData.Count - m_nScreenDataPoints;
+            if (m_nStartIndex < 0)
+            {
+                m_nStartIndex = 0;
+            }
         }
 
         /// <summary>
@@ -1492,6 +1501,7 @@ namespace BrameRo
             CIndicator.ClearLinesData();
             m_oSymbol.Load();
             m_oSymbol.RequestData(100);
+            ShowNewestCandles();
 
             // Check if instrument is in watch list. If not then subscribe to it.
             bool bInList = false;
@@ -1709,7 +1719,7 @@ namespace BrameRo
 
         public void ApplyProperties(object sender, EventArgs e)
         {
-            m_nShowType = (SHOW_TYPE)m_oPropertiesForm.comboBox5.SelectedIndex;
+            m_nShowType = Program.m_config.m_nShowType = (SHOW_TYPE)m_oPropertiesForm.comboBox5.SelectedIndex;
             // Check if we need to update data 
             if (m_oPropertiesForm.dateTimePicker1.Enabled && m_oSymbol.m_arData.Count > 0 &&
                 m_oPropertiesForm.dateTimePicker1.Value < ((CCandle)m_oSymbol.m_arData[0]).dtDateTime)
@@ -1729,11 +1739,18 @@ namespace BrameRo
         }
 
         /// <summary>
-        /// The remaining indicators are recalculated and the chart redrawn after the removal.
+        /// Takes the indicator's menu item and page off the properties form, and gives a pane's
+        /// height back to the price area. The remaining indicators are recalculated and the chart
+        /// redrawn after the removal.
         /// </summary>
         public void DeleteIndicator(CIndicator oIndicator)
         {
             m_arIndicators.Remove(oIndicator);
+            m_oPropertiesForm.menuItem1.MenuItems.Remove(oIndicator.menuItem);
+            m_oPropertiesForm.Controls.Remove(oIndicator.Page);
+            m_oPropertiesForm.panel1.Show();
+            if (!oIndicator.m_bSymbolArea)
+                m_nSymbolAreaHeight += oIndicator.m_nIndicatorAreaHeight;
             CalculateIndicators();
             m_oForm.UpdateGraphic();
         }

@@ -42,6 +42,12 @@ namespace BrameRo
             Page.Location = new Point(0, 0);
             Page.Size = new Size(240, 245);
             Page.Hide();
+            Button oDeleteButton = new Button();
+            oDeleteButton.Location = new Point(133, 215);
+            oDeleteButton.Size = new Size(85, 22);
+            oDeleteButton.Text = Program.m_oLocalization.sDelete;
+            oDeleteButton.Click += new EventHandler(OnDeleteIndicator);
+            Page.Controls.Add(oDeleteButton);
             if (bSymbolArea == false)
             {
                 oGraphic.m_nSymbolAreaHeight = oGraphic.m_nSymbolAreaHeight / 2;

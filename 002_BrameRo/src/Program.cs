@@ -101,6 +101,9 @@ namespace BrameRo
 			}
 			GraphicsPictureBox.Hide();
 			m_oGraphic = new CGraphic(new Rectangle(GraphicsPictureBox.Left, GraphicsPictureBox.Top, GraphicsPictureBox.Width, GraphicsPictureBox.Height), this);
+			GraphicsPictureBox.MouseDown += new MouseEventHandler(m_oGraphic.OnMouseDown);
+			GraphicsPictureBox.MouseMove += new MouseEventHandler(m_oGraphic.OnMouseMove);
+			GraphicsPictureBox.MouseUp += new MouseEventHandler(m_oGraphic.OnMouseUp);
 			m_oGraphic.Update();
 			
 			UpdateForm();
@@ -1181,6 +1184,7 @@ namespace BrameRo
 				{
 					// Indicators are recalculated only when history data arrives. Plain chart
 					// updates redraw without recalculating them.
+					m_oGraphic.ShowNewestCandles();
 					m_oGraphic.CalculateIndicators();
 					m_oGraphic.Update();
 					GraphicsPictureBox.Refresh();
