@@ -235,10 +235,8 @@ namespace BrameRo
                                 m_oSocket.Shutdown(SocketShutdown.Receive);
                                 return;
                         }
-                        // After each handled reply, at most one queued HISN request is sent, then
-                        // at most one HIST request. Both can go out in the same pass while the
-                        // state reads REQUEST only once.
-                        if (m_nState != SERVER_STATE.QUIT)
+                        // Once idle again, one queued request is sent: a HISN first, else a HIST.
+                        if (m_nState == SERVER_STATE.READY)
                             if (so.m_oSocket.Connected)
                             {
                                 if (m_arsHisnRequests.Count > 0)
@@ -250,7 +248,7 @@ namespace BrameRo
                                     SendString(".");
                                     m_nState = SERVER_STATE.REQUEST;
                                 }
-                                if (m_arsHistRequests.Count > 0)
+                                else if (m_arsHistRequests.Count > 0)
                                 {
                                     string sRequest = m_arsHistRequests[0];
                                     m_arsHistRequests.RemoveAt(0);
