@@ -290,9 +290,7 @@ namespace BrameRo
 
                         else
                         {
-                            // Stops at Count - 1, so the time of the last candle is never
-                            // compared; a candle with that time is ignored even with bOverwrite.
-                            for (int i = 0; i < m_arData.Count - 1; i++)
+                            for (int i = 0; i < m_arData.Count; i++)
                             {
                                 if (oCandle.dtDateTime == ((CCandle)m_arData[i]).dtDateTime)
                                 {
@@ -334,7 +332,7 @@ namespace BrameRo
             {
                 if (nLastAddedIndex == 0) return;
                 int i = nLastAddedIndex;
-                while (i >= 0 &&
+                while (i > 0 &&
                     (((CCandle)m_arData[i]).fOpen != float.MinValue &&
                        ((CCandle)m_arData[i - 1]).fOpen == float.MinValue))
                     m_arData.RemoveAt(--i);

@@ -395,8 +395,8 @@ namespace BrameRo.Indicators
             CMAIndicator.CalculateMAIndicator(m_oGraphic.m_oSymbol, m_nField, m_arIndicatorLines[0].m_arData, m_nType1, m_nAverangingPeriod1, m_nTimeShift1);
             CMAIndicator.CalculateMAIndicator(m_oGraphic.m_oSymbol, m_nField, m_arIndicatorLines[1].m_arData, m_nType2, m_nAverangingPeriod2, m_nTimeShift2);
             CMAIndicator.CalculateMAIndicator(m_oGraphic.m_oSymbol, m_nField, m_arIndicatorLines[2].m_arData, m_nType3, m_nAverangingPeriod3, m_nTimeShift3);
-            // The reserved space is the largest of the three shifts, not their sum. With the
-            // defaults 8, 5 and 3, this adds 8 candles.
+            // The reserved space is raised to the largest of the three shifts, not their sum. With
+            // the defaults 8, 5 and 3, it becomes 8 candles.
             int nMaxTimeShift = m_nTimeShift1;
             if (nMaxTimeShift < m_nTimeShift2)
             {
@@ -406,9 +406,10 @@ namespace BrameRo.Indicators
             {
                 nMaxTimeShift = m_nTimeShift3;
             }
-            // This adds to nFreeSpaceCandles instead of assigning it, so each call raises it again
-            // unless base.CalculateData resets it first.
-            m_oGraphic.m_oSymbol.nFreeSpaceCandles += nMaxTimeShift;
+            if (m_oGraphic.m_oSymbol.nFreeSpaceCandles < nMaxTimeShift)
+            {
+                m_oGraphic.m_oSymbol.nFreeSpaceCandles = nMaxTimeShift;
+            }
 
         }
 
@@ -503,7 +504,6 @@ namespace BrameRo.Indicators
             m_arIndicatorLines[1].m_nColor = AlligatorTeethColorBox.BackColor;
             m_arIndicatorLines[2].m_nColor = AlligatorLipsColorBox.BackColor;
             m_nField = (SOURCE_FIELD)AlligatorSourceFieldCombo.SelectedIndex;
-            // The full recalculation also adds the largest shift to nFreeSpaceCandles again.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();
         }

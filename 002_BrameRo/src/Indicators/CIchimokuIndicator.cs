@@ -615,7 +615,7 @@ namespace BrameRo.Indicators
 
             
 
-            if (oLine1.m_arData.Count == 0 || oLine1.m_arData.Count == 0)
+            if (oLine1.m_arData.Count == 0 || oLine2.m_arData.Count == 0)
             {
                 return;
             }

@@ -253,7 +253,7 @@ namespace BrameRo.Indicators
             {
                 // When the line already holds a value for the newest candle, that value is
                 // replaced rather than a second one appended.
-                if (m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count)
+                if (m_oGraphic.m_oSymbol.m_arData.Count + m_nTimeShift == m_arIndicatorLines[0].m_arData.Count)
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
 
                 Single fValue = 0;

@@ -111,12 +111,10 @@ namespace BrameRo.Indicators
             for (int i = 0; i<m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
                 float ind = float.MinValue;
-                // The strict "Count - 1" bound means the last entry of each average list is never
-                // used here.
-                if (i < arMA1.Count - 1)
+                if (i < arMA1.Count)
                 {
                     float f1 = (float)arMA1[i];
-                    if (i < arMA2.Count - 1)
+                    if (i < arMA2.Count)
                     {
                         float f2 = (float)arMA2[i];
                         if (f1 != float.MinValue && f2 != float.MinValue && f2 != 0)

@@ -433,7 +433,7 @@ namespace BrameRo.Indicators
 				f_arValue.Add(arValue[0]);
 				
 				// The last element of the result is the new point.
-				arValue=CMathematics.CalculateMA(f_arValue,(MA_TYPE)MetodsFieldCombo.SelectedIndex, int.Parse(MetodsFieldLevel.Text), arValue.Count - int.Parse(MetodsFieldLevel.Text), arValue.Count - 1);
+				arValue=CMathematics.CalculateMA(f_arValue,(MA_TYPE)MetodsFieldCombo.SelectedIndex, int.Parse(MetodsFieldLevel.Text), f_arValue.Count - int.Parse(MetodsFieldLevel.Text), f_arValue.Count - 1);
 				this.m_arIndicatorLines[0].m_arData.Add(arValue[arValue.Count - 1]);
 			}
 			catch(Exception E)
