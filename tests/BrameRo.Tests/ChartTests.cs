@@ -1,0 +1,215 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BrameRo.Indicators;
+using Xunit;
+
+namespace BrameRo.Tests
+{
+    /// <summary>
+    /// The chart on a fresh symbol of known hourly candles plus its blank free-space candles, as a
+    /// history reply leaves it. The history server object is never started, so the chart's
+    /// request only waits in its queue.
+    /// </summary>
+    public class ChartTests : IDisposable
+    {
+        static readonly DateTime s_dtStart = new DateTime(2013, 5, 2, 10, 0, 0);
+        const float MIN = float.MinValue;
+
+        public ChartTests()
+        {
+            Program.m_config = Config.Instance;
+            Program.m_oLocalization = CLocalization.Instance;
+        }
+
+        public void Dispose()
+        {
+            Program.m_oForm1 = null;
+            Program.m_oHistoryServer = null;
+        }
+
+        /// <summary>
+        /// Candle i closes at arCloses[i] at s_dtStart + i periods, with open, high and low apart
+        /// from the close.
+        /// </summary>
+        static CSymbol NewSymbol(string sPeriod, params float[] arCloses)
+        {
+            CQuotesInstrument oInstrument = new CQuotesInstrument();
+            oInstrument.sName = "TST";
+            oInstrument.cField = 'B';
+            CSymbol oSymbol = new CSymbol(oInstrument, sPeriod);
+            for (int i = 0; i < arCloses.Length; i++)
+            {
+                CCandle oCandle = new CCandle();
+                oCandle.dtDateTime = s_dtStart.AddMinutes(i * oSymbol.nPeriodMinutes);
+                oCandle.fOpen = arCloses[i] - 0.5f;
+                oCandle.fHigh = arCloses[i] + 1;
+                oCandle.fLow = arCloses[i] - 1;
+                oCandle.fClose = arCloses[i];
+                oCandle.nVolume = 10 + i;
+                oSymbol.AddCandle(oCandle, false);
+            }
+            return oSymbol;
+        }
+
+        static float[] Wave(int nCount)
+        {
+            return Enumerable.Range(0, nCount).Select(i => 100 + 5 * (float)Math.Sin(i / 3.0) + i / 10f).ToArray();
+        }
+
+        static CGraphic NewGraphic(params float[] arCloses)
+        {
+            Program.m_oHistoryServer = new CHistoryServer();
+            Program.m_oForm1 = new MainForm();
+            CGraphic oGraphic = Program.m_oForm1.m_oGraphic = new CGraphic(new Rectangle(0, 0, 240, 268), Program.m_oForm1);
+            oGraphic.m_oSymbol = NewSymbol("H", arCloses);
+            oGraphic.m_oSymbol.UpdateEmptyFreeSpaceCandles();
+            oGraphic.Update();
+            return oGraphic;
+        }
+
+        static void Tick(CSymbol oSymbol, DateTime dtTime, float fValue)
+        {
+            oSymbol.oInstrument.dtValueTime = dtTime;
+            oSymbol.oInstrument.fValue = fValue;
+            oSymbol.oInstrument.fTickVolume = 1;
+        }
+
+        static T Field<T>(Type oType, object oObject, string sName)
+        {
+            return (T)oType.GetField(sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oObject);
+        }
+
+        static List<float> Values(CIndicator oIndicator, int nLine)
+        {
+            List<CIndicatorLine> arLines = Field<List<CIndicatorLine>>(typeof(CIndicator), oIndicator, "m_arIndicatorLines");
+            return nLine < arLines.Count ? arLines[nLine].m_arData.Cast<float>().ToList() : new List<float>();
+        }
+
+        [Fact]
+        public void TicksExtendTheLastCandleOrOpenTheNextOne()
+        {
+            CSymbol oSymbol = NewSymbol("M5", 1.25f);
+            foreach (var oTick in new[] { Tuple.Create(-2, 1.5f), Tuple.Create(7, 2.0f), Tuple.Create(8, 2.5f), Tuple.Create(9, 1.75f) })
+            {
+                Tick(oSymbol, s_dtStart.AddMinutes(oTick.Item1), oTick.Item2);
+                CTickToCandleConverter.OnTickResive(oSymbol);
+            }
+
+            CCandle[] arCandles = oSymbol.m_arData.Cast<CCandle>().ToArray();
+            Assert.Equal(2, arCandles.Length);
+            Assert.Equal(new object[] { 0.75f, 2.25f, 0.25f, 1.5f, 11 }, new object[] { arCandles[0].fOpen, arCandles[0].fHigh, arCandles[0].fLow, arCandles[0].fClose, arCandles[0].nVolume });
+            Assert.Equal(s_dtStart.AddMinutes(10), arCandles[1].dtDateTime);
+            Assert.Equal(new object[] { 2.0f, 2.5f, 1.75f, 1.75f, 3 }, new object[] { arCandles[1].fOpen, arCandles[1].fHigh, arCandles[1].fLow, arCandles[1].fClose, arCandles[1].nVolume });
+        }
+
+        [Fact]
+        public void EveryIndicatorOfTheAddMenuComputesValues()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(80));
+            MenuItem oAddMenu = oGraphic.m_oForm.m_oGraphicContextMenu.MenuItems.Cast<MenuItem>().Single(o => o.Text == Program.m_oLocalization.sAddIndicator);
+            foreach (MenuItem oGroup in oAddMenu.MenuItems)
+                foreach (MenuItem oItem in oGroup.MenuItems)
+                    oItem.PerformClick();
+
+            Assert.Equal(15, oGraphic.m_arIndicators.Count);
+            // Fractal keeps its marks apart from its lines.
+            foreach (CIndicator oIndicator in oGraphic.m_arIndicators)
+                Assert.True(oIndicator is CFractalIndicator
+                    ? Field<ArrayList>(typeof(CFractalIndicator), oIndicator, "m_arCoverData").Cast<object>().Any(o => o.ToString() != "NONE")
+                    : Enumerable.Range(0, 5).Any(n => Values(oIndicator, n).Any(f => f != MIN)), oIndicator.m_sName + " has no values");
+        }
+
+        [Fact]
+        public void PriceOscillatorIsShortAverageMinusLongAverage()
+        {
+            CGraphic oGraphic = NewGraphic(1, 2, 4, 7, 11, 16, 22, 29);
+            CIndicator oIndicator = new CPriceOscillatorIndicator(oGraphic);
+            oIndicator.CalculateData();
+
+            // SMA(5) - SMA(7) of the closes: (4+7+11+16+22)/5 - (1+2+4+7+11+16+22)/7 = 12 - 9, then
+            // (7+11+16+22+29)/5 - (2+4+7+11+16+22+29)/7 = 17 - 13; the blank candles have none.
+            Assert.Equal(new[] { MIN, MIN, MIN, MIN, MIN, MIN, 3f, 4f, MIN, MIN, MIN, MIN, MIN }, Values(oIndicator, 0));
+        }
+
+        [Fact]
+        public void RsiLiveUpdateEqualsTheFullCalculation()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(60));
+            CIndicator oIndicator = new CRSIIndicator(oGraphic);
+            oGraphic.m_arIndicators.Add(oIndicator);
+            oIndicator.CalculateData();
+
+            Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(59.5), 103);
+            oGraphic.TickReceived();
+            float fLive = Values(oIndicator, 0)[60];
+            oIndicator.CalculateData();
+
+            Assert.Equal(Values(oIndicator, 0)[60], fLive);
+        }
+
+        [Fact]
+        public void NewCandleAfterOnlyBlankCandlesReplacesThem()
+        {
+            string sLog = Path.GetDirectoryName(typeof(CSymbol).Assembly.GetModules()[0].FullyQualifiedName) + "\\BrameRo.log";
+            Func<long> LogLength = () => File.Exists(sLog) ? new FileInfo(sLog).Length : 0;
+            CSymbol oSymbol = NewSymbol("H");
+            oSymbol.UpdateEmptyFreeSpaceCandles();
+            CCandle oCandle = new CCandle();
+            oCandle.dtDateTime = DateTime.Now.AddDays(1);
+            oCandle.fOpen = oCandle.fHigh = oCandle.fLow = oCandle.fClose = 1;
+            long nLogLength = LogLength();
+
+            oSymbol.AddCandle(oCandle, true);
+
+            Assert.Equal(new[] { oCandle }, oSymbol.m_arData.Cast<CCandle>());
+            Assert.Equal(nLogLength, LogLength());
+        }
+
+        [Fact]
+        public void CandleWithTheLastTimeOverwritesTheLastCandle()
+        {
+            CSymbol oSymbol = NewSymbol("H", 1, 2);
+            CCandle oCandle = new CCandle();
+            oCandle.dtDateTime = s_dtStart.AddHours(1);
+
+            oSymbol.AddCandle(oCandle, true);
+
+            Assert.Same(oCandle, oSymbol.m_arData[1]);
+        }
+
+        [Fact]
+        public void AlligatorRaisesTheFreeSpaceToItsLargestShiftOnce()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(40));
+            oGraphic.m_arIndicators.Add(new CAlligatorIndicator(oGraphic));
+            oGraphic.CalculateIndicators();
+            oGraphic.CalculateIndicators();
+
+            Assert.Equal(8, oGraphic.m_oSymbol.nFreeSpaceCandles);
+        }
+
+        [Fact]
+        public void ShiftedMovingAverageReplacesItsLastValueOnTicks()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(40));
+            CMAIndicator oIndicator = new CMAIndicator(oGraphic);
+            oGraphic.m_arIndicators.Add(oIndicator);
+            oIndicator.ShowProperties();
+            oIndicator.oTimeShiftUpDown.Text = "3";
+            oIndicator.OnApplyProperties(null, EventArgs.Empty);
+
+            Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(38.5), 103);
+            oGraphic.TickReceived();
+            Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(38.6), 104);
+            oGraphic.TickReceived();
+
+            Assert.Equal(40 + 3, Values(oIndicator, 0).Count);
+        }
+    }
+}
