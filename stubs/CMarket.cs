@@ -10,6 +10,7 @@ namespace BrokerStub
     {
         public DateTime dtTime;
         public double fOpen, fHigh, fLow, fClose;
+        public DateTime dtHigh, dtLow;
         public int nVolume;
     }
 
@@ -62,7 +63,7 @@ namespace BrokerStub
         }
 
         /// <summary>
-        /// The candle of [dtFrom, dtTo), sampled at up to 120 points of the path.
+        /// The candle of [dtFrom, dtTo), sampled at up to 120 points of the path, with the times of its high and low.
         /// </summary>
         public CCandleData GetCandle(CStubInstrument oInstrument, char cField, DateTime dtFrom, DateTime dtTo)
         {
@@ -74,11 +75,12 @@ namespace BrokerStub
             oCandle.fLow = double.MaxValue;
             for (int i = 0; i < nSamples; i++)
             {
-                double fValue = GetValue(oInstrument, cField, dtFrom.AddSeconds(i * fStep));
+                DateTime dtSample = dtFrom.AddSeconds(i * fStep);
+                double fValue = GetValue(oInstrument, cField, dtSample);
                 if (i == 0) oCandle.fOpen = fValue;
                 oCandle.fClose = fValue;
-                oCandle.fHigh = Math.Max(oCandle.fHigh, fValue);
-                oCandle.fLow = Math.Min(oCandle.fLow, fValue);
+                if (fValue > oCandle.fHigh) { oCandle.fHigh = fValue; oCandle.dtHigh = dtSample; }
+                if (fValue < oCandle.fLow) { oCandle.fLow = fValue; oCandle.dtLow = dtSample; }
             }
             oCandle.nVolume = nSamples;
             return oCandle;

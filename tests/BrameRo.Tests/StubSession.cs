@@ -28,6 +28,7 @@ namespace BrameRo.Tests
 
         public StubSession()
         {
+            Program.m_bExit = false;
             Program.m_oEncoding = Encoding.GetEncoding(1251);
             Program.m_config = Config.Instance;
             Program.m_oLocalization = CLocalization.Instance;
@@ -119,10 +120,15 @@ namespace BrameRo.Tests
 
         public void Dispose()
         {
+            // As on exit: a client server that loses its connection doesn't reconnect (to the next
+            // session's stand-in), and the stand-in stops when the clients have quit, or after a second.
+            Program.m_bExit = true;
             foreach (CServer oServer in new CServer[] { Program.m_oNewsServer, Program.m_oDataServer, Program.m_oDealerServer, Program.m_oQuotesServer, Program.m_oHistoryServer })
             {
                 try { if (oServer != null && oServer.m_oSocket != null) oServer.Stop(); } catch (Exception) { }
             }
+            for (int i = 0; i < 20 && m_oStub.m_arConnections.Count > 0; i++)
+                Thread.Sleep(50);
             m_oStub.Stop();
             m_bDisposed = true;
             Program.m_oNewsServer = null;

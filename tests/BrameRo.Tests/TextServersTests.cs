@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BrokerStub;
+using Xunit;
+
+namespace BrameRo.Tests
+{
+    /// <summary>
+    /// The client's quotes, history and news servers against the stand-in, each brought up alone
+    /// the way SignIn does.
+    /// </summary>
+    public class TextServersTests
+    {
+        static StubSession Session(string sLogin)
+        {
+            StubSession oSession = new StubSession();
+            Program.m_oClient = new CClient(LANGUAGE.RUSSIAN);
+            Program.m_oClient.CreateAccount(sLogin, "demo");
+            Program.m_arQuotesInstruments.Clear();
+            return oSession;
+        }
+
+        static string State(CServer oServer)
+        {
+            return oServer.GetType().GetField("m_nState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oServer).ToString();
+        }
+
+        [Fact]
+        public void QuoteListGetsTicks()
+        {
+            using (StubSession oSession = Session("1001"))
+            {
+                List<string> arSaved = Program.m_config.arSubscribedInstruments;
+                Program.m_config.arSubscribedInstruments = new List<string> { "EUR B" };
+                try
+                {
+                    Program.m_oQuotesServer = new CQuotesServer();
+                    Program.m_oQuotesServer.Start();
+                    Assert.True(Program.m_oQuotesServer.m_oServerLoginedEvent.WaitOne(10000), "quotes login");
+                    Assert.Equal(2, Program.GetInstrument("JPY", 'A').nPrecisionDigits);
+                    CQuotesInstrument oInstrument = Program.GetInstrument("EUR", 'B');
+                    Assert.True(oInstrument.bIsSubscribed);
+                    // The snapshot sets the first value, a tick the second.
+                    StubSession.WaitFor(() => oInstrument.bValidLastValue, "a tick after the snapshot");
+                    CStubInstrument oEUR = oSession.m_oStub.m_oData.GetInstrument("EUR");
+                    Assert.Equal(oSession.m_oStub.m_oMarket.GetBid(oEUR, oInstrument.dtValueTime), oInstrument.fValue, 4);
+                }
+                finally
+                {
+                    Program.m_config.arSubscribedInstruments = arSaved;
+                }
+            }
+        }
+
+        [Fact]
+        public void HistoryCandlesLandInTheSymbol()
+        {
+            using (StubSession oSession = Session("1001"))
+            {
+                CHistoryServer oHistory = Program.m_oHistoryServer = new CHistoryServer();
+                oHistory.Start();
+                StubSession.WaitFor(() => State(oHistory) == "READY", "history login");
+                CStubInstrument oCHF = oSession.m_oStub.m_oData.GetInstrument("CHF");
+                foreach (string sPeriod in new[] { "M1", "M5", "M10", "H", "H3", "D", "M", "Y" })
+                {
+                    CSymbol oSymbol = Program.GetSymbol("CHF", 'B', sPeriod);
+                    oSymbol.RequestData(100);
+                    StubSession.WaitFor(() => oSymbol.m_arData.Count > 0 && State(oHistory) == "READY", sPeriod + " candles");
+                    List<CCandle> arCandles = oSymbol.m_arData.Cast<CCandle>().Where(o => o.fOpen != float.MinValue).ToList();
+                    Assert.Equal(100, arCandles.Count);
+                    for (int i = 1; i < arCandles.Count; i++)
+                        Assert.True(arCandles[i - 1].dtDateTime < arCandles[i].dtDateTime, sPeriod + " in time order");
+                    Assert.True(arCandles[99].dtDateTime <= DateTime.Now, sPeriod + " newest has begun");
+                    CCandleData oFirst = oSession.m_oStub.m_oMarket.GetCandle(oCHF, 'B', arCandles[0].dtDateTime, arCandles[1].dtDateTime);
+                    Assert.Equal(oFirst.fHigh, arCandles[0].fHigh, 4);
+                    Assert.Equal(oFirst.fLow, arCandles[0].fLow, 4);
+                }
+                Assert.Equal(0, Program.GetSymbol("CHF", 'B', "H3").m_arData.Cast<CCandle>().First().dtDateTime.Hour % 3);
+            }
+        }
+
+        [Fact]
+        public void NewsHistoryAndExtendedTextArrive()
+        {
+            using (StubSession oSession = Session("demo"))
+            {
+                CNewsServer oNews = Program.m_oNewsServer = new CNewsServer(Program.m_oClient.oAccount);
+                oNews.Start();
+                StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "news history");
+                List<CStubNews> arExpected = oSession.m_oStub.m_oData.arNews.Where(o => o.dtTime <= DateTime.Now)
+                    .OrderByDescending(o => o.dtTime).Take(Program.m_config.NewsHistoryLenght).ToList();
+                Assert.Equal(arExpected.Select(o => o.nID), oNews.m_arNews.Select(o => o.nID));
+                Assert.Equal(arExpected[0].sHeadline, oNews.m_arNews[0].sText);
+                CNews oExtended = oNews.m_arNews.First(o => o.bExtended);
+                oNews.ShowExtendedNews(oExtended);
+                string sText = oSession.m_oStub.m_oData.arNews.Find(o => o.nID == oExtended.nID).sText;
+                StubSession.WaitFor(() => oNews.m_sExtendedNews.Contains(sText), "extended text");
+                StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "the stream again");
+            }
+        }
+    }
+}
