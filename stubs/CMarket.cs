@@ -19,7 +19,7 @@ namespace BrokerStub
         const int OCTAVES = 16;
         const double SCALE_BASE = 2.0;
         const double GROWTH = 3.0;
-        const double SIGMA_PER_SQRT_SECOND = 1.7e-5;
+        const double SIGMA_PER_SQRT_SECOND = 4e-5;
         const double LONGEST_SWING_SECONDS = 30 * 86400.0;
         static readonly DateTime EPOCH = new DateTime(2000, 1, 1);
 
