@@ -20,7 +20,7 @@ namespace BrokerStub
         const double SCALE_BASE = 2.0;
         const double GROWTH = 3.0;
         const double SIGMA_PER_SQRT_SECOND = 4e-5;
-        const double LONGEST_SWING_SECONDS = 30 * 86400.0;
+        const double LONGEST_SWING_SECONDS = 86400.0;
         static readonly DateTime EPOCH = new DateTime(2000, 1, 1);
 
         int m_nSeed;
