@@ -67,6 +67,10 @@ namespace BrokerStub
         public List<CStubRestrict> arRestricts = new List<CStubRestrict>();
         public List<CStubPosition> arPositions = new List<CStubPosition>();
         public List<CStubOrder> arOrders = new List<CStubOrder>();
+        /// <summary>
+        /// Which terminal's connections are the account's own; a new terminal signing in moves it on.
+        /// </summary>
+        public int nSession;
     }
 
     public class CStubNews
@@ -89,6 +93,10 @@ namespace BrokerStub
         public List<CStubInstrument> arInstruments = new List<CStubInstrument>();
         public List<CStubAccount> arAccounts = new List<CStubAccount>();
         public List<CStubNews> arNews = new List<CStubNews>();
+        /// <summary>
+        /// The last order id given out, over all accounts.
+        /// </summary>
+        public int nLastOrderID;
 
         public CStubData(string sFolder)
         {
@@ -126,6 +134,8 @@ namespace BrokerStub
                     o.arRestricts.Add(new CStubRestrict { nInstrumentID = int.Parse(r[0]), fLot = float.Parse(r[1], m_oCulture), nCode = int.Parse(r[2]), fDeposit = float.Parse(r[3], m_oCulture) });
                 foreach (string[] p in Items(f[10]))
                     o.arPositions.Add(new CStubPosition { nInstrumentID = int.Parse(p[0]), fLot = float.Parse(p[1], m_oCulture), fRate = double.Parse(p[2], m_oCulture) });
+                foreach (string[] p in Items(f.Length > 11 ? f[11] : ""))
+                    o.arOrders.Add(new CStubOrder { nID = (uint)++nLastOrderID, nInstrumentID = int.Parse(p[0]), fLot = float.Parse(p[1], m_oCulture), fPrice = double.Parse(p[2], m_oCulture), nState = (int)BrameRo.ORDER_STATE.ACTIVE, dtTime = DateTime.Now });
                 arAccounts.Add(o);
             }
             DateTime dtStart = DateTime.Now;

@@ -460,7 +460,7 @@ namespace BrameRo
 								break;
 
 							case PACKET_ID.ntChangeDepoConfirm:
-								MessageBox.Show(Program.m_oLocalization.sDepositChanging);
+								MessageBox.Show(Program.m_oLocalization.sDepositChanged);
 								break;
 
 							case PACKET_ID.ntNeedLogin:

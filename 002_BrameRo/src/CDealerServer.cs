@@ -462,7 +462,7 @@ namespace BrameRo
 
 			case PACKET_ID.ntChangeDepoConfirm:
 		            {
-				MessageBox.Show(Program.m_oLocalization.sDepositChanging);
+				MessageBox.Show(Program.m_oLocalization.sDepositChanged);
 				break;
 		            }
 

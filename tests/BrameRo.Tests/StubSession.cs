@@ -29,6 +29,7 @@ namespace BrameRo.Tests
         public StubSession()
         {
             Program.m_oEncoding = Encoding.GetEncoding(1251);
+            Program.m_bExit = false;
             Program.m_config = Config.Instance;
             Program.m_oLocalization = CLocalization.Instance;
             Dictionary<string, int> arPorts = new Dictionary<string, int>();
@@ -53,24 +54,33 @@ namespace BrameRo.Tests
 
         /// <summary>
         /// Brings the servers up in Program.Main's order and waits for the logins Main waits for.
+        /// With bTextServers false only the dealer and data servers start; the quotes server
+        /// object is there, unstarted, for the handlers that reach it.
         /// </summary>
-        public CAccount SignIn(string sLogin, string sPassword)
+        public CAccount SignIn(string sLogin, string sPassword, bool bTextServers = true)
         {
             Program.m_oClient = new CClient(LANGUAGE.RUSSIAN);
             Program.m_oClient.CreateAccount(sLogin, sPassword);
             CAccount oAccount = Program.m_oClient.oAccount;
-            Program.m_oHistoryServer = new CHistoryServer();
-            Program.m_oHistoryServer.Start();
+            if (bTextServers)
+            {
+                Program.m_oHistoryServer = new CHistoryServer();
+                Program.m_oHistoryServer.Start();
+            }
             Program.m_oQuotesServer = new CQuotesServer();
-            Program.m_oQuotesServer.Start();
+            if (bTextServers)
+                Program.m_oQuotesServer.Start();
             Program.m_oDealerServer = new CDealerServer(oAccount);
             Program.m_oDealerServer.Start();
             Program.m_oDataServer = new CDataServer(oAccount);
             if (oAccount.nType != ACCOUNT_TYPE.CHGK)
                 Program.m_oDataServer.Start();
-            Program.m_oNewsServer = new CNewsServer(oAccount);
-            Program.m_oNewsServer.Start();
-            Assert.True(Program.m_oQuotesServer.m_oServerLoginedEvent.WaitOne(10000), "quotes login");
+            if (bTextServers)
+            {
+                Program.m_oNewsServer = new CNewsServer(oAccount);
+                Program.m_oNewsServer.Start();
+                Assert.True(Program.m_oQuotesServer.m_oServerLoginedEvent.WaitOne(10000), "quotes login");
+            }
             Assert.True(Program.m_oDealerServer.m_oServerLoginedEvent.WaitOne(10000), "dealer login");
             if (oAccount.nType != ACCOUNT_TYPE.CHGK)
                 Assert.True(Program.m_oDataServer.m_oServerLoginedEvent.WaitOne(10000), "data login");
@@ -100,6 +110,8 @@ namespace BrameRo.Tests
         void CloseMessageBoxes()
         {
             FieldInfo oText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            // Each box is closed once: one still closing is seen again on the next pass.
+            List<Form> arClosed = new List<Form>();
             while (!m_bDisposed)
             {
                 Thread.Sleep(50);
@@ -107,8 +119,9 @@ namespace BrameRo.Tests
                 {
                     foreach (Form oForm in new List<Form>(Application.OpenForms.Cast<Form>()))
                     {
-                        if (oForm.GetType().DeclaringType != typeof(MessageBox) || !oForm.IsHandleCreated)
+                        if (oForm.GetType().DeclaringType != typeof(MessageBox) || !oForm.IsHandleCreated || arClosed.Contains(oForm))
                             continue;
+                        arClosed.Add(oForm);
                         lock (m_arMessages) m_arMessages.Add((string)oText.GetValue(oForm));
                         oForm.BeginInvoke((Action)oForm.Close);
                     }
@@ -119,12 +132,17 @@ namespace BrameRo.Tests
 
         public void Dispose()
         {
+            // As the main window's Exit does: the servers stopped below don't reconnect (to the
+            // next session's stand-in).
+            Program.m_bExit = true;
             foreach (CServer oServer in new CServer[] { Program.m_oNewsServer, Program.m_oDataServer, Program.m_oDealerServer, Program.m_oQuotesServer, Program.m_oHistoryServer })
             {
                 try { if (oServer != null && oServer.m_oSocket != null) oServer.Stop(); } catch (Exception) { }
             }
             m_oStub.Stop();
             m_bDisposed = true;
+            // Its last pass must not take the next session's boxes.
+            m_oCloser.Join(2000);
             Program.m_oNewsServer = null;
             Program.m_oDataServer = null;
             Program.m_oDealerServer = null;
