@@ -236,11 +236,23 @@ namespace BrokerStub
         }
 
         /// <summary>
-        /// Instruments, trading terms, the account, its positions and orders, the lot limits and
-        /// the special condition, whose dialogs are modal, last.
+        /// The account, its positions and orders, then the instruments (whose frame subscribes the
+        /// positions' quotes), trading terms, the lot limits and the special condition, whose
+        /// dialogs are modal, last.
         /// </summary>
         void PushAccount()
         {
+            lock (m_oAccount)
+            {
+                Send(PACKET_ID.ntUserInfo, w =>
+                {
+                    w.Write((ushort)0);
+                    w.Write(m_oAccount.fDeposit);
+                    w.Write(m_oEncoding.GetBytes(m_oAccount.sGroup));
+                });
+                Send(PACKET_ID.ntPositionsExNlf, m_oDealing.Positions);
+                Send(PACKET_ID.ntLinkedOrdersExNlf, m_oDealing.Orders);
+            }
             List<CStubInstrument> arInstruments = m_oServer.m_oData.arInstruments;
             Send(PACKET_ID.ntInstr, w =>
             {
@@ -265,17 +277,6 @@ namespace BrokerStub
                     w.Write(o.nPipPrice);
                 }
             });
-            lock (m_oAccount)
-            {
-                Send(PACKET_ID.ntUserInfo, w =>
-                {
-                    w.Write((ushort)0);
-                    w.Write(m_oAccount.fDeposit);
-                    w.Write(m_oEncoding.GetBytes(m_oAccount.sGroup));
-                });
-                Send(PACKET_ID.ntPositionsExNlf, m_oDealing.Positions);
-                Send(PACKET_ID.ntLinkedOrdersExNlf, m_oDealing.Orders);
-            }
             float fMin = float.MaxValue, fMax = 0;
             foreach (CStubInstrument o in arInstruments)
             {

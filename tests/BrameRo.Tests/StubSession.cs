@@ -30,7 +30,6 @@ namespace BrameRo.Tests
         {
             Program.m_bExit = false;
             Program.m_oEncoding = Encoding.GetEncoding(1251);
-            Program.m_bExit = false;
             Program.m_config = Config.Instance;
             Program.m_oLocalization = CLocalization.Instance;
             Dictionary<string, int> arPorts = new Dictionary<string, int>();
