@@ -763,6 +763,9 @@ namespace BrameRo
 			try
 			{
 				ListViewItem oItem;
+				// A reloaded history has no published item yet: its rows replace the old ones.
+				if(!Program.m_oNewsServer.m_arNews.Exists(delegate(CNews o) { return o.bIsPublished; }))
+					newsListView.Items.Clear();
 				foreach(CNews oNews in Program.m_oNewsServer.m_arNews)
 				{
 					if(!oNews.bIsPublished)
