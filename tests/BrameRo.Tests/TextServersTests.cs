@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using BrokerStub;
 using Xunit;
 
@@ -98,6 +99,32 @@ namespace BrameRo.Tests
                 string sText = oSession.m_oStub.m_oData.arNews.Find(o => o.nID == oExtended.nID).sText;
                 StubSession.WaitFor(() => oNews.m_sExtendedNews.Contains(sText), "extended text");
                 StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "the stream again");
+            }
+        }
+        [Fact]
+        public void NewsSettingsReloadTheList()
+        {
+            using (StubSession oSession = Session("demo"))
+            using (MainForm oForm = new MainForm())
+            {
+                int nSaved = Program.m_config.NewsHistoryLenght;
+                CNewsServer oNews = Program.m_oNewsServer = new CNewsServer(Program.m_oClient.oAccount);
+                try
+                {
+                    oNews.Start();
+                    StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "news history");
+                    oForm.UpdateNewsList();
+                    Program.m_config.NewsHistoryLenght = 3;
+                    oNews.OnChangeProperties();
+                    StubSession.WaitFor(() => oNews.m_arNews.Count == 3 && State(oNews) == "NEWS_STREAM", "3 news items");
+                    oForm.UpdateNewsList();
+                    ListView oList = (ListView)typeof(MainForm).GetField("newsListView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oForm);
+                    Assert.Equal(oNews.m_arNews.Select(o => o.sText), oList.Items.Cast<ListViewItem>().Select(o => o.SubItems[1].Text));
+                }
+                finally
+                {
+                    Program.m_config.NewsHistoryLenght = nSaved;
+                }
             }
         }
     }
