@@ -311,6 +311,14 @@ namespace BrameRo.Tests
                 Assert.Equal(RESTRICT_TYPE.rstrMaxLosAll, arRestricts[2].nType);
                 Assert.Equal(500f, arRestricts[2].fDeposit);
                 StubSession.WaitFor(() => Program.m_sDealerMessage.Contains("The market is closed on weekends"), "not-work-time text");
+                using (MainForm oMain = new MainForm())
+                {
+                    oMain.ShowAccountRestrictsForm();
+                    AccountRestrictsForm oDialog = Application.OpenForms.OfType<AccountRestrictsForm>().Single();
+                    string sText = string.Join("\n", oDialog.Controls.Cast<Control>().Select(o => o.Text));
+                    Assert.Contains(Program.m_oLocalization.arsRestrictsType[(int)RESTRICT_TYPE.rstrIstrProhibit], sText);
+                    oDialog.Close();
+                }
             }
         }
 
