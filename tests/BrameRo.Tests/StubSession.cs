@@ -20,7 +20,8 @@ namespace BrameRo.Tests
     /// </summary>
     public sealed class StubSession : IDisposable
     {
-        static int s_nNextPort = 20000 + (System.Diagnostics.Process.GetCurrentProcess().Id % 2000) * 20;
+        // Below the system's ephemeral ports (32768 and up), which a client socket may hold.
+        static int s_nNextPort = 20000 + (System.Diagnostics.Process.GetCurrentProcess().Id % 600) * 20;
         public CStubServer m_oStub;
         public List<string> m_arMessages = new List<string>();
         Thread m_oCloser;
