@@ -84,7 +84,7 @@ namespace BrokerStub
 
         static DateTime ParseTime(string sTime)
         {
-            return DateTime.ParseExact(sTime, "HH':'mm':'ss dd'/'MM'/'yyyy", CultureInfo.InvariantCulture);
+            return DateTime.ParseExact(sTime, TIME_FORMAT, CultureInfo.InvariantCulture);
         }
     }
 }

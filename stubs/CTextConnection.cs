@@ -16,6 +16,10 @@ namespace BrokerStub
         /// their replies wait this long.
         /// </summary>
         protected const int REPLY_DELAY_MS = 50;
+        /// <summary>
+        /// "HH:mm:ss dd/MM/yyyy", the quotes and history servers' time, both ways.
+        /// </summary>
+        protected const string TIME_FORMAT = "HH':'mm':'ss dd'/'MM'/'yyyy";
         protected Encoding m_oEncoding = Encoding.ASCII;
         protected bool m_bStreaming;
         bool m_bClosed;
@@ -133,12 +137,9 @@ namespace BrokerStub
             return dt.AddTicks(-(dt.Ticks % TimeSpan.TicksPerSecond));
         }
 
-        /// <summary>
-        /// "HH:mm:ss dd/MM/yyyy", the quotes and history servers' time.
-        /// </summary>
         protected static string Time(DateTime dt)
         {
-            return dt.ToString("HH':'mm':'ss dd'/'MM'/'yyyy");
+            return dt.ToString(TIME_FORMAT);
         }
 
         protected static string Price(CStubInstrument oInstrument, double fValue)
