@@ -14,7 +14,8 @@ namespace BrokerStub
     /// </summary>
     public class CDealing
     {
-        // Indexes of the client's arsRejectReasons (rus.xml); REJECT_REASON names only 6 and 19.
+        // Indexes of the client's arsRejectReasons (rus.xml); REJECT_REASON names only 6 and 19
+        // (rrCompetRestr, an order that breaks a restriction).
         const byte REJECT_GENERAL = 0;
         const byte REJECT_INSTRUMENT = 1;
         const byte REJECT_LOT = 2;
@@ -191,12 +192,36 @@ namespace BrokerStub
             float fSize = Math.Abs(fLot);
             if (fSize < oInstrument.fMinLot - 1e-5f || fSize > oInstrument.fMaxLot + 1e-5f)
                 return REJECT_LOT;
+            if (Restrict(oInstrument.nID, fLot) != null)
+                return (byte)REJECT_REASON.rrCompetRestr;
             return nPrice == 0 ? REJECT_GENERAL : ACCEPTED;
         }
 
         void Reject(PACKET_ID nID, byte nReason)
         {
             m_oConnection.Send(nID, w => w.Write(nReason));
+        }
+
+        /// <summary>
+        /// The account's restriction that fLot in the instrument breaks: a lot per operation above
+        /// its limit (code 2) or a prohibited instrument (code 14); null when none. The other codes
+        /// are only shown to the client.
+        /// </summary>
+        CStubRestrict Restrict(int nInstrument, float fLot)
+        {
+            return m_oAccount.arRestricts.Find(o => o.nInstrumentID == nInstrument && (o.nCode == (int)RESTRICT_TYPE.rstrIstrProhibit
+                || o.nCode == (int)RESTRICT_TYPE.rstrMaxLotOper && Math.Abs(fLot) > o.fLot + 1e-5f));
+        }
+
+        /// <summary>
+        /// Refuses a price request or a deal that breaks a restriction, with ntRejectRestr and its code.
+        /// </summary>
+        bool RejectRestricted(int nInstrument, float fLot)
+        {
+            CStubRestrict oRestrict = Restrict(nInstrument, fLot);
+            if (oRestrict != null)
+                m_oConnection.Send(PACKET_ID.ntRejectRestr, w => w.Write((byte)oRestrict.nCode));
+            return oRestrict != null;
         }
 
         void Quote(int nInstrument)
@@ -207,6 +232,8 @@ namespace BrokerStub
                 Reject(PACKET_ID.ntReject, REJECT_INSTRUMENT);
                 return;
             }
+            if (RejectRestricted(nInstrument, 0))
+                return;
             DateTime dtNow = DateTime.Now;
             m_nQuotedBid = Raw(oInstrument, m_oMarket.GetBid(oInstrument, dtNow));
             m_nQuotedAsk = Raw(oInstrument, m_oMarket.GetAsk(oInstrument, dtNow));
@@ -222,6 +249,8 @@ namespace BrokerStub
         void Deal(bool bBuy, int nInstrument, int nPrice, float fLot)
         {
             CStubInstrument oInstrument = m_oData.GetInstrument(nInstrument);
+            if (RejectRestricted(nInstrument, fLot))
+                return;
             byte nReason = Check(oInstrument, fLot, nPrice);
             if (nReason == ACCEPTED && (oInstrument != m_oQuoted || DateTime.Now > m_dtQuoteEnd || nPrice != (bBuy ? m_nQuotedAsk : m_nQuotedBid)))
                 nReason = REJECT_PRICE;

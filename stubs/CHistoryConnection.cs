@@ -18,7 +18,8 @@ namespace BrokerStub
 
         /// <summary>
         /// HISN: "name letter period count"; HIST: "name letter period from to". The reply is one
-        /// write ending in ".\r\n", newest candle first, errors included.
+        /// write ending in ".\r\n", newest candle first, errors included. A candle is labelled
+        /// with its end, as the terminal reads it (CTickToCandleConverter): the running one too.
         /// </summary>
         protected override void Command(string sCommand, string sArgs)
         {
@@ -43,11 +44,11 @@ namespace BrokerStub
                         dtFrom = Align(f[2], ParseTime(f[3] + " " + f[4]));
                         dtTo = ParseTime(f[5] + " " + f[6]);
                     }
-                    for (DateTime dt = Align(f[2], dtTo < dtNow ? dtTo : dtNow); dt >= dtFrom && nCount-- > 0; dt = Align(f[2], dt.AddTicks(-1)))
+                    for (DateTime dt = Align(f[2], (dtTo < dtNow ? dtTo : dtNow).AddTicks(-1)); dt >= dtFrom && nCount-- > 0; dt = Align(f[2], dt.AddTicks(-1)))
                     {
                         DateTime dtEnd = Next(f[2], dt);
                         CCandleData c = m_oServer.m_oMarket.GetCandle(o, f[1][0], dt, dtEnd < dtNow ? dtEnd : dtNow);
-                        sb.Append(f[0] + " " + f[1] + " " + f[2] + " " + Time(dt) + " " + Price(o, c.fOpen) + " " + Price(o, c.fHigh) + " "
+                        sb.Append(f[0] + " " + f[1] + " " + f[2] + " " + Time(dtEnd) + " " + Price(o, c.fOpen) + " " + Price(o, c.fHigh) + " "
                             + Price(o, c.fLow) + " " + Price(o, c.fClose) + " " + c.nVolume + "\r\n");
                     }
                 }

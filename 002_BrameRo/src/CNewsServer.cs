@@ -693,7 +693,8 @@ namespace BrameRo
 			else
 			{
 				m_sExtendedNews = oNews.sText;
-	            ShowNewsForm();
+				// Called on the main window's thread (a click), so the form opens there directly.
+	            Program.m_oForm1.ShowNewsForm();
 			}
         }
 

@@ -215,6 +215,8 @@ namespace BrameRo
             m_oSpeshalForm = null;
             Exit();
         }
+        delegate void ShowMainFormDelegate();
+
         /// <summary>
         /// The main form may not exist yet or may be on another thread, so any exception while
         /// hiding or showing it is swallowed.
@@ -231,7 +233,10 @@ namespace BrameRo
             m_oSpeshalForm = null;
             try
             {
-                m_oForm1.Visible = true;
+                // The main window belongs to Main's thread: before Application.Run it has no
+                // handle yet and Run shows it; once running, it is shown there through Invoke.
+                if (m_oForm1.IsHandleCreated)
+                    m_oForm1.Invoke(new ShowMainFormDelegate(m_oForm1.Show));
             }
             catch { }
         }

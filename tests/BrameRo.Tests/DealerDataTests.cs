@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -310,7 +311,7 @@ namespace BrameRo.Tests
                 Assert.Equal(3, arRestricts[1].nInstrumentID);
                 Assert.Equal(RESTRICT_TYPE.rstrMaxLosAll, arRestricts[2].nType);
                 Assert.Equal(500f, arRestricts[2].fDeposit);
-                StubSession.WaitFor(() => Program.m_sDealerMessage.Contains("The market is closed on weekends"), "not-work-time text");
+                StubSession.WaitFor(() => Program.m_sDealerMessage.Contains("Welcome to the demo desk"), "dealer message");
                 using (MainForm oMain = new MainForm())
                 {
                     oMain.ShowAccountRestrictsForm();
@@ -319,6 +320,32 @@ namespace BrameRo.Tests
                     Assert.Contains(Program.m_oLocalization.arsRestrictsType[(int)RESTRICT_TYPE.rstrIstrProhibit], sText);
                     oDialog.Close();
                 }
+            }
+        }
+
+        [Fact]
+        public void RestrictedDealAndOrderAreRefusedWithTheirTexts()
+        {
+            using (StubSession oSession = new StubSession())
+            {
+                SignIn(oSession, "1002");
+                CInstrument oEUR = Instrument("EUR");
+                RequestPrice(oEUR, 6);
+                Program.m_oDealerServer.Buy(oEUR, 6);
+                oSession.WaitForMessage(Program.m_oLocalization.sRejectRestrictMessage + " " + Program.m_oLocalization.arsRestrictsType[(int)RESTRICT_TYPE.rstrMaxLotOper]);
+                Program.m_oDealerServer.AddOrder(Instrument("CHF"), 1, 0.8f);
+                // Reason 19 (rrCompetRestr) is the one shown with the broker's site.
+                oSession.WaitForMessage(CustumisationsS.Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
+            }
+        }
+
+        [Fact]
+        public void NotWorkTimeTextIsTheDealerMessage()
+        {
+            using (StubSession oSession = new StubSession())
+            {
+                SignIn(oSession, "1006");
+                StubSession.WaitFor(() => Program.m_sDealerMessage.StartsWith(Start(Program.m_oLocalization.sNotWorkTime)) && Program.m_sDealerMessage.Contains("The market is closed on weekends"), "not-work-time text");
             }
         }
 
@@ -340,6 +367,28 @@ namespace BrameRo.Tests
                 StubSession.WaitFor(() => Program.m_oSpeshalForm == null, "password form closed");
                 StubSession.WaitFor(() => oSession.m_oStub.m_oData.GetAccount("1003").nCondition == 0, "condition cleared");
                 Assert.Equal("fresh1", oSession.m_oStub.m_oData.GetAccount("1003").sPassword);
+            }
+        }
+
+        [Fact]
+        public void MainWindowIsLeftToMainsThreadByThePasswordForm()
+        {
+            Program.m_oLocalization = CLocalization.Instance;
+            Program.m_oForm1 = new MainForm();
+            try
+            {
+                // As the data server's thread shows it during sign-in, before Application.Run.
+                Thread oThread = new Thread(Program.ShowChangePWDForm);
+                oThread.Start();
+                StubSession.WaitFor(() => Program.m_oSpeshalForm != null && Program.m_oSpeshalForm.IsHandleCreated, "password form");
+                Program.m_oSpeshalForm.Invoke((Action)Program.m_oSpeshalForm.Close);
+                Assert.True(oThread.Join(5000), "password form closed");
+                Assert.False(Program.m_oForm1.IsHandleCreated, "the main window was created on the form's thread");
+            }
+            finally
+            {
+                Program.m_oForm1.Dispose();
+                Program.m_oForm1 = null;
             }
         }
     }

@@ -73,10 +73,11 @@ namespace BrameRo.Tests
                     Assert.Equal(100, arCandles.Count);
                     for (int i = 1; i < arCandles.Count; i++)
                         Assert.True(arCandles[i - 1].dtDateTime < arCandles[i].dtDateTime, sPeriod + " in time order");
-                    Assert.True(arCandles[99].dtDateTime <= DateTime.Now, sPeriod + " newest has begun");
-                    CCandleData oFirst = oSession.m_oStub.m_oMarket.GetCandle(oCHF, 'B', arCandles[0].dtDateTime, arCandles[1].dtDateTime);
-                    Assert.Equal(oFirst.fHigh, arCandles[0].fHigh, 4);
-                    Assert.Equal(oFirst.fLow, arCandles[0].fLow, 4);
+                    // A candle's time is its end: the newest is the running one.
+                    Assert.True(arCandles[98].dtDateTime <= DateTime.Now && arCandles[99].dtDateTime > DateTime.Now, sPeriod + " newest is running");
+                    CCandleData oSecond = oSession.m_oStub.m_oMarket.GetCandle(oCHF, 'B', arCandles[0].dtDateTime, arCandles[1].dtDateTime);
+                    Assert.Equal(oSecond.fHigh, arCandles[1].fHigh, 4);
+                    Assert.Equal(oSecond.fLow, arCandles[1].fLow, 4);
                 }
                 Assert.Equal(0, Program.GetSymbol("CHF", 'B', "H3").m_arData.Cast<CCandle>().First().dtDateTime.Hour % 3);
             }
@@ -99,6 +100,21 @@ namespace BrameRo.Tests
                 string sText = oSession.m_oStub.m_oData.arNews.Find(o => o.nID == oExtended.nID).sText;
                 StubSession.WaitFor(() => oNews.m_sExtendedNews.Contains(sText), "extended text");
                 StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "the stream again");
+                // A plain item's text is opened from the main window's thread, as a click does.
+                CNews oPlain = oNews.m_arNews.First(o => !o.bExtended);
+                Program.m_oForm1 = new MainForm();
+                try
+                {
+                    oNews.ShowExtendedNews(oPlain);
+                    MessageForm oForm = Application.OpenForms.OfType<MessageForm>().Single();
+                    Assert.Equal(oPlain.sText, oForm.Controls[0].Text);
+                    oForm.Close();
+                }
+                finally
+                {
+                    Program.m_oForm1.Dispose();
+                    Program.m_oForm1 = null;
+                }
             }
         }
         [Fact]
