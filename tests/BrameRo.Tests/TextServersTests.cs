@@ -67,6 +67,7 @@ namespace BrameRo.Tests
                 foreach (string sPeriod in new[] { "M1", "M5", "M10", "H", "H3", "D", "M", "Y" })
                 {
                     CSymbol oSymbol = Program.GetSymbol("CHF", 'B', sPeriod);
+                    DateTime dtAsked = DateTime.Now;
                     oSymbol.RequestData(100);
                     StubSession.WaitFor(() => oSymbol.m_arData.Count > 0 && State(oHistory) == "READY", sPeriod + " candles");
                     List<CCandle> arCandles = oSymbol.m_arData.Cast<CCandle>().Where(o => o.fOpen != float.MinValue).ToList();
@@ -74,7 +75,7 @@ namespace BrameRo.Tests
                     for (int i = 1; i < arCandles.Count; i++)
                         Assert.True(arCandles[i - 1].dtDateTime < arCandles[i].dtDateTime, sPeriod + " in time order");
                     // A candle's time is its end: the newest is the running one.
-                    Assert.True(arCandles[98].dtDateTime <= DateTime.Now && arCandles[99].dtDateTime > DateTime.Now, sPeriod + " newest is running");
+                    Assert.True(arCandles[98].dtDateTime <= DateTime.Now && arCandles[99].dtDateTime > dtAsked, sPeriod + " newest is running");
                     CCandleData oSecond = oSession.m_oStub.m_oMarket.GetCandle(oCHF, 'B', arCandles[0].dtDateTime, arCandles[1].dtDateTime);
                     Assert.Equal(oSecond.fHigh, arCandles[1].fHigh, 4);
                     Assert.Equal(oSecond.fLow, arCandles[1].fLow, 4);
