@@ -115,6 +115,22 @@ namespace BrameRo
                     // are used up.
                     while (oReader.BaseStream.Position < nRecv)
                     {
+                        // The stream is topped up, as below, until the 3-byte header is present.
+                        while (3 > (nRecv - oReader.BaseStream.Position))
+                        {
+                            byte[] arBuffer = new byte[5000];
+                            int nnRecv = m_oSocket.Receive(arBuffer);
+                            if (nnRecv == 0)
+                            {
+                                Reconnect();
+                                return;
+                            }
+                            nRecv += nnRecv;
+                            long nLastPosition = oReader.BaseStream.Position;
+                            oReader.BaseStream.Seek(0, SeekOrigin.End);
+                            oReader.BaseStream.Write(arBuffer, 0, nnRecv);
+                            oReader.BaseStream.Seek(nLastPosition, SeekOrigin.Begin);
+                        }
                         PACKET_ID nPacketID = (PACKET_ID)oReader.ReadByte();
                         m_nPacketID = nPacketID;
                         ushort nPacketLength = oReader.ReadUInt16();
@@ -122,16 +138,20 @@ namespace BrameRo
                         // arrived is read from a partial buffer.
                         if (nPacketID != PACKET_ID.ntReport)//не читать всю посылку, если это рапорт
                         {
-                            // Tops the stream up with blocking reads until the whole payload is
-                            // present, appending at the end and then restoring the read position.
-                            // Only the payload is waited for; the trailing id byte may still be
-                            // missing.
-                            while (nPacketLength > (nRecv - oReader.BaseStream.Position))
+                            // Tops the stream up with blocking reads until the whole payload and
+                            // the trailing id byte are present, appending at the end and then
+                            // restoring the read position. A closed connection is reconnected.
+                            while (nPacketLength + 1 > (nRecv - oReader.BaseStream.Position))
                             {
                                 byte[] arBuffer = new byte[5000];
                                 // This reads from m_oSocket, not oState.m_oSocket; the two are the
                                 // same only while no reconnect has replaced the socket.
                                 int nnRecv = m_oSocket.Receive(arBuffer);
+                                if (nnRecv == 0)
+                                {
+                                    Reconnect();
+                                    return;
+                                }
                                 nRecv += nnRecv;
                                 long nLastPosition = oReader.BaseStream.Position;
                                 oReader.BaseStream.Seek(0, SeekOrigin.End);
@@ -519,7 +539,7 @@ namespace BrameRo
                                 break;
                         }
                         // The trailer must repeat the id saved in m_nPacketID; a mismatch means
-                        // the stream is out of step and aborts parsing of this buffer.
+                        // the stream is out of step, so parsing stops and the link is reconnected.
                         nPacketID = (PACKET_ID)oReader.ReadByte();
                         if (nPacketID != m_nPacketID)
                         {
@@ -535,7 +555,11 @@ namespace BrameRo
             }
             catch (Exception oException)
             {
+                // The rest of the buffer is lost and the next receive could start inside a
+                // frame, so the link is started again, in step.
                 Program.ExceptionMessage(oException);
+                Reconnect();
+                return;
             }
             try
             {
@@ -543,9 +567,9 @@ namespace BrameRo
                 {
                     return;
                 }
-                // The receive is re-armed after every buffer, even one that failed to parse, so
-                // the link keeps listening; the length of 100000 assumes that the buffer in
-                // StateObject is at least that large.
+                // The receive is re-armed after every buffer that parsed, so the link keeps
+                // listening; the length of 100000 assumes that the buffer in StateObject is at
+                // least that large.
                 oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000, SocketFlags.None, ReceiveCallback, oState);
             }
             catch (SocketException)
@@ -705,13 +729,16 @@ namespace BrameRo
             }
         }
 
+        private readonly object m_oReconnectLock = new object();
+
         /// <summary>
         /// Recurses into Start and then Connect, which loops until it gets a connection; it does
-        /// nothing once the exit flag is set.
+        /// nothing once the exit flag is set, or while another thread reconnects (the keep-alive
+        /// timer and the receive can see the same drop). Start catches its own errors.
         /// </summary>
         private void Reconnect()
         {
-            if (!Program.m_bExit)
+            if (!Program.m_bExit && Monitor.TryEnter(m_oReconnectLock))
             {
                 Program.Log("Data server reconnect");
                 try
@@ -726,6 +753,7 @@ namespace BrameRo
                 }
                 catch (Exception) { }
                 Start();
+                Monitor.Exit(m_oReconnectLock);
             }
         }
 
@@ -920,6 +948,8 @@ namespace BrameRo
                         }
                     }
                 }
+                // No endpoint took this socket, and the next pass makes a new one.
+                m_oSocket.Close();
             }
         }
 

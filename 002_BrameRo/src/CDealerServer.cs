@@ -212,10 +212,28 @@ namespace BrameRo
 
                         while (binReader.BaseStream.Position < nCountRecived)
                         {
+                            // Tops up, as below, until the 3-byte header is present.
+                            while (3 > nCountRecived - (int)binReader.BaseStream.Position)
+                            {
+                                byte[] arBuffer = new byte[5000];
+                                int nReceived = m_oSocket.Receive(arBuffer);
+                                if (nReceived == 0)
+                                {
+                                    Reconnect();
+                                    return;
+                                }
+
+                                nCountRecived += nReceived;
+                                long position = binReader.BaseStream.Position;
+                                binReader.BaseStream.Seek(0, SeekOrigin.End);
+                                binReader.BaseStream.Write(arBuffer, 0, nReceived);
+                                binReader.BaseStream.Seek(position, SeekOrigin.Begin);
+                            }
                             PACKET_ID nPacketID = (PACKET_ID)binReader.ReadByte();
                             m_nPacketID = nPacketID;
                             UInt16 nSize = binReader.ReadUInt16();
-                            while (nSize > nCountRecived - (int)binReader.BaseStream.Position)
+                            // Tops up until the payload and the trailing id byte are present.
+                            while (nSize + 1 > nCountRecived - (int)binReader.BaseStream.Position)
                             {
                                 byte[] arBuffer = new byte[5000];
                                 int nReceived = m_oSocket.Receive(arBuffer);
@@ -747,7 +765,7 @@ namespace BrameRo
                         case PACKET_ID.ntNeedClose_AnotherLogon:
                             {
                                 MessageBox.Show(Program.m_oLocalization.sNeedCloseAnotherLogon);
-                                Program.m_oForm1.Close();
+                                CloseMainForm();
                                 break;
                             }
 
@@ -857,7 +875,11 @@ namespace BrameRo
             }
             catch (Exception error)
             {
+                // The rest of the buffer is lost and the next receive could start inside a
+                // frame, so the link is started again, in step.
                 Program.ExceptionMessage(error);
+                Reconnect();
+                return;
             }
 
             // многие сервера сразу начинают слать данные и  BeginReceive вызывается всегда в это событие
@@ -1150,9 +1172,13 @@ namespace BrameRo
             }
         }
 
+        private readonly object m_oReconnectLock = new object();
+
+        // The keep-alive timer and the receive can see the same drop: the first one reconnects and
+        // the other returns. Start catches its own errors.
         private void Reconnect()
         {
-            if (!Program.m_bExit)
+            if (!Program.m_bExit && Monitor.TryEnter(m_oReconnectLock))
             {
                 Program.Log("Dealer server reconnect");
                 try
@@ -1169,6 +1195,7 @@ namespace BrameRo
                 {
                 }
                 Start();
+                Monitor.Exit(m_oReconnectLock);
             }
         }
 
@@ -1314,6 +1341,8 @@ namespace BrameRo
                             }
                         }
                     }
+                    // No endpoint took this socket, and the next pass makes a new one.
+                    m_oSocket.Close();
                 }
 	}
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -98,6 +100,112 @@ namespace BrameRo.Tests
                 n += nRead;
             }
             return arData;
+        }
+
+        /// <summary>
+        /// A plain listener in place of the data server (bData) or the dealer server of the first
+        /// demo account, for frames that the stand-in always sends whole. Dispose sets the exit
+        /// flag first, so the client does not reconnect to the closed listener.
+        /// </summary>
+        sealed class PlainServer : IDisposable
+        {
+            TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
+            List<Socket> m_arSockets = new List<Socket>();
+            public CAccount m_oAccount;
+
+            public PlainServer(bool bData)
+            {
+                m_oListener.Start();
+                string sPort = bData ? "VirtualDataServer" : "VirtualDealerServer";
+                foreach (string sField in new[] { sPort + "PrimaryIPPort", sPort + "SecondaryIPPort" })
+                    typeof(Config).GetField(sField).SetValue(Program.m_config, ((IPEndPoint)m_oListener.LocalEndpoint).Port);
+                CClient oClient = new CClient(LANGUAGE.RUSSIAN);
+                oClient.CreateAccount("1001", PASSWORD);
+                m_oAccount = oClient.oAccount;
+                if (bData)
+                    (Program.m_oDataServer = new CDataServer(m_oAccount)).Start();
+                else
+                    (Program.m_oDealerServer = new CDealerServer(m_oAccount)).Start();
+            }
+
+            /// <summary>
+            /// Takes the client's next connection and reads its login frame.
+            /// </summary>
+            public Socket Accept()
+            {
+                Assert.True(m_oListener.Server.Poll(5000000, SelectMode.SelectRead), "the client connects");
+                Socket oSocket = m_oListener.AcceptSocket();
+                m_arSockets.Add(oSocket);
+                oSocket.NoDelay = true;
+                oSocket.ReceiveTimeout = 5000;
+                byte[] arHeader = Receive(oSocket, 3);
+                Receive(oSocket, (arHeader[1] | arHeader[2] << 8) + 1);
+                return oSocket;
+            }
+
+            public void Dispose()
+            {
+                Program.m_bExit = true;
+                foreach (Socket oSocket in m_arSockets)
+                    oSocket.Close();
+                m_oListener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// An ntChangeDepo frame, which both servers take: u16 ignored, f32 deposit.
+        /// </summary>
+        static byte[] DepositFrame(float fDeposit)
+        {
+            byte nID = (byte)PACKET_ID.ntChangeDepo;
+            return new byte[] { nID, 6, 0, 0, 0 }.Concat(BitConverter.GetBytes(fDeposit)).Concat(new[] { nID }).ToArray();
+        }
+
+        static void SendSplit(Socket oSocket, byte[] arFirst, byte[] arSecond)
+        {
+            oSocket.Send(arFirst);
+            Thread.Sleep(200);
+            oSocket.Send(arSecond);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FramesSplitInsideTheHeaderOrBeforeTheTrailerAreReadWhole(bool bData)
+        {
+            using (new StubSession())
+            using (PlainServer oServer = new PlainServer(bData))
+            {
+                Socket oSocket = oServer.Accept();
+                byte[] arFrame = DepositFrame(1);
+                SendSplit(oSocket, arFrame.Take(2).ToArray(), arFrame.Skip(2).ToArray());
+                StubSession.WaitFor(() => oServer.m_oAccount.fDeposit == 1, "deposit 1");
+                arFrame = DepositFrame(2);
+                SendSplit(oSocket, arFrame.Take(arFrame.Length - 1).ToArray(), arFrame.Skip(arFrame.Length - 1).Concat(DepositFrame(3)).ToArray());
+                StubSession.WaitFor(() => oServer.m_oAccount.fDeposit == 3, "deposit 3");
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ClosedMidFrameOrOutOfStepTheLinkIsStartedAgain(bool bData)
+        {
+            using (new StubSession())
+            using (PlainServer oServer = new PlainServer(bData))
+            {
+                Socket oSocket = oServer.Accept();
+                oSocket.Send(DepositFrame(1).Take(5).ToArray());
+                Thread.Sleep(200);
+                oSocket.Close();
+                oSocket = oServer.Accept();
+                // A wrong trailer: what follows it can't be told from a frame.
+                byte[] arFrame = DepositFrame(2);
+                arFrame[arFrame.Length - 1] = 0;
+                oSocket.Send(arFrame);
+                oServer.Accept().Send(DepositFrame(3));
+                StubSession.WaitFor(() => oServer.m_oAccount.fDeposit == 3, "deposit 3");
+            }
         }
 
         [Fact]
