@@ -150,15 +150,20 @@ namespace BrameRo
                                     break;
                                 }
                                 // A reply may arrive split across reads, so this keeps reading
-                                // synchronously until the buffer ends with ".\r\n". It assumes at
-                                // least three characters are present and blocks this callback
-                                // thread until the terminator arrives.
-                                while (!(sResult[sResult.Length - 1] == '\n'
+                                // synchronously until the buffer ends with ".\r\n", blocking this
+                                // callback thread until the terminator arrives. If the peer closes,
+                                // it reconnects and returns, as on a zero-byte read above.
+                                while (sResult.Length < 3 || !(sResult[sResult.Length - 1] == '\n'
                                     && sResult[sResult.Length - 2] == '\r'
                                     && sResult[sResult.Length - 3] == '.'))
                                 {
                                     Byte[] arRecvBuffer = new Byte[5000];
                                     int iRecvBytes = m_oSocket.Receive(arRecvBuffer);
+                                    if (iRecvBytes == 0)
+                                    {
+                                        Reconnect();
+                                        return;
+                                    }
                                     oStringBuilder = new StringBuilder();
                                     oStringBuilder.Append(Encoding.ASCII.GetString(arRecvBuffer, 0, iRecvBytes));
                                     sResult += oStringBuilder.ToString();
@@ -236,28 +241,33 @@ namespace BrameRo
                                 return;
                         }
                         // Once idle again, one queued request is sent: a HISN first, else a HIST.
-                        if (m_nState == SERVER_STATE.READY)
-                            if (so.m_oSocket.Connected)
-                            {
-                                if (m_arsHisnRequests.Count > 0)
+                        // RequestData runs on other threads, so the state and the queues are
+                        // read and changed under the same lock as there.
+                        lock (m_arsHisnRequests)
+                        {
+                            if (m_nState == SERVER_STATE.READY)
+                                if (so.m_oSocket.Connected)
                                 {
-                                    string sRequest = m_arsHisnRequests[0];
-                                    m_arsHisnRequests.RemoveAt(0);
-                                    SendString("HISN");
-                                    SendString(sRequest);
-                                    SendString(".");
-                                    m_nState = SERVER_STATE.REQUEST;
+                                    if (m_arsHisnRequests.Count > 0)
+                                    {
+                                        string sRequest = m_arsHisnRequests[0];
+                                        m_arsHisnRequests.RemoveAt(0);
+                                        SendString("HISN");
+                                        SendString(sRequest);
+                                        SendString(".");
+                                        m_nState = SERVER_STATE.REQUEST;
+                                    }
+                                    else if (m_arsHistRequests.Count > 0)
+                                    {
+                                        string sRequest = m_arsHistRequests[0];
+                                        m_arsHistRequests.RemoveAt(0);
+                                        SendString("HIST");
+                                        SendString(sRequest);
+                                        SendString(".");
+                                        m_nState = SERVER_STATE.REQUEST;
+                                    }
                                 }
-                                else if (m_arsHistRequests.Count > 0)
-                                {
-                                    string sRequest = m_arsHistRequests[0];
-                                    m_arsHistRequests.RemoveAt(0);
-                                    SendString("HIST");
-                                    SendString(sRequest);
-                                    SendString(".");
-                                    m_nState = SERVER_STATE.REQUEST;
-                                }
-                            }
+                        }
                     }
                 }
             }
@@ -482,16 +492,21 @@ namespace BrameRo
             string sCommand = oSymbol.oInstrument.sName + " "
                 + oSymbol.oInstrument.cField + " "
                 + oSymbol.sPeriod + " " + nDataCount.ToString();
-            if (m_nState == SERVER_STATE.READY)
+            // The state is set before sending, so that a quick reply is handled in REQUEST. The
+            // lock keeps the receive callback from sending a queued request at the same time.
+            lock (m_arsHisnRequests)
             {
-                SendString("HISN");
-                SendString(sCommand);
-                SendString(".");
-                m_nState = SERVER_STATE.REQUEST;
-            }
-            else
-            {
-                m_arsHisnRequests.Add(sCommand);
+                if (m_nState == SERVER_STATE.READY)
+                {
+                    m_nState = SERVER_STATE.REQUEST;
+                    SendString("HISN");
+                    SendString(sCommand);
+                    SendString(".");
+                }
+                else
+                {
+                    m_arsHisnRequests.Add(sCommand);
+                }
             }
         }
         /// <summary>
@@ -505,16 +520,21 @@ namespace BrameRo
                 + oSymbol.sPeriod + " "
                 + dtFrom.ToString("HH':'mm':'ss' 'dd'/'MM'/'yyyy") + " "
                 + dtTo.ToString("HH':'mm':'ss' 'dd'/'MM'/'yyyy");
-            if (m_nState == SERVER_STATE.READY)
+            // The state is set before sending, so that a quick reply is handled in REQUEST. The
+            // lock keeps the receive callback from sending a queued request at the same time.
+            lock (m_arsHisnRequests)
             {
-                SendString("HIST");
-                SendString(sCommand);
-                SendString(".");
-                m_nState = SERVER_STATE.REQUEST;
-            }
-            else
-            {
-                m_arsHistRequests.Add(sCommand);
+                if (m_nState == SERVER_STATE.READY)
+                {
+                    m_nState = SERVER_STATE.REQUEST;
+                    SendString("HIST");
+                    SendString(sCommand);
+                    SendString(".");
+                }
+                else
+                {
+                    m_arsHistRequests.Add(sCommand);
+                }
             }
         }
     }

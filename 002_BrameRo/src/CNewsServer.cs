@@ -419,6 +419,7 @@ namespace BrameRo
                                     {
                                         SendString("QUIT");
                                         m_oSocket.Shutdown(SocketShutdown.Receive);
+                                        m_oSocket.Close();
                                     }
                                     else
                                     {
@@ -542,6 +543,7 @@ namespace BrameRo
                     {
                         SendString("QUIT");
                         m_oSocket.Shutdown(SocketShutdown.Receive);
+                        m_oSocket.Close();
                     }
                 }
             }
@@ -629,6 +631,8 @@ namespace BrameRo
                     }
                 }
 
+                // The previous attempt's socket is closed before a new one is made.
+                if (m_oSocket != null) m_oSocket.Close();
                 m_oSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 while( m_arHostEndPoints.Count > 0 )
                 {
@@ -686,9 +690,11 @@ namespace BrameRo
         {
 			if (oNews.bExtended)
 			{
-	            SendString("STOP");
+                // The state and the item are set before STOP goes out: its reply may be handled
+                // on the socket thread at once.
 	            m_nState = SERVER_STATE.GET_EXTENDED_STOP;
                 m_oGetExtendedNews = oNews;
+	            SendString("STOP");
 			}
 			else
 			{
@@ -701,8 +707,8 @@ namespace BrameRo
         public void OnChangeProperties()
         {
             m_bIsStarted = false;
-            SendString("STOP");
             m_nState = SERVER_STATE.CONNECTED;
+            SendString("STOP");
         }
     }
 }

@@ -224,6 +224,22 @@ namespace BrameRo
                             }
                             break;
                         case SERVER_STATE.SET_OPT_OK:
+                            // The list can arrive over several receives, so this keeps reading
+                            // until the text ends with its "." line. If the peer closes, it
+                            // reconnects and returns, as the stream loops below do.
+                            while (sData.Length < 3 || sData[sData.Length - 1] != '\n' || sData[sData.Length - 2] != '\r' || sData[sData.Length - 3] != '.')
+                            {
+                                byte[] buffer = new byte[5000];
+                                int dataRead = m_oSocket.Receive(buffer);
+                                if (dataRead == 0)
+                                {
+                                    Reconnect();
+                                    return;
+                                }
+                                StringBuilder builder = new StringBuilder();
+                                builder.Append(Encoding.ASCII.GetString(buffer, 0, dataRead));
+                                sData += builder.ToString();
+                            }
                             string[] arData = sData.Split('\n');
                             foreach (string a in arData)
                             {
@@ -364,15 +380,16 @@ namespace BrameRo
                                             string sField = arLineValues[1];
                                             CQuotesInstrument oInstrument = Program.GetInstrument( sName, sField[ 0 ] );
                                             oInstrument.dtValueTime = System.DateTime.ParseExact(arLineValues[3] + " " + arLineValues[2],"dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-                                            // The value is parsed with the en-US culture, so a '.'
-                                            // decimal separator is expected whatever the machine
-                                            // culture is.
+                                            // The value and the tick volume are parsed with the
+                                            // en-US culture, so a '.' decimal separator is expected
+                                            // whatever the machine culture is.
                                             oInstrument.fValue = float.Parse(arLineValues[4],usCulture);
-                                            oInstrument.fTickVolume = float.Parse(arLineValues[5]);
+                                            oInstrument.fTickVolume = float.Parse(arLineValues[5],usCulture);
                                             m_oLastChangedInstrument = oInstrument;
 
 											// Если пришел тик инструмента, выбранного на графике, пополним Массив тиков для анализованного инструмента
-                                            if (sName == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName &&
+                                            if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null &&
+                                                sName == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName &&
                                                 oInstrument.cField == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.cField)
                                             {
                                                 CTickHistory tHistory = new CTickHistory();
@@ -380,7 +397,7 @@ namespace BrameRo
                                                 tHistory.dtValueTime = oInstrument.dtValueTime;
                                                 tHistory.fValue = oInstrument.fValue;
                                                 tHistory.sName = sName;
-                                                tHistory.fVolume = float.Parse(arLineValues[5]);
+                                                tHistory.fVolume = float.Parse(arLineValues[5],usCulture);
 												oInstrument.mTickHistory.Add(tHistory);
 												TickReceived();
                                             }
@@ -842,7 +859,7 @@ namespace BrameRo
 				aTickHistory.fValue = float.Parse(lValue, mCulture);
 			}catch(Exception oException){
 				Program.ExceptionMessage(oException);
-				Program.Log("ParseTickHistory() format Exception:" + ld[3] + " " + ld[2] + "|" + ld[4] + "|");
+				Program.Log("ParseTickHistory() format Exception:" + asData + "|");
 			}
 			
 			return aTickHistory;

@@ -13,7 +13,7 @@ namespace BrameRo
             return (CCandle)Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData[Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData.Count - 1];
         }
         /// <summary>
-        /// Steps forward from the last candle's time by whole periods until passing the tick time.
+        /// Steps forward from the last candle's time by whole periods until at or past the tick time.
         /// Example: last 10:00, period 5, tick 10:07 gives 10:10. Loops forever if nNPeriodMinutes
         /// is zero or negative.
         /// </summary>
@@ -24,9 +24,9 @@ namespace BrameRo
             while (bStop)
             {
                 tempTime = tempTime.AddMinutes(nPeriodMinutes);
-                // Strictly greater, so a tick exactly on a boundary time opens the following
-                // candle.
-                if (tempTime - dtValueTime > TimeSpan.FromSeconds(0))
+                // At or after the tick: a candle's time is its end, so a tick exactly on a
+                // boundary time belongs to the candle that ends there.
+                if (tempTime - dtValueTime >= TimeSpan.FromSeconds(0))
                     bStop = false;
             }
             return tempTime;

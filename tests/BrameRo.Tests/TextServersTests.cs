@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using BrokerStub;
 using Xunit;
@@ -28,6 +34,74 @@ namespace BrameRo.Tests
             return oServer.GetType().GetField("m_nState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oServer).ToString();
         }
 
+        /// <summary>
+        /// Plays a quotes or history server on a loopback port, for replies the stand-in doesn't
+        /// give; all the kind's configured hosts name it. Made after the session, it is disposed
+        /// first: it ends the session's client (as the session's end does), then closes, so that
+        /// the client doesn't connect again.
+        /// </summary>
+        sealed class CTestServer : IDisposable
+        {
+            TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
+            List<Socket> m_arSockets = new List<Socket>();
+            StreamReader m_oReader;
+
+            public CTestServer(string sKind)
+            {
+                m_oListener.Start();
+                foreach (FieldInfo oField in typeof(Config).GetFields())
+                    if (oField.Name.StartsWith(sKind) && oField.Name.EndsWith("IPPort"))
+                        oField.SetValue(Program.m_config, ((IPEndPoint)m_oListener.LocalEndpoint).Port);
+            }
+
+            /// <summary>
+            /// Takes the client's next connection and signs it in: greeting, USER, OPT block.
+            /// </summary>
+            public void Accept()
+            {
+                Task<Socket> oAccept = m_oListener.AcceptSocketAsync();
+                Assert.True(oAccept.Wait(10000), "a connection");
+                m_arSockets.Add(oAccept.Result);
+                oAccept.Result.ReceiveTimeout = 10000;
+                m_oReader = new StreamReader(new NetworkStream(oAccept.Result), Encoding.ASCII);
+                Send("OK test server\r\n");
+                Read("USER");
+                Send("OK\r\n");
+                Read(".");
+                Send("OK\r\n");
+            }
+
+            /// <summary>
+            /// Reads the client's lines up to one whose first word is sWord.
+            /// </summary>
+            public void Read(string sWord)
+            {
+                string sLine;
+                do
+                    sLine = m_oReader.ReadLine();
+                while (sLine != null && sLine.Split(' ')[0] != sWord);
+                Assert.True(sLine != null, "line " + sWord);
+            }
+
+            public void Send(string sText)
+            {
+                m_arSockets.Last().Send(Encoding.ASCII.GetBytes(sText));
+            }
+
+            public void Close()
+            {
+                m_arSockets.Last().Close();
+            }
+
+            public void Dispose()
+            {
+                Program.m_bExit = true;
+                foreach (Socket oSocket in m_arSockets)
+                    oSocket.Close();
+                m_oListener.Stop();
+            }
+        }
+
         [Fact]
         public void QuoteListGetsTicks()
         {
@@ -52,6 +126,64 @@ namespace BrameRo.Tests
                 {
                     Program.m_config.arSubscribedInstruments = arSaved;
                 }
+            }
+        }
+
+        [Fact]
+        public void QuoteListInChunksAndTicksBeforeTheChart()
+        {
+            using (StubSession oSession = Session("1001"))
+            using (CTestServer oServer = new CTestServer("TickerServer"))
+            {
+                List<string> arSaved = Program.m_config.arSubscribedInstruments;
+                Program.m_config.arSubscribedInstruments = new List<string> { "AAA B", "BBB B" };
+                try
+                {
+                    CQuotesServer oQuotes = Program.m_oQuotesServer = new CQuotesServer();
+                    oQuotes.Start();
+                    oServer.Accept();
+                    oServer.Read("LIST");
+                    // The list comes in two pieces, split inside a line.
+                    oServer.Send("OK\r\nAAA AB FX AAA 2\r\nBB");
+                    Thread.Sleep(300);
+                    oServer.Send("B AB FX BBB 3\r\n.\r\n");
+                    Assert.True(oQuotes.m_oServerLoginedEvent.WaitOne(10000), "quotes login");
+                    Assert.Equal(2, Program.GetInstrument("AAA", 'B').nPrecisionDigits);
+                    Assert.Equal(3, Program.GetInstrument("BBB", 'B').nPrecisionDigits);
+                    oServer.Read("REQU");
+                    oServer.Read(".");
+                    oServer.Send("OK\r\n");
+                    oServer.Read("ELST");
+                    oServer.Send("AAA B\r\nBBB B\r\n.\r\n");
+                    oServer.Read("STAR");
+                    // No main window yet: each tick of the block still sets its instrument.
+                    oServer.Send("AAA B 10:00:00 01/01/2020 1.5 1\r\nBBB B 10:00:00 01/01/2020 2.5 1\r\n");
+                    StubSession.WaitFor(() => Program.GetInstrument("BBB", 'B').fValue == 2.5f, "the second tick");
+                }
+                finally
+                {
+                    Program.m_config.arSubscribedInstruments = arSaved;
+                }
+            }
+        }
+
+        [Fact]
+        public void HistoryReplyCutOffReconnects()
+        {
+            using (StubSession oSession = Session("1001"))
+            using (CTestServer oServer = new CTestServer("HistoryServer"))
+            {
+                CHistoryServer oHistory = Program.m_oHistoryServer = new CHistoryServer();
+                oHistory.Start();
+                oServer.Accept();
+                StubSession.WaitFor(() => State(oHistory) == "READY", "history login");
+                oHistory.RequestData(Program.GetSymbol("CHF", 'B', "H"), 100);
+                oServer.Read("HISN");
+                oServer.Read(".");
+                oServer.Send("OK\r\nCHF B H 10:00:00 01/01/2020 1 1 1 1 1\r\n");
+                oServer.Close();
+                oServer.Accept();
+                StubSession.WaitFor(() => State(oHistory) == "READY", "history login again");
             }
         }
 
