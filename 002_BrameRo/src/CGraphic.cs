@@ -1074,7 +1074,7 @@ namespace BrameRo
             Graphics g = Graphics.FromImage(m_bitmap);
             System.Drawing.Pen oBlackPen = new Pen(m_gridColor);
 
-            g.FillRectangle(new SolidBrush(Color.White), 0, 0, m_bitmap.Width, m_bitmap.Height);
+            g.FillRectangle(Brushes.White, 0, 0, m_bitmap.Width, m_bitmap.Height);
 
             Font cFont = new Font("Tahoma", 8, FontStyle.Regular);
 
@@ -1107,7 +1107,7 @@ namespace BrameRo
                     nBarWidth = 3;
                 if (nBarLeft > m_rect.Right - nBarWidth)
                     nBarLeft = m_rect.Right - nBarWidth;
-                g.FillRectangle(new SolidBrush(Color.Gray), nBarLeft, m_rect.Bottom - 5, nBarWidth, 5);
+                g.FillRectangle(Brushes.Gray, nBarLeft, m_rect.Bottom - 5, nBarWidth, 5);
             }
             // With no panes, the price area takes all the height between the caption and the time
             // scale plus scroll bar. Once panes exist, the value is left as set by the separator
@@ -1254,9 +1254,14 @@ namespace BrameRo
                         rColumns2.Offset(0, oIndicator.m_nIndicatorAreaHeight);
                     }
                 }
+                penDn.Dispose();
+                penUp.Dispose();
+                brushDn.Dispose();
             }
-            // The Graphics is created per call from the bitmap, so it is released here. The fonts,
-            // pens and brushes made in this method are not.
+            // The Graphics is created per call from the bitmap, so it is released here with the
+            // font and pen made in this method.
+            oBlackPen.Dispose();
+            cFont.Dispose();
             g.Dispose();
         }
 
@@ -1357,13 +1362,13 @@ namespace BrameRo
         {
             int nStartIndexOld = m_nStartIndex;
             m_nStartIndex += nDelta;
-            if (m_nStartIndex < 0)
-            {
-                m_nStartIndex = 0;
-            }
             if (m_nStartIndex > m_oSymbol.m_arData.Count - m_nScreenDataPoints)
             {
                 m_nStartIndex = m_oSymbol.m_arData.Count - m_nScreenDataPoints;
+            }
+            if (m_nStartIndex < 0)
+            {
+                m_nStartIndex = 0;
             }
             if (nStartIndexOld != m_nStartIndex)
             {

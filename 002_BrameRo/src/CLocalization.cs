@@ -46,7 +46,7 @@ namespace BrameRo
                             // in the working directory.
                             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
                             //Retrieve the instance of Target class from the xml file
-                            using (System.IO.FileStream fs = new System.IO.FileStream(path + "\\" + sLangFile, System.IO.FileMode.OpenOrCreate))
+                            using (System.IO.FileStream fs = new System.IO.FileStream(path + "\\" + sLangFile, System.IO.FileMode.Open))
                             {
                                 System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
                                 // DTDs are ignored and no resolver is set, so the file can pull in
@@ -75,11 +75,12 @@ namespace BrameRo
 
         /// <summary>
         /// Only clears the cached instance; the next access to Instance reads the file for the
-        /// current LanguageID. This runs without the lock.
+        /// current LanguageID. It takes the getter's lock, so a getter never returns null.
         /// </summary>
         public static void Reload()
         {
-            instance = null;
+            lock (lockFlag)
+                instance = null;
         }
 
         /// <summary>

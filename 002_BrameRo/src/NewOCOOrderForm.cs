@@ -109,7 +109,12 @@ namespace BrameRo
 			if (InstrReqParams == null) return;
 			
 			// Lots and prices are parsed with en-US, so "0.100" reads the same whatever the device
-			// locale is. Text that won't parse throws from this handler before any order is sent.
+			// locale is. Text that won't parse is refused before any order is sent.
+			if (!Program.IsNumber(comboBox1.Text) || !Program.IsNumber(comboBox2.Text) || !Program.IsNumber(textBox1.Text) || !Program.IsNumber(textBox2.Text))
+			{
+				MessageBox.Show(Program.m_oLocalization.arsRejectReasons[0]);
+				return;
+			}
 			float fLot1 = float.Parse(comboBox1.Text, m_oCulture);
 			float fLot2 = float.Parse(comboBox2.Text, m_oCulture);
 			

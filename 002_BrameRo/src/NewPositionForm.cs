@@ -378,6 +378,12 @@ namespace BrameRo
 				{
 					return;
 				}
+				// A lot that won't parse is refused here; Buy and Sell read the same locked text.
+				if(!Program.IsNumber(comboBox2.Text))
+				{
+					MessageBox.Show(Program.m_oLocalization.arsRejectReasons[0]);
+					return;
+				}
 
 				comboBox1.Enabled = false;
 				comboBox2.Enabled = false;
@@ -419,9 +425,9 @@ namespace BrameRo
 			//Cancel
 			if(menuItem2.Text==Program.m_oLocalization.sCancel)
 			{
-				// menuItem1 still reads sRequestPrice while a request is pending, so Cancel closes
-				// the form in that case as well.
-				if(menuItem1.Text==Program.m_oLocalization.sRequestPrice)
+				// With no request pending Cancel closes the form. menuItem1 is disabled while a
+				// request is pending, and Cancel then withdraws it.
+				if(menuItem1.Enabled)
 				{
 					Close();
 				}

@@ -716,7 +716,7 @@ namespace BrameRo
 					// either by name or through a non-blank sXQuote. The click is then ignored.
 					foreach (CPosition oPosition in Program.m_oClient.oAccount.m_arPositions)
 					{
-						if (oPosition.oInstrument.sName == oMenuItem.Text || (oPosition.oInstrument.sXQuote.Trim() != "" && oPosition.oInstrument.sXQuote == oMenuItem.Text))
+						if (oPosition.oInstrument != null && (oPosition.oInstrument.sName == oMenuItem.Text || (oPosition.oInstrument.sXQuote.Trim() != "" && oPosition.oInstrument.sXQuote == oMenuItem.Text)))
 						{
 							return;
 						}
@@ -773,6 +773,7 @@ namespace BrameRo
 						oItem = new ListViewItem(oNews.dtDateTime.ToShortTimeString());
 						oItem.SubItems.Add(oNews.sText);
 						oItem.SubItems.Add(oNews.dtDateTime.ToString());
+						oItem.Tag = oNews;
 						if(oNews.bRed)
 							oItem.ForeColor = Color.Red;
 						if(!oNews.m_bReaded)
@@ -880,11 +881,11 @@ namespace BrameRo
 			ListView.SelectedIndexCollection oSelectedItem = newsListView.SelectedIndices;
 			if(oSelectedItem.Count==1)
 			{
-				// The selected row index is used directly as an index into m_arNews. This assumes
-				// the list order matches the collection order.
-				CNews oNews = Program.m_oNewsServer.m_arNews[oSelectedItem[0]];
+				// Each row holds its news item, since rows newer than the top one are inserted
+				// above it and the list order can differ from the collection order.
+				CNews oNews = (CNews)newsListView.Items[oSelectedItem[0]].Tag;
 				Program.m_oNewsServer.ShowExtendedNews(oNews);
-				Program.m_oNewsServer.m_arNews[oSelectedItem[0]].m_bReaded = true;
+				oNews.m_bReaded = true;
 				newsListView.Items[oSelectedItem[0]].BackColor = System.Drawing.Color.White;
 			}
 		}
@@ -936,9 +937,9 @@ namespace BrameRo
 			Program.m_oNewPositionForm = new NewPositionForm();
 			if(oSelectedItem.Count==1)
 			{
-				// The selected row index is used as the index of the position, following the order
-				// in which UpdateForm adds the rows.
-				Program.m_oNewPositionForm.SetPositionAsDefault(Program.m_oClient.oAccount.m_arPositions[oSelectedItem[0]]);
+				// The selected row index is used as the index among the positions with an
+				// instrument, the only ones UpdateForm adds rows for, in the same order.
+				Program.m_oNewPositionForm.SetPositionAsDefault(Program.m_oClient.oAccount.m_arPositions.FindAll(delegate(CPosition oPosition) { return oPosition.oInstrument != null; })[oSelectedItem[0]]);
 			}			
 			Program.m_oNewPositionForm.Show();
 		}

@@ -179,6 +179,9 @@ namespace BrameRo
 			ChangeDepoTextBox.Visible = false;
 		    checkBox1.Visible = false;
 		    checkBox2.Visible = false;        
+
+		    // A key still reading OK only closes; Apply here follows the password boxes' rule.
+		    menuItem2.Enabled = menuItem2.Text == "OK" || (NewPassTextBox.Text == NewPassTextBox2.Text && NewPassTextBox2.Text.Length != 0);
 		}
 
 		private void menuItem5_Click(object sender, EventArgs e)

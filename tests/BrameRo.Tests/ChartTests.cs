@@ -211,5 +211,34 @@ namespace BrameRo.Tests
 
             Assert.Equal(40 + 3, Values(oIndicator, 0).Count);
         }
+
+        [Fact]
+        public void SwitchedSymbolOpensOnItsOwnCandles()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(80));
+            oGraphic.m_nStartIndex = 60;
+            CSymbol oShorter = Program.GetSymbol("TS2", 'B', "H");
+            foreach (CCandle oCandle in NewSymbol("H", Wave(40)).m_arData)
+                oShorter.AddCandle(oCandle, false);
+            MenuItem oName = new MenuItem("TS2"), oField = new MenuItem("B"), oPeriod = new MenuItem("H");
+            oName.MenuItems.Add(oField);
+            oField.MenuItems.Add(oPeriod);
+            List<string> arSaved = Program.m_config.arSubscribedInstruments;
+            Program.m_config.arSubscribedInstruments = new List<string>();
+            Program.m_oQuotesServer = new CQuotesServer();
+            try
+            {
+                oGraphic.ChangeCurrentSymbolMenuClick(oPeriod, EventArgs.Empty);
+
+                Assert.Same(oShorter, oGraphic.m_oSymbol);
+                // Its 40 candles and the blank ones after them, 30 to a window.
+                Assert.Equal(oShorter.m_arData.Count - 30, oGraphic.m_nStartIndex);
+            }
+            finally
+            {
+                Program.m_config.arSubscribedInstruments = arSaved;
+                Program.m_oQuotesServer = null;
+            }
+        }
     }
 }

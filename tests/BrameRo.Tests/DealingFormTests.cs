@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -32,6 +33,11 @@ namespace BrameRo.Tests
         static Control Find(Form oForm, string sName)
         {
             return oForm.Controls.Find(sName, false)[0];
+        }
+
+        static void Click(Form oForm, string sHandler)
+        {
+            oForm.GetType().GetMethod(sHandler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oForm, new object[] { null, EventArgs.Empty });
         }
 
         [Theory]
@@ -83,6 +89,43 @@ namespace BrameRo.Tests
                 finally
                 {
                     typeof(Program).GetField("m_o" + oFormType.Name).SetValue(null, null);
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(NewOCOOrderForm), "textBox2")]
+        [InlineData(typeof(NewPositionForm), "comboBox2")]
+        public void EntryThatIsNoNumberIsRefused(Type oFormType, string sBox)
+        {
+            using (StubSession oSession = new StubSession())
+            using (Form oForm = Create(oFormType))
+            {
+                if (oFormType == typeof(NewOCOOrderForm))
+                    Find(oForm, "textBox1").Text = "1.2";
+                Find(oForm, sBox).Text = "1,2x";
+                Click(oForm, "menuItem1_Click");
+                oSession.WaitForMessage(Program.m_oLocalization.arsRejectReasons[0]);
+            }
+        }
+
+        [Fact]
+        public void CancelWhileThePriceIsRequestedWithdrawsTheRequest()
+        {
+            using (StubSession oSession = new StubSession())
+            {
+                oSession.SignIn("1001", "demo", false);
+                StubSession.WaitFor(() => Program.m_oDataServer.m_arInstruments.Count > 0, "instruments");
+                using (Form oForm = Create(typeof(NewPositionForm)))
+                {
+                    CInstrument oInstrument = Program.m_oDataServer.GetInstrument(Find(oForm, "comboBox1").Text);
+                    oInstrument.fAsk = 0;
+                    Click(oForm, "menuItem1_Click");
+                    Click(oForm, "menuItem2_Click");
+                    StubSession.WaitFor(() => oInstrument.fAsk > 0, "price");
+                    // The dealer no longer holds the quote: reason 3, the price is no longer valid.
+                    Program.m_oDealerServer.Buy(oInstrument, 1);
+                    oSession.WaitForMessage(Program.m_oLocalization.arsRejectReasons[3]);
                 }
             }
         }

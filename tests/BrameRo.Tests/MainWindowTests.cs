@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -112,6 +113,116 @@ namespace BrameRo.Tests
                     Assert.Equal(new[] { "EUR", "3", "-3", "1", "10" }, oList.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(o => o.Text));
                     Assert.Equal(5, oList.Items.Count);
                 }
+            }
+        }
+
+        static void Click(Form oForm, string sHandler, object oSender = null)
+        {
+            oForm.GetType().GetMethod(sHandler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oForm, new object[] { oSender, EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// An account with no servers running, whose first position has an instrument the data
+        /// server doesn't know, so the positions view shows a row for the GBP position only.
+        /// </summary>
+        static CAccount OfflineAccount()
+        {
+            Program.m_config = Config.Instance;
+            Program.m_oLocalization = CLocalization.Instance;
+            Program.m_oClient = new CClient(LANGUAGE.RUSSIAN);
+            Program.m_oClient.CreateAccount("1234", "pw");
+            Program.m_oDataServer = new CDataServer(Program.m_oClient.oAccount);
+            Program.m_oQuotesServer = new CQuotesServer();
+            foreach (string sName in new[] { "EUR", "GBP" })
+            {
+                Program.m_oDataServer.m_arInstruments.Add(new CInstrument(sName, Program.m_oDataServer.m_arInstruments.Count + 1) { sXQuote = "" });
+                Program.GetInstrument(sName, 'A').bIsSubscribed = true;
+                Program.GetInstrument(sName, 'B').bIsSubscribed = true;
+            }
+            Program.m_oClient.oAccount.m_arPositions.Add(new CPosition { nInstrumentID = 9, fLot = 1 });
+            Program.m_oClient.oAccount.m_arPositions.Add(new CPosition { nInstrumentID = 2, fLot = 2 });
+            return Program.m_oClient.oAccount;
+        }
+
+        [Fact]
+        public void PositionWithoutAnInstrumentLeavesTheMenusWorking()
+        {
+            OfflineAccount();
+            List<string> arSaved = Program.m_config.arSubscribedInstruments;
+            Program.m_config.arSubscribedInstruments = new List<string>();
+            try
+            {
+                using (MainForm oForm = new MainForm())
+                {
+                    oForm.UpdateForm();
+                    if (Program.m_config.arTickListViewColumns.Count == 0)
+                        Program.m_config.arTickListViewColumns.AddRange(new[] { 1, 2, 3, 4 });
+                    oForm.mbCreateQuotesList = true;
+                    oForm.UpdateSubscribedInstrument();
+                    ListView oList = List(oForm, "positionsListView");
+                    // The list reports a selection once its window exists.
+                    Assert.NotEqual(IntPtr.Zero, oList.Handle);
+                    oList.Items[0].Selected = true;
+                    Click(oForm, "menuItem8_Click");
+                    using (Program.m_oNewPositionForm)
+                        Assert.Equal(new[] { "GBP", "2" }, new[] { "comboBox1", "comboBox2" }.Select(s => Program.m_oNewPositionForm.Controls.Find(s, false)[0].Text));
+
+                    // Unticking EUR, which no position with an instrument holds, unsubscribes it.
+                    Click(oForm, "menu_item_Click", new MenuItem("EUR"));
+                    Assert.False(Program.GetInstrument("EUR", 'A').bIsSubscribed);
+                }
+            }
+            finally
+            {
+                Program.m_oNewPositionForm = null;
+                Program.m_config.arSubscribedInstruments = arSaved;
+            }
+        }
+
+        [Fact]
+        public void NewsRowOpensItsOwnItem()
+        {
+            Program.m_oNewsServer = new CNewsServer(OfflineAccount());
+            DateTime dtNow = DateTime.Now;
+            List<CNews> arNews = Program.m_oNewsServer.m_arNews;
+            arNews.Add(new CNews(1, "first", dtNow, false, false));
+            try
+            {
+                using (MainForm oForm = Program.m_oForm1 = new MainForm())
+                {
+                    oForm.UpdateNewsList();
+                    // Two items arrive in one reply, each put at the top of the collection.
+                    arNews.Insert(0, new CNews(2, "second", dtNow.AddMinutes(1), false, false));
+                    arNews.Insert(0, new CNews(3, "third", dtNow.AddMinutes(2), false, false));
+                    oForm.UpdateNewsList();
+                    ListView oList = List(oForm, "newsListView");
+                    Assert.NotEqual(IntPtr.Zero, oList.Handle);
+                    ListViewItem oRow = oList.Items[oList.Items.Count - 1];
+                    oRow.Selected = true;
+                    Click(oForm, "OnNewsListItemCheck");
+                    Assert.Equal(oRow.SubItems[1].Text, Program.m_oNewsServer.m_sExtendedNews);
+                    Assert.Equal(new[] { oRow.SubItems[1].Text }, arNews.Where(o => o.m_bReaded).Select(o => o.sText));
+                }
+            }
+            finally
+            {
+                foreach (Form oForm in Application.OpenForms.OfType<MessageForm>().ToArray())
+                    oForm.Dispose();
+                Program.m_oForm1 = null;
+                Program.m_oNewsServer = null;
+            }
+        }
+
+        [Fact]
+        public void ApplyInThePasswordSectionWaitsForTheNewPassword()
+        {
+            OfflineAccount();
+            using (PropertiesForm oForm = new PropertiesForm())
+            {
+                MenuItem oApply = (MenuItem)typeof(PropertiesForm).GetField("menuItem2", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oForm);
+                oForm.Controls.Find("NewsTextBox", false)[0].Text += "0";
+                Click(oForm, "menuItem4_Click");
+                Assert.False(oApply.Enabled);
             }
         }
     }
