@@ -67,7 +67,8 @@ namespace BrameRo
 
         /// <summary>
         /// Result keeps the same indexes as Values: leading missing values and the first Level-1
-        /// positions are filled with Single.MinValue.
+        /// positions are filled with Single.MinValue. A missing value inside a window is left
+        /// out, and the window is averaged over the values present.
         /// </summary>
         static public List<float> SMA(List<float> Values, int Level, int Start, int End)
         {
@@ -86,7 +87,7 @@ namespace BrameRo
             for (int i = Start + Level - 1; i <= End; i++)
             {
                 if (Values[i] != Single.MinValue)
-                    _Result.Add((float)(SumOfArray(Values, i - Level + 1, i) / Level));
+                    _Result.Add((float)(SumOfArray(Values, i - Level + 1, i) / Values.GetRange(i - Level + 1, Level).FindAll(f => f != Single.MinValue).Count));
                 else
                     _Result.Add(Single.MinValue);
             }
@@ -185,12 +186,15 @@ namespace BrameRo
             if (Values.Count == Start)
                 return _Result;
             _Result.Add(Values[Start]);
+            float fLast = Values[Start];
             for (i = Start+1; i <= End; i++)
             {
-                // A missing value adds no entry, so later _Result[i-1] no longer lines up with
-                // Values and the list can end up shorter than Values.
+                // A missing value gets Single.MinValue, and the next present value goes on from
+                // the last present result.
                 if (Values[i] != Single.MinValue)
-                    _Result.Add(_Result[i-1] + fKoef * (Values[i] - _Result[i - 1]));
+                    _Result.Add(fLast += fKoef * (Values[i] - fLast));
+                else
+                    _Result.Add(Single.MinValue);
             }
             return _Result;
         }
@@ -229,6 +233,7 @@ namespace BrameRo
                 Koefs.Add(i);
 
             List<float> TempMayfers = new List<float>();
+            List<float> TempKoefs = new List<float>();
 
 
             for (i = Start; i <= End; i++)
@@ -236,11 +241,19 @@ namespace BrameRo
                 for (int j = i - Level + 1; j <= i; j++)
                 {
                     // Weights are indexed so that j == i picks Koefs[Level-1], the largest weight.
-                    TempMayfers.Add(Values[j] * Koefs[j - i + Level - 1]);
+                    // A missing value adds neither its product nor its weight.
+                    if (Values[j] != Single.MinValue)
+                    {
+                        TempMayfers.Add(Values[j] * Koefs[j - i + Level - 1]);
+                        TempKoefs.Add(Koefs[j - i + Level - 1]);
+                    }
                 }
                 if (Values[i] != Single.MinValue)
-                    _Result.Add((float)(SumOfArray(TempMayfers) / SumOfArray(Koefs)));
+                    _Result.Add((float)(SumOfArray(TempMayfers) / SumOfArray(TempKoefs)));
+                else
+                    _Result.Add(Single.MinValue);
                 TempMayfers.Clear();
+                TempKoefs.Clear();
             }
             return _Result;
         }

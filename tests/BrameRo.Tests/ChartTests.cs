@@ -154,6 +154,72 @@ namespace BrameRo.Tests
         }
 
         [Fact]
+        public void MovingAveragesKeepAMissingValueInItsPlace()
+        {
+            List<float> arValues = new List<float> { 2, MIN, 4, 6 };
+
+            Assert.Equal(new[] { MIN, MIN, 4f, 5f }, CMathematics.SMA(arValues, 2));
+            Assert.Equal(new[] { MIN, MIN, 4f, (float)(16.0 / 3) }, CMathematics.WMA(arValues, 2));
+            Assert.Equal(new[] { 2f, MIN, 3f, 4.5f }, CMathematics.EMA(arValues, 3));
+        }
+
+        [Fact]
+        public void LiveUpdatesEqualTheFullCalculation()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(62));
+            CMAIndicator oEMA = new CMAIndicator(oGraphic), oShiftedMA = new CMAIndicator(oGraphic);
+            oEMA.ShowProperties();
+            oEMA.oTypeComboBox.SelectedIndex = (int)MA_TYPE.EXPONENTIAL;
+            oEMA.OnApplyProperties(null, EventArgs.Empty);
+            oShiftedMA.ShowProperties();
+            oShiftedMA.oYShiftTextBox.Text = "2";
+            oShiftedMA.OnApplyProperties(null, EventArgs.Empty);
+            CStochasticIndicator oStochastic = new CStochasticIndicator(oGraphic);
+            oStochastic.m_nType = MA_TYPE.EXPONENTIAL;
+            // RAVI's slow period of 65 is reached only by the live candles.
+            oGraphic.m_arIndicators.AddRange(new CIndicator[] { oEMA, oShiftedMA, new CMACDIndicator(oGraphic),
+                new CMACDHistoIndicator(oGraphic), oStochastic, new CRAVIIndicator(oGraphic), new CAlligatorIndicator(oGraphic) });
+            oGraphic.CalculateIndicators();
+
+            for (int i = 0; i < 10; i++)
+            {
+                Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(61.5 + i / 2.0), 100 + i % 3);
+                oGraphic.TickReceived();
+            }
+            Func<CIndicator, string> Lines = o => string.Join(" | ", Enumerable.Range(0, 3).Select(n =>
+                string.Join(" ", Values(o, n).Select(f => f.ToString("R")).Reverse().SkipWhile(s => s == MIN.ToString("R")).Reverse())));
+            List<string> arLive = oGraphic.m_arIndicators.Select(Lines).ToList();
+            oGraphic.CalculateIndicators();
+
+            Assert.Empty(oGraphic.m_arIndicators.Where((o, i) => Lines(o) != arLive[i]).Select(o => o.m_sName));
+        }
+
+        [Fact]
+        public void TextThatIsNoNumberInAnIndicatorBoxIsDiscarded()
+        {
+            CGraphic oGraphic = NewGraphic(Wave(40));
+            CMAIndicator oMA = new CMAIndicator(oGraphic);
+            CIndicator oMACD = new CMACDIndicator(oGraphic), oMACDHisto = new CMACDHistoIndicator(oGraphic),
+                oStochastic = new CStochasticIndicator(oGraphic), oRAVI = new CRAVIIndicator(oGraphic), oAlligator = new CAlligatorIndicator(oGraphic);
+            foreach (var oCase in new[] {
+                Tuple.Create((CIndicator)oMA, oMA.oAverangingPeriodUpDown),
+                Tuple.Create(oMACD, Field<TextBox>(typeof(CMACDIndicator), oMACD, "LongPeriodUpDown")),
+                Tuple.Create(oMACDHisto, Field<TextBox>(typeof(CMACDHistoIndicator), oMACDHisto, "SignalPeriodUpDown")),
+                Tuple.Create(oStochastic, Field<TextBox>(typeof(CStochasticIndicator), oStochastic, "Period2UpDown")),
+                Tuple.Create(oRAVI, Field<TextBox>(typeof(CRAVIIndicator), oRAVI, "WidthUpDown1")),
+                Tuple.Create(oAlligator, Field<TextBox>(typeof(CAlligatorIndicator), oAlligator, "AlligatorTeethShiftUpDown")) })
+            {
+                oCase.Item1.ShowProperties();
+                string sStored = oCase.Item2.Text;
+                oCase.Item2.Text = "";
+
+                oCase.Item1.OnApplyProperties(null, EventArgs.Empty);
+
+                Assert.Equal(sStored, oCase.Item2.Text);
+            }
+        }
+
+        [Fact]
         public void NewCandleAfterOnlyBlankCandlesReplacesThem()
         {
             string sLog = Path.GetDirectoryName(typeof(CSymbol).Assembly.GetModules()[0].FullyQualifiedName) + "\\BrameRo.log";

@@ -423,11 +423,18 @@ namespace BrameRo.Indicators
            
             try  
             {
+                // The base call also takes off the placeholders of candles that have no value yet.
+                // Each line is put back to one entry per candle plus its shift, so the newest
+                // candle has an entry in every line, which the check below replaces.
+                int[] arTimeShifts = { m_nTimeShift1, m_nTimeShift2, m_nTimeShift3 };
+                for (int i = 0; i < 3; i++)
+                    while (m_arIndicatorLines[i].m_arData.Count < m_oGraphic.m_oSymbol.m_arData.Count + Math.Max(arTimeShifts[i], 0))
+                        m_arIndicatorLines[i].m_arData.Add(float.MinValue);
                 // The jaw line holds one value per candle plus m_nTimeShift1 shifted entries. When
                 // candles plus that shift equal the line length, the newest candle already has a
                 // value, so the last entry of every line is dropped before it is recomputed. Only
                 // the jaw shift is checked, and all three lines are trimmed together.
-                if (m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count - m_nTimeShift1)
+                if (m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count - Math.Max(m_nTimeShift1, 0))
                 {
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
                     m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
@@ -435,14 +442,13 @@ namespace BrameRo.Indicators
                 }
                 float fValue1 = 0F, fValue2 = 0F, fValue3 = 0F;
                 List<float> values1 = new List<float>(), values2 = new List<float>(), values3 = new List<float>();
-                // Takes only the last period-many values of the source field, from index Count -
-                // period to Count - 1. With 20 candles and period 13, that is indices 7 to 19.
-                values1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                values2 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod2, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
-                values3 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod3, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
-                // The last element of the moving average over that window is the value for the
-                // newest candle. If there are fewer candles than the period, the start index is
-                // negative and the resulting exception is logged by the catch below.
+                // Takes all the values of the source field, so an exponential average has the
+                // same history as in CalculateData.
+                values1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                values2 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
+                values3 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
+                // The last element of the moving average is the value for the newest candle; a
+                // simple or weighted one over fewer candles than its period is float.MinValue.
                 fValue1 = CMathematics.CalculateMA(values1, m_nType1, m_nAverangingPeriod1, 0, values1.Count - 1)[values1.Count - 1];
                 fValue2 = CMathematics.CalculateMA(values2, m_nType2, m_nAverangingPeriod2, 0, values2.Count - 1)[values2.Count - 1];
                 fValue3 = CMathematics.CalculateMA(values3, m_nType3, m_nAverangingPeriod3, 0, values3.Count - 1)[values3.Count - 1];
@@ -483,27 +489,35 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// Reads the controls back. int.Parse throws on empty or non-numeric text before anything
-        /// is recalculated, and fields already assigned by then keep their new values.
+        /// Reads the controls back. int.Parse throws on empty or non-numeric text; fields already
+        /// assigned by then keep their new values, the rest are not applied and the boxes show the
+        /// stored values again.
         /// </summary>
         public override void OnApplyProperties(Object sender, EventArgs e)
         {
-            m_nAverangingPeriod1 = int.Parse(AlligatorJawPeriodUpDown.Text);
-            m_nAverangingPeriod2 = int.Parse(AlligatorTeethPeriodUpDown.Text);
-            m_nAverangingPeriod3 = int.Parse(AlligatorLipsPeriodUpDown.Text);
-            m_nTimeShift1 = int.Parse(AlligatorJawShiftUpDown.Text);
-            m_nTimeShift2 = int.Parse(AlligatorTeethShiftUpDown.Text);
-            m_nTimeShift3 = int.Parse(AlligatorLipsShiftUpDown.Text);
-            m_nType1 = (MA_TYPE)AlligatorJawTypeCombo.SelectedIndex;
-            m_nType2 = (MA_TYPE)AlligatorTeethTypeCombo.SelectedIndex;
-            m_nType3 = (MA_TYPE)AlligatorLipsTypeCombo.SelectedIndex;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(AlligatorJawLineWidthUpDown.Text);
-            m_arIndicatorLines[1].m_nWidth = int.Parse(AlligatorTeethLineWidthUpDown.Text);
-            m_arIndicatorLines[2].m_nWidth = int.Parse(AlligatorLipsLineWidthUpDown.Text);
-            m_arIndicatorLines[0].m_nColor = AlligatorJawColorBox.BackColor;
-            m_arIndicatorLines[1].m_nColor = AlligatorTeethColorBox.BackColor;
-            m_arIndicatorLines[2].m_nColor = AlligatorLipsColorBox.BackColor;
-            m_nField = (SOURCE_FIELD)AlligatorSourceFieldCombo.SelectedIndex;
+            try
+            {
+                m_nAverangingPeriod1 = int.Parse(AlligatorJawPeriodUpDown.Text);
+                m_nAverangingPeriod2 = int.Parse(AlligatorTeethPeriodUpDown.Text);
+                m_nAverangingPeriod3 = int.Parse(AlligatorLipsPeriodUpDown.Text);
+                m_nTimeShift1 = int.Parse(AlligatorJawShiftUpDown.Text);
+                m_nTimeShift2 = int.Parse(AlligatorTeethShiftUpDown.Text);
+                m_nTimeShift3 = int.Parse(AlligatorLipsShiftUpDown.Text);
+                m_nType1 = (MA_TYPE)AlligatorJawTypeCombo.SelectedIndex;
+                m_nType2 = (MA_TYPE)AlligatorTeethTypeCombo.SelectedIndex;
+                m_nType3 = (MA_TYPE)AlligatorLipsTypeCombo.SelectedIndex;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(AlligatorJawLineWidthUpDown.Text);
+                m_arIndicatorLines[1].m_nWidth = int.Parse(AlligatorTeethLineWidthUpDown.Text);
+                m_arIndicatorLines[2].m_nWidth = int.Parse(AlligatorLipsLineWidthUpDown.Text);
+                m_arIndicatorLines[0].m_nColor = AlligatorJawColorBox.BackColor;
+                m_arIndicatorLines[1].m_nColor = AlligatorTeethColorBox.BackColor;
+                m_arIndicatorLines[2].m_nColor = AlligatorLipsColorBox.BackColor;
+                m_nField = (SOURCE_FIELD)AlligatorSourceFieldCombo.SelectedIndex;
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();
         }

@@ -217,6 +217,14 @@ namespace BrameRo.Indicators
             base.CalculateLastValue();
             try
             {
+                // The base call also takes off the placeholders of candles that have no bar yet;
+                // they are put back so that the new bar stays on its candle.
+                while (m_arIndicatorLines[0].m_arData.Count < m_oGraphic.m_oSymbol.m_arData.Count - 1)
+                    m_arIndicatorLines[0].m_arData.Add(float.MinValue);
+                // The full calculation also gave the blank candles entries, which the base call has
+                // taken off the histogram; the MACD and signal lists are cut to the same length.
+                arMACDData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, arMACDData.Count - m_arIndicatorLines[0].m_arData.Count);
+                arMACDSignalData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, arMACDSignalData.Count - m_arIndicatorLines[0].m_arData.Count);
                 // Equal counts mean the last candle was updated in place, so its MACD, signal and
                 // bar are removed before recomputing.
                 if (m_oGraphic.m_oSymbol.m_arData.Count == arMACDData.Count)
@@ -228,10 +236,9 @@ namespace BrameRo.Indicators
                 ArrayList arMA1 = new ArrayList();
                 ArrayList arMA2 = new ArrayList();
                 // Both averages here are always exponential, whatever m_nType is, and are computed
-                // only over the last m_nPeriod1 or m_nPeriod2 candles. Example: with 100 candles
-                // and period 5, candles 95..99 are used.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA1, MA_TYPE.EXPONENTIAL, m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA2, MA_TYPE.EXPONENTIAL, m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                // over all the candles, as in CalculateData.
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA1, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 float l_MacdData = float.MinValue;
                 // Only the final average value is kept. An empty marker from either average makes
                 // the new MACD point empty too.
@@ -242,9 +249,8 @@ namespace BrameRo.Indicators
                     l_MacdData = l_MacdFastMaValue - l_MacdFastMaValue1;
                 }
                 arMACDData.Add(l_MacdData);
-                // The signal point here is always exponential over the last m_nPeriod3 MACD
-                // values, while CalculateData uses m_nType.
-                List<float> temp = CMathematics.CalculateMA(arMACDData, MA_TYPE.EXPONENTIAL, m_nPeriod3, arMACDData.Count - m_nPeriod3, arMACDData.Count - 1);
+                // The signal point uses m_nType over all the MACD values, as CalculateData does.
+                List<float> temp = CMathematics.CalculateMA(arMACDData, m_nType, m_nPeriod3, 0, arMACDData.Count - 1);
                 arMACDSignalData.Add(temp[temp.Count - 1]);
                 // This loop runs once, for the last index. It expects the signal list to be the
                 // same length as the MACD list.
@@ -278,20 +284,28 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// The histogram's color and width are also copied to the zero guide level. int.Parse
-        /// throws on bad text.
+        /// The histogram's color and width are also copied to the zero guide level. On bad text
+        /// int.Parse throws, the values after it are not applied and the boxes show the stored
+        /// values again.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
-            m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
-            m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
-            m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
-            m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
-            m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
+            try
+            {
+                m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
+                m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
+                m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
+                m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
+                m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();
         }

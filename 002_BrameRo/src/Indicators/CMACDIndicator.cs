@@ -231,8 +231,8 @@ namespace BrameRo.Indicators
             CMAIndicator.CalculateMAIndicator(m_arIndicatorLines[0].m_arData, m_arIndicatorLines[1].m_arData, m_nType, m_nPeriod3, 0);
         }
         /// <summary>
-        /// Recomputes only the newest point, replacing it when the lines already hold a value for
-        /// every candle and appending otherwise.
+        /// Recomputes the newest point of line 0, replacing it when the line already holds a value
+        /// for every candle and appending otherwise, then rebuilds line 1 from line 0.
         /// </summary>
         public override void CalculateLastValue()
         {
@@ -244,29 +244,31 @@ namespace BrameRo.Indicators
                 if (m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count)
                 {
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
-                    m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
+                    // The base call takes a signal line of placeholders off entirely; it is rebuilt
+                    // below.
+                    if (m_arIndicatorLines[1].m_arData.Count > 0)
+                        m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
                 }
                 System.Collections.ArrayList arData1 = new System.Collections.ArrayList();
                 System.Collections.ArrayList arData2 = new System.Collections.ArrayList();
-                // Averages only the last nPeriod candles, so the exponential value here starts
-                // from a shorter history than the full rebuild and can differ from it.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData1, MA_TYPE.EXPONENTIAL, m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData2, MA_TYPE.EXPONENTIAL, m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                // Averages all the candles, so the exponential values start from the same history
+                // as in the full rebuild.
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData1, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 Single fData = Single.MinValue;
                 Single fData1 = (Single)(arData1[arData1.Count - 1]);
                 Single fData2 = (Single)(arData2[arData2.Count - 1]);
                 if (fData1 != Single.MinValue && fData2 != Single.MinValue)
                     fData = fData1 - fData2;
                 m_arIndicatorLines[0].m_arData.Add(fData);
-                // The live signal point always uses an exponential average, while CalculateData
-                // uses m_nType, so they agree only when EMA is selected.
-                List<Single> arData = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, MA_TYPE.EXPONENTIAL, m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - 1);
-                m_arIndicatorLines[1].m_arData.Add((Single)(arData[arData.Count - 1]));
+                // The signal line is rebuilt with m_nType over the whole line, as CalculateData
+                // does.
+                List<Single> arData = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
+                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(arData);
             }
             catch (Exception ex)
             {
-                // Any failure, such as fewer candles than a period giving a negative start index,
-                // is logged and the lines are left as they were at that moment.
+                // Any failure is logged and the lines are left as they were at that moment.
                 BrameRo.Program.Log("Ошибка при попытке обновления MACD-индикатора " + ex.Message.ToString());
             }
         }
@@ -286,17 +288,24 @@ namespace BrameRo.Indicators
         }
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            // int.Parse throws on empty or non-numeric text, and nothing here catches it, so no
-            // values after the failing one are applied.
-            m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
-            m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
-            m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
-            m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
-            m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-            m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
+            // int.Parse throws on empty or non-numeric text, so no values after the failing one
+            // are applied, and the boxes show the stored values again.
+            try
+            {
+                m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
+                m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
+                m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
+                m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
+                m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+                m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             // Recalculates both lines with the new settings before the chart is redrawn.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

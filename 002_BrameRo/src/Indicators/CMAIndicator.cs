@@ -251,20 +251,26 @@ namespace BrameRo.Indicators
 
             try
             {
+                // The base call also takes off the placeholders of candles that have no value yet;
+                // they are put back so that the new value stays on its candle.
+                while (m_arIndicatorLines[0].m_arData.Count < m_oGraphic.m_oSymbol.m_arData.Count - 1 + Math.Max(m_nTimeShift, 0))
+                    m_arIndicatorLines[0].m_arData.Add(Single.MinValue);
                 // When the line already holds a value for the newest candle, that value is
                 // replaced rather than a second one appended.
-                if (m_oGraphic.m_oSymbol.m_arData.Count + m_nTimeShift == m_arIndicatorLines[0].m_arData.Count)
+                if (m_oGraphic.m_oSymbol.m_arData.Count + Math.Max(m_nTimeShift, 0) == m_arIndicatorLines[0].m_arData.Count)
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
 
                 Single fValue = 0;
                 List<float> arTempSourceArray = new List<float>();
-                // Takes only the last m_nAverangingPeriod values. With fewer candles than the
-                // period the start index is negative and the out-of-range handler below logs it.
+                // Takes all the candles, so an exponential average has the same history as in
+                // CalculateData.
                 arTempSourceArray = LogicMehanic.CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField,
-                    m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                // Only the last value is kept. It does not include fYShift or the time-shift
-                // padding that CalculateData adds.
+                    0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                // Only the last value is kept, shifted by fYShift as in CalculateData; the
+                // time-shift padding is already in the line.
                 fValue = CMathematics.CalculateMA(arTempSourceArray, m_nType, m_nAverangingPeriod, 0, arTempSourceArray.Count - 1)[arTempSourceArray.Count - 1];
+                if (fValue != Single.MinValue)
+                    fValue += fValue * m_fYShift / 100;
 
                 m_arIndicatorLines[0].m_arData.Add(fValue);
         //---
@@ -296,16 +302,25 @@ namespace BrameRo.Indicators
         public override void OnApplyProperties(object sender, EventArgs e)
         {
             // установить значения свойств  
-            m_fYShift = Single.Parse(oYShiftTextBox.Text, m_oCulture);
-            m_nAverangingPeriod = int.Parse(this.oAverangingPeriodUpDown.Text);
-            m_nTimeShift = int.Parse(this.oTimeShiftUpDown.Text);
-            // A combo with nothing selected gives -1, which casts to an enum value with no name.
-            m_nField = (SOURCE_FIELD)this.oSourceFieldComboBox.SelectedIndex;
-            m_nType = (MA_TYPE)this.oTypeComboBox.SelectedIndex;
-            // установить ширину линии
-            m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
-            // установить цвет
-            m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+            try
+            {
+                m_fYShift = Single.Parse(oYShiftTextBox.Text, m_oCulture);
+                m_nAverangingPeriod = int.Parse(this.oAverangingPeriodUpDown.Text);
+                m_nTimeShift = int.Parse(this.oTimeShiftUpDown.Text);
+                // A combo with nothing selected gives -1, which casts to an enum value with no name.
+                m_nField = (SOURCE_FIELD)this.oSourceFieldComboBox.SelectedIndex;
+                m_nType = (MA_TYPE)this.oTypeComboBox.SelectedIndex;
+                // установить ширину линии
+                m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
+                // установить цвет
+                m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+            }
+            catch (FormatException)
+            {
+                // Text that is not a number is discarded, and the boxes show the stored values
+                // again.
+                ShowProperties();
+            }
             // Period, shift or field changes need the full line recalculated.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

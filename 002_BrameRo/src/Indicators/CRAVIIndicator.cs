@@ -105,9 +105,9 @@ namespace BrameRo.Indicators
             ArrayList arMA1 = new ArrayList();
             ArrayList arMA2 = new ArrayList();
 
-            // Both averages are simple whatever type is stored in m_nType.
-            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA1, MA_TYPE.SIMPLE, m_nPeriod1, 0);
-            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA2, MA_TYPE.SIMPLE, m_nPeriod2, 0);
+            // Both averages are of the type stored in m_nType.
+            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA1, m_nType, m_nPeriod1, 0);
+            CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA2, m_nType, m_nPeriod2, 0);
             for (int i = 0; i<m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
                 float ind = float.MinValue;
@@ -142,6 +142,10 @@ namespace BrameRo.Indicators
                 CSymbol oSymbol = m_oGraphic.m_oSymbol;
                 ArrayList arMA1 = new ArrayList();
                 ArrayList arMA2 = new ArrayList();
+                // The base call also takes off the placeholders of bars that have no value yet;
+                // they are put back so that the new value stays on its bar.
+                while (m_arIndicatorLines[0].m_arData.Count < oSymbol.m_arData.Count - 1)
+                    m_arIndicatorLines[0].m_arData.Add(float.MinValue);
 
                 // When the line already covers every bar, its last value belongs to the bar now
                 // being updated, so it is dropped before being replaced.
@@ -150,13 +154,13 @@ namespace BrameRo.Indicators
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
                 }
 
-                // Each average is computed only over the last window of its period. That takes at
-                // least m_nPeriod bars; with fewer, the start index goes negative.
-                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA1, MA_TYPE.SIMPLE, m_nPeriod1, oSymbol.m_arData.Count - m_nPeriod1, oSymbol.m_arData.Count - 1);
-                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA2, MA_TYPE.SIMPLE, m_nPeriod2, oSymbol.m_arData.Count - m_nPeriod2, oSymbol.m_arData.Count - 1);
-                // A zero slow average would divide by zero, so float.MinValue marks the value as
-                // missing instead.
-                if ((float)arMA2[arMA2.Count - 1]!=0)
+                // Each average is computed over all the bars, as in CalculateData; a simple or
+                // weighted one over fewer bars than its period ends with float.MinValue.
+                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA1, m_nType, m_nPeriod1, 0, oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(oSymbol.m_arData, SOURCE_FIELD.CLOSE, out arMA2, m_nType, m_nPeriod2, 0, oSymbol.m_arData.Count - 1);
+                // A missing average, or a zero slow one that would divide by zero, makes
+                // float.MinValue mark the value as missing instead.
+                if ((float)arMA1[arMA1.Count - 1] != float.MinValue && (float)arMA2[arMA2.Count - 1] != float.MinValue && (float)arMA2[arMA2.Count - 1]!=0)
                 {
                     m_arIndicatorLines[0].m_arData.Add(10000 * ((float)arMA1[arMA1.Count - 1] - (float)arMA2[arMA2.Count - 1]) / ((float)arMA2[arMA2.Count - 1]));
                     
@@ -184,15 +188,23 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// A non-numeric period or width makes int.Parse throw before anything else is applied.
+        /// A non-numeric period or width makes int.Parse throw; the values after it are not
+        /// applied and the boxes show the stored values again.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_nPeriod1 = int.Parse(Period1UpDown.Text);
-            m_nPeriod2 = int.Parse(Period2UpDown.Text);
-            m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);            
+            try
+            {
+                m_nPeriod1 = int.Parse(Period1UpDown.Text);
+                m_nPeriod2 = int.Parse(Period2UpDown.Text);
+                m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);            
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             // The whole series is recalculated so that the new periods take effect.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

@@ -346,9 +346,8 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// Updates only the newest point as prices arrive. It relies on the lists built by
-        /// CalculateData. Errors are logged and swallowed, which can leave the lines one entry
-        /// short.
+        /// Updates the newest %K point as prices arrive and rebuilds %D from %K. It relies on the
+        /// lists built by CalculateData. Errors are logged and swallowed.
         /// </summary>
         public override void CalculateLastValue()
         {
@@ -364,7 +363,9 @@ namespace BrameRo.Indicators
                     // When line 0 already has one entry per candle, the last candle changed rather
                     // than a new one arriving, so its previous values are dropped and recomputed.
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
-                    m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
+                    // The base call takes a %D line of placeholders off entirely; it is rebuilt below.
+                    if (m_arIndicatorLines[1].m_arData.Count > 0)
+                        m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
                     arKData.RemoveAt(arKData.Count - 1);
                     arDData.RemoveAt(arDData.Count - 1);
                     if (arKFastData.Count > 0)
@@ -390,10 +391,10 @@ namespace BrameRo.Indicators
                 // including warm-up placeholders.
                 m_arIndicatorLines[0].m_arData.Add((float)(100.0 * CMathematics.SumOfArray(arKData, n - m_nPeriod2, n - 1) / CMathematics.SumOfArray(arDData, n - m_nPeriod2, n - 1)));
                 List<float> temp = new List<float>();
-                // Recomputes the average only over the last m_nPeriod3 %K values and keeps its
-                // final element as the new %D point.
-                temp = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - 1);
-                m_arIndicatorLines[1].m_arData.Add(temp[temp.Count - 1]);
+                // Recomputes the average over all the %K values and sets the %D line from it, as
+                // CalculateData does.
+                temp = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
+                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(temp);
             }
             catch (Exception ex)
             {
@@ -420,21 +421,29 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// int.Parse throws on empty or non-numeric text, and a zero or negative period is not
-        /// rejected here. A full recalculation and redraw follow every apply.
+        /// On empty or non-numeric text int.Parse throws, the values after it are not applied and
+        /// the boxes show the stored values again; a zero or negative period is not rejected here.
+        /// A full recalculation and redraw follow every apply.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_nPeriod1 = int.Parse(Period1UpDown.Text);
-            m_nPeriod2 = int.Parse(Period2UpDown.Text);
-            m_nPeriod3 = int.Parse(Period3UpDown.Text);
-            m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox3.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-            m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
-            m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown3.Text);
+            try
+            {
+                m_nPeriod1 = int.Parse(Period1UpDown.Text);
+                m_nPeriod2 = int.Parse(Period2UpDown.Text);
+                m_nPeriod3 = int.Parse(Period3UpDown.Text);
+                m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox3.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+                m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
+                m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown3.Text);
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();
         }
