@@ -84,8 +84,11 @@ namespace BrameRo
             }
             if (m_fLocalMax != float.MinValue && m_fLocalMin != float.MaxValue)
             {
-                m_fLocalMax += (m_fLocalMax - m_fLocalMin) * 0.05F;
-                m_fLocalMin -= (m_fLocalMax - m_fLocalMin) * 0.05F;
+                // 5% on each side; a flat range gets one step of the shown precision, so its scale
+                // stays finite.
+                float fPad = m_fLocalMax > m_fLocalMin ? (m_fLocalMax - m_fLocalMin) * 0.05F : (float)Math.Pow(10, -m_nPrecisionDigits);
+                m_fLocalMax += fPad;
+                m_fLocalMin -= fPad;
             }
         }
         public virtual void Draw(Graphics g, Rectangle r, bool bDrawDataScale)
@@ -104,8 +107,8 @@ namespace BrameRo
         public int DrawDataScale(Graphics g, Rectangle rect)
         {
             UpdateLocalMinMax();
-            Region oPrevRegion = g.Clip.Clone();
-            g.Clip = new Region(rect);
+            Region oPrevRegion = g.Clip;
+            g.SetClip(rect);
             int nWidth = 0;
             Font oFont = new Font("Tahoma", 7, FontStyle.Regular);
             SizeF oSize = new SizeF();
@@ -164,17 +167,23 @@ namespace BrameRo
                         if (Math.Abs(100.0 * fGridPrecision * (int)(Math.Abs(fValue) / (100.0 * fGridPrecision) + 0.5) - Math.Abs(fValue)) < fGridPrecision - fGridPrecision / 10)
                         {
                             g.DrawLine(p2, rect.Right - 3, y, rect.Left, y);
-                            g.DrawString(s, oFont, new SolidBrush(itemColor), rect.Right - nWidth + 1, y + 2);
+                            using (SolidBrush oBrush = new SolidBrush(itemColor))
+                                g.DrawString(s, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
                             continue;
                         }
 
                         g.DrawLine(p, rect.Right - 3, y, rect.Left, y);
-                        g.DrawString(s, oFont, new SolidBrush(left), rect.Right - nWidth + 1, y + 2);
+                        using (SolidBrush oBrush = new SolidBrush(left))
+                            g.DrawString(s, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
                     }
                 }
             }
             g.DrawLine(p2, rect.Left, rect.Top, rect.Right, rect.Top);
             g.Clip = oPrevRegion;
+            oPrevRegion.Dispose();
+            oFont.Dispose();
+            p.Dispose();
+            p2.Dispose();
             return nWidth;
         }
         public void OnDeleteIndicator(object sender, EventArgs e)

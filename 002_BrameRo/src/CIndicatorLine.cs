@@ -62,7 +62,8 @@ namespace BrameRo
                     m_fLocalMax = m_oIndicator.m_fLocalMax;
                 }
 
-                // Pixels per value unit; when min equals max this is infinity.
+                // Pixels per value unit. The indicator's own range is never flat (CIndicator pads it),
+                // while the shared price range comes from the chart.
                 float fYRatio = r.Height / (m_fLocalMax - m_fLocalMin);
                 Pen pen=new Pen  (m_nColor );
                 pen.Width = (float) m_nWidth;
@@ -145,6 +146,8 @@ namespace BrameRo
                     int y = r.Bottom - (int)(fYRatio * (value - m_fLocalMin));
                     g.DrawLine(pen1, r.Left, y, r.Right, y);
                 }
+                pen.Dispose();
+                pen1.Dispose();
             }
         }
 

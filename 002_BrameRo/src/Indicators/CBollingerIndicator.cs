@@ -280,19 +280,22 @@ namespace BrameRo.Indicators
             try
             {
                 CSymbol oSymbol = m_oGraphic.m_oSymbol;
-                // When the middle line already covers every bar, the last bar is being updated
-                // rather than added, so the last entry of each of the three lines is dropped
-                // before being recomputed.
-                if (oSymbol.m_arData.Count == m_arIndicatorLines[1].m_arData.Count)
+                // When a line already covers every bar, the last bar is being updated rather than
+                // added, so that line's last entry is dropped before being recomputed. A line the
+                // base call emptied of its placeholders (fewer bars than the period) gets them back,
+                // so each line again has one entry per earlier bar.
+                for (int j = 0; j < m_arIndicatorLines.Count; j++)
                 {
-                    for (int j = 0; j < m_arIndicatorLines.Count; j++)
+                    if (oSymbol.m_arData.Count == m_arIndicatorLines[j].m_arData.Count)
                         m_arIndicatorLines[j].m_arData.RemoveAt(m_arIndicatorLines[j].m_arData.Count - 1);
+                    while (m_arIndicatorLines[j].m_arData.Count < oSymbol.m_arData.Count - 1)
+                        m_arIndicatorLines[j].m_arData.Add(float.MinValue);
                 }
 
-                // Recomputes the average only over the final m_nPeriod bars; the start index goes
-                // negative when there are fewer bars than the period, and any failure here is
-                // caught and logged below.
-                ArrayList arMA = CMathematics.CalculateMA(oSymbol.m_arData, m_nField, m_nType, m_nPeriod, oSymbol.m_arData.Count - m_nPeriod, oSymbol.m_arData.Count - 1);
+                // Recomputes the average over all bars, as CalculateData does, so an exponential
+                // average gets the same history and fewer bars than the period give no negative
+                // start; any failure here is caught and logged below.
+                ArrayList arMA = CMathematics.CalculateMA(oSymbol.m_arData, m_nField, m_nType, m_nPeriod, 0, oSymbol.m_arData.Count - 1);
 
                 m_arIndicatorLines[1].m_arData.Add((float)arMA[arMA.Count - 1]);
 
@@ -349,7 +352,7 @@ namespace BrameRo.Indicators
 			WidthUpDown3.Text = m_arIndicatorLines[2].m_nWidth.ToString();
 			// Written with the en-US culture so the decimal point matches the parse in
 			// OnApplyProperties whatever the device culture is.
-			BolingerWidthTextBox.Text = m_fWidth.ToString("F1", m_oCulture);
+			BolingerWidthTextBox.Text = m_fWidth.ToString(m_oCulture);
 		}
 		
 		/// <summary>
@@ -359,18 +362,25 @@ namespace BrameRo.Indicators
 		/// <param name="e">Event arguments.</param>
 		public override void OnApplyProperties(object sender, EventArgs e)
 		{
-			// Any text that is not an integer throws here before any setting is changed; a later
-			// bad field leaves the earlier settings already applied.
-			m_nPeriod = int.Parse(PeriodUpDown.Text);
-			m_nType = (MA_TYPE) TypeCombo.SelectedIndex;
-			m_nField = (SOURCE_FIELD) SourceFieldCombo.SelectedIndex;
-			m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-			m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-			m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
-			m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-			m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
-			m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);
-			m_fWidth = float.Parse(BolingerWidthTextBox.Text, m_oCulture);
+			try
+			{
+				// Any text that is not an integer throws here before any setting is changed; a later
+				// bad field leaves the earlier settings already applied.
+				m_nPeriod = int.Parse(PeriodUpDown.Text);
+				m_nType = (MA_TYPE) TypeCombo.SelectedIndex;
+				m_nField = (SOURCE_FIELD) SourceFieldCombo.SelectedIndex;
+				m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+				m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+				m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
+				m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+				m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
+				m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);
+				m_fWidth = float.Parse(BolingerWidthTextBox.Text, m_oCulture);
+			}
+			catch (FormatException)
+			{
+				return;
+			}
 			// Everything is recalculated and the chart is redrawn only after all values have been
 			// read from the page.
 			CalculateData();

@@ -207,6 +207,10 @@ namespace BrameRo.Indicators
                     Program.ExceptionMessage(oEx);
                 }
             }
+            oRedPen.Dispose();
+            oGreenPen.Dispose();
+            oLightGreenPen.Dispose();
+            oGreyPen.Dispose();
         }
 
 
@@ -306,13 +310,13 @@ namespace BrameRo.Indicators
                             && fLowPrevious1 != float.MinValue && fLowPrevious2 != float.MinValue)
                         {
                             // 1 вариант - свечка с максимумом 
-                            if (fHighCurrent > fHighNext1 && fHighCurrent > fHighNext2 && fHighCurrent > fHighPrevious1 && fHighCurrent > fHighPrevious2)
+                            if (fHighCurrent >= fHighNext1 && fHighCurrent >= fHighNext2 && fHighCurrent >= fHighPrevious1 && fHighCurrent >= fHighPrevious2)
                             {
                                 PaintFractalRow(i, true);
                                 LastCandleIndex = i;
                             }
                             // 2 вариант - свечка с минимумом
-                            if (fLowCurrent < fLowNext1 && fLowCurrent < fLowNext2 && fLowCurrent < fLowPrevious1 && fLowCurrent < fLowPrevious2)
+                            if (fLowCurrent <= fLowNext1 && fLowCurrent <= fLowNext2 && fLowCurrent <= fLowPrevious1 && fLowCurrent <= fLowPrevious2)
                             {
                                 PaintFractalRow(i, false);
                                 LastCandleIndex = i;
@@ -373,12 +377,19 @@ namespace BrameRo.Indicators
 		
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            // A bad width throws before any colour is applied.
-            m_nLineWidth = int.Parse(oLineWidthUpDown.Text);
-            m_nColor1 = oColorBox1.BackColor;
-            m_nColor2 = oColorBox2.BackColor;
-            m_nColor3 = oColorBox3.BackColor;
-            m_nColor4 = oColorBox4.BackColor;
+            try
+            {
+                // A bad width throws before any colour is applied.
+                m_nLineWidth = int.Parse(oLineWidthUpDown.Text);
+                m_nColor1 = oColorBox1.BackColor;
+                m_nColor2 = oColorBox2.BackColor;
+                m_nColor3 = oColorBox3.BackColor;
+                m_nColor4 = oColorBox4.BackColor;
+            }
+            catch (FormatException)
+            {
+                return;
+            }
             // Colours and width change only the drawing, but the data is still fully recalculated.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

@@ -682,6 +682,8 @@ namespace BrameRo.Indicators
                     Program.ExceptionMessage(ex);
                 }
             }
+            oPen1.Dispose();
+            oPen2.Dispose();
 
         }
 
@@ -712,19 +714,26 @@ namespace BrameRo.Indicators
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_nPeriod1 = int.Parse(PeriodUpDown1.Text);
-            m_nPeriod2 = int.Parse(PeriodUpDown2.Text);
-            m_nPeriod3 = int.Parse(PeriodUpDown3.Text);
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-            m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
-            m_arIndicatorLines[3].m_nColor = ColorBox4.BackColor;
-            m_arIndicatorLines[4].m_nColor = ColorBox5.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-            m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
-            m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);
-            m_arIndicatorLines[3].m_nWidth = int.Parse(WidthUpDown4.Text);
-            m_arIndicatorLines[4].m_nWidth = int.Parse(WidthUpDown5.Text);
+            try
+            {
+                m_nPeriod1 = int.Parse(PeriodUpDown1.Text);
+                m_nPeriod2 = int.Parse(PeriodUpDown2.Text);
+                m_nPeriod3 = int.Parse(PeriodUpDown3.Text);
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+                m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
+                m_arIndicatorLines[3].m_nColor = ColorBox4.BackColor;
+                m_arIndicatorLines[4].m_nColor = ColorBox5.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+                m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
+                m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);
+                m_arIndicatorLines[3].m_nWidth = int.Parse(WidthUpDown4.Text);
+                m_arIndicatorLines[4].m_nWidth = int.Parse(WidthUpDown5.Text);
+            }
+            catch (FormatException)
+            {
+                return;
+            }
 
             // The periods may have changed, so all lines are rebuilt before the chart is redrawn.
             CalculateData();

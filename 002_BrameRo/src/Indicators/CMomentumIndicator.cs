@@ -125,15 +125,17 @@ namespace BrameRo.Indicators
             base.CalculateLastValue();
             try
             {
-                // Same minimum as CalculateData, so an empty or short line is never extended from
-                // here.
+                // Same minimum as CalculateData, so a short line is not extended from here.
                 if (m_oGraphic.m_oSymbol.m_arData.Count < m_nAverangingPeriod + 2) return;
                 if (m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count)
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
+                // Placeholders the base call removed, or never added on short data, are put back.
+                while (m_arIndicatorLines[0].m_arData.Count < m_oGraphic.m_oSymbol.m_arData.Count - 1)
+                    m_arIndicatorLines[0].m_arData.Add(float.MinValue);
                 float fData = float.MinValue;
 
-                // The line length is used as the candle index, which holds only while the line has
-                // exactly one entry per earlier candle.
+                // The line length is used as the candle index, as the line has exactly one entry
+                // per earlier candle.
                 float fCurrentPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count, m_nField);
                 float fAveragingPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod, m_nField);
                 // Returning here after the RemoveAt leaves the line one shorter than before.
@@ -166,12 +168,19 @@ namespace BrameRo.Indicators
 		
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            // int.Parse throws on empty or non-numeric text; nothing here catches it, and no
-            // settings are changed before the first parse.
-            m_nAverangingPeriod = int.Parse(oAverangingPeriodUpDown.Text);
-            m_nField = (SOURCE_FIELD)oSourceFieldComboBox.SelectedIndex;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
-            m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+            try
+            {
+                // int.Parse throws on empty or non-numeric text, and the apply stops there; no
+                // settings are changed before the first parse.
+                m_nAverangingPeriod = int.Parse(oAverangingPeriodUpDown.Text);
+                m_nField = (SOURCE_FIELD)oSourceFieldComboBox.SelectedIndex;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
+                m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+            }
+            catch (FormatException)
+            {
+                return;
+            }
             // The data is recalculated because a new period or field changes every value.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

@@ -112,7 +112,7 @@ namespace BrameRo.Indicators
          float dLow=float.MinValue;
          float fHighSum=float.MinValue;
          float fLowSum=float.MaxValue;
-         if(i>m_nAverangingPeriod)
+         if(i>=m_nAverangingPeriod-1)
           {
            // The window ends at bar i and runs backward. With period 3 and i = 5, it takes bars 5,
            // 4 and 3.
@@ -155,7 +155,7 @@ namespace BrameRo.Indicators
          float dLow=float.MinValue;
 		 float fHighSum=float.MinValue;
          float fLowSum=float.MaxValue;
-         if(i>m_nAverangingPeriod)
+         if(i>=m_nAverangingPeriod-1)
           {
            for(int j=0;j<m_nAverangingPeriod;j++)
             { 
@@ -189,15 +189,22 @@ namespace BrameRo.Indicators
 //--------------------------------------------
    public override void OnApplyProperties(Object sender,EventArgs e)
     {
-     // int.Parse throws on text that isn't a whole number, and no range is checked. Nothing below
-     // runs if a parse fails.
-     m_nAverangingPeriod=int.Parse(oAverangingPeriodUpDown.Text);
+     try
+     {
+         // int.Parse throws on text that isn't a whole number, and no range is checked. Nothing below
+         // runs if a parse fails.
+         m_nAverangingPeriod=int.Parse(oAverangingPeriodUpDown.Text);
 
-     m_arIndicatorLines[0].m_nWidth=int.Parse(oLineWidthUpDown1.Text);
-     m_arIndicatorLines[0].m_nColor=oColorBox1.BackColor;
+         m_arIndicatorLines[0].m_nWidth=int.Parse(oLineWidthUpDown1.Text);
+         m_arIndicatorLines[0].m_nColor=oColorBox1.BackColor;
 
-     m_arIndicatorLines[1].m_nWidth=int.Parse(oLineWidthUpDown2.Text);
-     m_arIndicatorLines[1].m_nColor=oColorBox2.BackColor;
+         m_arIndicatorLines[1].m_nWidth=int.Parse(oLineWidthUpDown2.Text);
+         m_arIndicatorLines[1].m_nColor=oColorBox2.BackColor;
+     }
+     catch (FormatException)
+     {
+         return;
+     }
 
      // The lines are rebuilt with the new period before the chart is redrawn.
      CalculateData();

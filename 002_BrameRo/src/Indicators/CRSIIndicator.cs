@@ -226,6 +226,9 @@ namespace BrameRo.Indicators
 			fSummUpBack = 0;
 			fSummDownBack = 0;
 			bool flag_first = true;
+			// The averages before the newest bar, which the Back pair holds again at the end.
+			float fSummUpPrev = 0;
+			float fSummDownPrev = 0;
 
 			// The loop stops before the free-space candles at the end of the data.
 			for(int i=m_nAverangingPeriod+1; i<m_oGraphic.m_oSymbol.m_arData.Count - m_oGraphic.m_oSymbol.nFreeSpaceCandles; i++)
@@ -255,12 +258,10 @@ namespace BrameRo.Indicators
 						else
 							fSummDown += fPrevPrice - fPrice; 
 					}
-					// Avoids division by zero when nothing fell. If nothing rose either, the
-					// result is 0.
-					if(fSummDown==0) fSummDown = 100;
-					
+					// Nothing fell gives 100, with no division by zero. If nothing rose either,
+					// the result is 0.
 					// Example: up 6 and down 2 give 100-100/(1+3) = 75.
-					arValue.Add(100-100/(1+fSummUp/fSummDown));
+					arValue.Add(fSummDown==0 ? (fSummUp==0 ? 0 : 100) : 100-100/(1+fSummUp/fSummDown));
 
 					// Seeds the exponential averages with the simple means, e.g. up 7 over 14
 					// gives 0.5.
@@ -300,12 +301,10 @@ namespace BrameRo.Indicators
 						fSummDown=(fSummDownBack*(m_nAverangingPeriod-1)+(fPrevPrice-fPrice))/m_nAverangingPeriod;
 					}
 
-					// The substituted 100 is also stored below as the previous down average for
-					// the next bar.
-					if(fSummDown==0) fSummDown = 100;
-					
-					arValue.Add(100-100/(1+fSummUp/fSummDown));
+					arValue.Add(fSummDown==0 ? (fSummUp==0 ? 0 : 100) : 100-100/(1+fSummUp/fSummDown));
 
+					fSummUpPrev=fSummUpBack;
+					fSummDownPrev=fSummDownBack;
 					fSummUpBack=fSummUp;
 					fSummDownBack=fSummDown;
 					}
@@ -339,9 +338,12 @@ namespace BrameRo.Indicators
 				m_arIndicatorLines[0].m_arData.Add(arValue[i]);
 			}
 
-			// Snapshot for CalculateLastValue. In Simple mode the Back pair stays 0.
+			// Snapshot for CalculateLastValue: the Last pair holds the averages after the newest
+			// bar and the Back pair those before it. In Simple mode both stay 0.
 			fSummUpBackLast = fSummUpBack;
 			fSummDownBackLast = fSummDownBack;
+			fSummUpBack = fSummUpPrev;
+			fSummDownBack = fSummDownPrev;
 		}
 		#endregion
 
@@ -389,9 +391,7 @@ namespace BrameRo.Indicators
 							else
 								fSummDown += fPrevPrice - fPrice;
 						}
-						if(fSummDown==0) fSummDown = 100;
-
-						arValue.Add(100-100/(1+fSummUp/fSummDown));
+						arValue.Add(fSummDown==0 ? (fSummUp==0 ? 0 : 100) : 100-100/(1+fSummUp/fSummDown));
 					break;
 					case (int)ALGORITM_TYPE.Exponent:
 						// Only the two newest bars are read, because the history lives in the Back
@@ -410,9 +410,7 @@ namespace BrameRo.Indicators
 							fSummDown=(fSummDownBack*(m_nAverangingPeriod-1)+(fPrevPrice-fPrice))/m_nAverangingPeriod;
 						}
 
-						if(fSummDown==0) fSummDown = 100;
-					
-						arValue.Add(100-100/(1+fSummUp/fSummDown));
+						arValue.Add(fSummDown==0 ? (fSummUp==0 ? 0 : 100) : 100-100/(1+fSummUp/fSummDown));
 
 						// Stored as Last, not Back, so repeated updates of one bar all start from
 						// the state before it.
@@ -460,17 +458,24 @@ namespace BrameRo.Indicators
 
 		#region OnApplyProperties
 		/// <summary>
-		/// The text boxes must hold integers, or int.Parse throws. After that the whole series is
-		/// recomputed and the chart redrawn.
+		/// The text boxes must hold integers, or int.Parse throws and the apply stops there. After
+		/// that the whole series is recomputed and the chart redrawn.
 		/// </summary>
 		public override void OnApplyProperties(object sender, EventArgs e)
 		{
-			m_nAverangingPeriod=int.Parse(PeriodUpDown.Text);
-			m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-			m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-			m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown2.Text);
-			m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox2.BackColor;
-			m_nField=(SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+			try
+			{
+				m_nAverangingPeriod=int.Parse(PeriodUpDown.Text);
+				m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+				m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+				m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown2.Text);
+				m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox2.BackColor;
+				m_nField=(SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+			}
+			catch (FormatException)
+			{
+				return;
+			}
 
 			CalculateData();
 

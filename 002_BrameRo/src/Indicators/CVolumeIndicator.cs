@@ -110,12 +110,19 @@ namespace BrameRo.Indicators
         //---
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            // установить цвет
-            m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
-            // установить ширину 
-            m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
-            // установить цвет горизонтальных линий
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = this.oColorBox.BackColor;
+            try
+            {
+                // установить цвет
+                m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+                // установить ширину 
+                m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
+                // установить цвет горизонтальных линий
+                m_arIndicatorLines[0].m_nHorisontalLinesColor = this.oColorBox.BackColor;
+            }
+            catch (FormatException)
+            {
+                return;
+            }
             // A full recalculation is needed so every bar picks up the change.
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();

@@ -201,8 +201,8 @@ namespace BrameRo.Indicators
         /// <summary>
         /// Overwrites every entry strictly between Start and End with a linear step from
         /// Values[Start]. For example Start=2 holding 10, End=6 holding 14 gives a step of 1, so
-        /// entries 3..5 become 11, 12, 13. Start equal to End is never passed by the callers in
-        /// this class because vertex indexes are strictly increasing.
+        /// entries 3..5 become 11, 12, 13. Start equal to End, the provisional last vertex on a
+        /// confirmed one, overwrites nothing.
         /// </summary>
         private void LineEncriment(List<float> Values, int Start, int End)
         {
@@ -375,7 +375,7 @@ namespace BrameRo.Indicators
             }
             // The last real bar, skipping the trailing empty candles reserved as free chart space.
             // Its value is forced to the current leg's field so the line is drawn up to the latest
-            // bar even without a confirmed vertex.
+            // bar even without a confirmed vertex; before the first reversal the up field is used.
             int j = m_oGraphic.m_oSymbol.m_arData.Count - m_oGraphic.m_oSymbol.nFreeSpaceCandles - 1;
             if (j > 0)
             {
@@ -384,15 +384,15 @@ namespace BrameRo.Indicators
                     case Top.Down:
                         m_result[j] = m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldDown);
                         break;
+                    case Top.None:
                     case Top.Up:
                         m_result[j] = m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldUp);
                         break;
                 }
 
-                // The last bar becomes a provisional vertex only if it lies after the latest
-                // confirmed one, so indexes stay strictly increasing for interpolation.
-                if (m_TopIndexes[m_TopIndexes.Count - 1] < j)
-                    m_TopIndexes.Add(j);
+                // The last bar is always added as the provisional vertex that CalculateLastValue
+                // drops, even when it is the latest confirmed one.
+                m_TopIndexes.Add(j);
             }
             GetCorrectPeriodValues(m_result, m_TopIndexes, 0, m_result.Count - 1);
 
@@ -506,13 +506,13 @@ namespace BrameRo.Indicators
                         case Top.Down:
                             m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(jj, m_nFieldDown);
                             break;
+                        case Top.None:
                         case Top.Up:
                             m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(jj, m_nFieldUp);
                             break;
                     }
 
-                    if (m_TopIndexes[m_TopIndexes.Count - 1] < jj)
-                        m_TopIndexes.Add(jj);
+                    m_TopIndexes.Add(jj);
                 }
 
 
@@ -558,16 +558,23 @@ namespace BrameRo.Indicators
 
         /// <summary>
         /// Invalid text in the reversal or width box makes Parse throw before any field is changed
-        /// past that point; nothing here catches it.
+        /// past that point, and the apply stops there.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_fReversalParameter = float.Parse(oReversalParameterTextBox.Text, m_oCulture);
-            m_nFieldDown = (SOURCE_FIELD)oSourceFieldDownComboBox.SelectedIndex;
-            m_nFieldUp = (SOURCE_FIELD)oSourceFieldUpComboBox.SelectedIndex;
-            m_nMethod = (ZIGZAG_METHOD)oMethodComboBox.SelectedIndex;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
-            m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+            try
+            {
+                m_fReversalParameter = float.Parse(oReversalParameterTextBox.Text, m_oCulture);
+                m_nFieldDown = (SOURCE_FIELD)oSourceFieldDownComboBox.SelectedIndex;
+                m_nFieldUp = (SOURCE_FIELD)oSourceFieldUpComboBox.SelectedIndex;
+                m_nMethod = (ZIGZAG_METHOD)oMethodComboBox.SelectedIndex;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
+                m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+            }
+            catch (FormatException)
+            {
+                return;
+            }
 
             // Settings change every vertex, so a full recalculation is done rather than
             // CalculateLastValue.
