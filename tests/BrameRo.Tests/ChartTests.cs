@@ -85,6 +85,35 @@ namespace BrameRo.Tests
             return (T)oType.GetField(sName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oObject);
         }
 
+        static T Add<T>(CGraphic oGraphic, T oIndicator) where T : CIndicator
+        {
+            oGraphic.m_arIndicators.Add(oIndicator);
+            oIndicator.CalculateData();
+            return oIndicator;
+        }
+
+        /// <summary>A tick at s_dtStart + fHours: at or before the last candle's time it updates it.</summary>
+        static void Tick(CGraphic oGraphic, double fHours, float fValue)
+        {
+            Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(fHours), fValue);
+            oGraphic.TickReceived();
+        }
+
+        /// <summary>Every line's values for the real candles.</summary>
+        static List<List<float>> Lines(CIndicator oIndicator, CGraphic oGraphic)
+        {
+            int nReal = oGraphic.m_oSymbol.m_arData.Cast<CCandle>().Count(o => o.fOpen != MIN);
+            return Field<List<CIndicatorLine>>(typeof(CIndicator), oIndicator, "m_arIndicatorLines")
+                .Select(o => o.m_arData.Cast<float>().Take(nReal).ToList()).ToList();
+        }
+
+        static void AssertLiveEqualsFull(CIndicator oIndicator, CGraphic oGraphic)
+        {
+            List<List<float>> arLive = Lines(oIndicator, oGraphic);
+            oIndicator.CalculateData();
+            Assert.Equal(Lines(oIndicator, oGraphic), arLive);
+        }
+
         static List<float> Values(CIndicator oIndicator, int nLine)
         {
             List<CIndicatorLine> arLines = Field<List<CIndicatorLine>>(typeof(CIndicator), oIndicator, "m_arIndicatorLines");
@@ -198,25 +227,89 @@ namespace BrameRo.Tests
         public void TextThatIsNoNumberInAnIndicatorBoxIsDiscarded()
         {
             CGraphic oGraphic = NewGraphic(Wave(40));
-            CMAIndicator oMA = new CMAIndicator(oGraphic);
-            CIndicator oMACD = new CMACDIndicator(oGraphic), oMACDHisto = new CMACDHistoIndicator(oGraphic),
-                oStochastic = new CStochasticIndicator(oGraphic), oRAVI = new CRAVIIndicator(oGraphic), oAlligator = new CAlligatorIndicator(oGraphic);
-            foreach (var oCase in new[] {
-                Tuple.Create((CIndicator)oMA, oMA.oAverangingPeriodUpDown),
-                Tuple.Create(oMACD, Field<TextBox>(typeof(CMACDIndicator), oMACD, "LongPeriodUpDown")),
-                Tuple.Create(oMACDHisto, Field<TextBox>(typeof(CMACDHistoIndicator), oMACDHisto, "SignalPeriodUpDown")),
-                Tuple.Create(oStochastic, Field<TextBox>(typeof(CStochasticIndicator), oStochastic, "Period2UpDown")),
-                Tuple.Create(oRAVI, Field<TextBox>(typeof(CRAVIIndicator), oRAVI, "WidthUpDown1")),
-                Tuple.Create(oAlligator, Field<TextBox>(typeof(CAlligatorIndicator), oAlligator, "AlligatorTeethShiftUpDown")) })
+            CRSIIndicator oRSI = new CRSIIndicator(oGraphic);
+            // RSI keeps its smoothing length in this box alone, so it has no stored value to show.
+            TextBox oRSILevel = Field<TextBox>(typeof(CRSIIndicator), oRSI, "MetodsFieldLevel");
+            foreach (CIndicator oIndicator in new CIndicator[] { new CMAIndicator(oGraphic), new CMACDIndicator(oGraphic),
+                new CMACDHistoIndicator(oGraphic), new CStochasticIndicator(oGraphic), new CRAVIIndicator(oGraphic),
+                new CAlligatorIndicator(oGraphic), new CVolumeIndicator(oGraphic), new CFractalIndicator(oGraphic),
+                new CMomentumIndicator(oGraphic), new CPriceChannelIndicator(oGraphic), new CZigzagIndicator(oGraphic),
+                oRSI, new CBollingerIndicator(oGraphic), new CIchimokuIndicator(oGraphic) })
             {
-                oCase.Item1.ShowProperties();
-                string sStored = oCase.Item2.Text;
-                oCase.Item2.Text = "";
+                Add(oGraphic, oIndicator).ShowProperties();
+                foreach (TextBox oBox in oIndicator.Page.Controls.OfType<TextBox>().Where(o => o != oRSILevel))
+                    oBox.Text = "x";
 
-                oCase.Item1.OnApplyProperties(null, EventArgs.Empty);
+                oIndicator.OnApplyProperties(null, EventArgs.Empty);
 
-                Assert.Equal(sStored, oCase.Item2.Text);
+                Assert.DoesNotContain("x", oIndicator.Page.Controls.OfType<TextBox>().Select(o => o.Text));
             }
+        }
+
+        [Fact]
+        public void RsiUpdateOfTheLastCandleEqualsTheFullCalculation()
+        {
+            CGraphic oGraphic = NewGraphic(Enumerable.Range(0, 30).Select(i => 100 + 5 * (float)Math.Sin(i / 3.0)).ToArray());
+            CIndicator oIndicator = Add(oGraphic, new CRSIIndicator(oGraphic));
+
+            Tick(oGraphic, 28.5, 90);
+            AssertLiveEqualsFull(oIndicator, oGraphic);
+        }
+
+        [Fact]
+        public void RsiOfOnlyRisingPricesIsHundred()
+        {
+            CGraphic oGraphic = NewGraphic(Enumerable.Range(1, 20).Select(i => (float)i).ToArray());
+            CIndicator oIndicator = Add(oGraphic, new CRSIIndicator(oGraphic));
+
+            Assert.All(Lines(oIndicator, oGraphic)[0].Skip(14), f => Assert.Equal(100f, f));
+        }
+
+        [Fact]
+        public void ZigzagLiveUpdateAfterAVertexOnTheLastCandleEqualsTheFullCalculation()
+        {
+            CGraphic oGraphic = NewGraphic(10, 12, 11, 13);
+            CIndicator oIndicator = Add(oGraphic, new CZigzagIndicator(oGraphic));
+
+            Tick(oGraphic, 3.5, 12.5f);
+            AssertLiveEqualsFull(oIndicator, oGraphic);
+        }
+
+        [Fact]
+        public void ZigzagWithoutReversalStaysInThePriceRange()
+        {
+            CGraphic oGraphic = NewGraphic(10, 10, 10, 10);
+            CIndicator oIndicator = Add(oGraphic, new CZigzagIndicator(oGraphic));
+
+            Assert.All(Lines(oIndicator, oGraphic)[0].Where(f => f != MIN), f => Assert.InRange(f, 9, 11));
+        }
+
+        [Fact]
+        public void FractalLiveUpdateMarksEqualHighsAsTheFullCalculation()
+        {
+            CGraphic oGraphic = NewGraphic(1, 2, 3, 5, 5, 4);
+            CIndicator oIndicator = Add(oGraphic, new CFractalIndicator(oGraphic));
+            Func<List<object>> Marks = () => new[] { "m_arCoverData", "m_arColorData" }
+                .SelectMany(s => Field<ArrayList>(typeof(CFractalIndicator), oIndicator, s).Cast<object>().Take(7)).ToList();
+
+            Tick(oGraphic, 5.5, 3);
+            List<object> arLive = Marks();
+            oIndicator.CalculateData();
+
+            Assert.Equal(Marks(), arLive);
+        }
+
+        [Fact]
+        public void ShortHistoryGrowsLiveAsTheFullCalculation()
+        {
+            // Bollinger's period is 20 and Momentum needs 22 candles; the ticks open candles 17 to 22.
+            CGraphic oGraphic = NewGraphic(Enumerable.Range(0, 16).Select(i => 100 + (float)Math.Sin(i)).ToArray());
+            CIndicator[] arIndicators = { Add(oGraphic, new CBollingerIndicator(oGraphic)), Add(oGraphic, new CMomentumIndicator(oGraphic)) };
+            for (int i = 16; i < 22; i++)
+                Tick(oGraphic, i - 0.5, 100 + i % 3);
+
+            foreach (CIndicator oIndicator in arIndicators)
+                AssertLiveEqualsFull(oIndicator, oGraphic);
         }
 
         [Fact]

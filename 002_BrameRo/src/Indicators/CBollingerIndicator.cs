@@ -379,7 +379,7 @@ namespace BrameRo.Indicators
 			}
 			catch (FormatException)
 			{
-				return;
+				ShowProperties();
 			}
 			// Everything is recalculated and the chart is redrawn only after all values have been
 			// read from the page.

@@ -388,7 +388,7 @@ namespace BrameRo.Indicators
             }
             catch (FormatException)
             {
-                return;
+                ShowProperties();
             }
             // Colours and width change only the drawing, but the data is still fully recalculated.
             CalculateData();

@@ -732,7 +732,7 @@ namespace BrameRo.Indicators
             }
             catch (FormatException)
             {
-                return;
+                ShowProperties();
             }
 
             // The periods may have changed, so all lines are rebuilt before the chart is redrawn.

@@ -179,7 +179,7 @@ namespace BrameRo.Indicators
             }
             catch (FormatException)
             {
-                return;
+                ShowProperties();
             }
             // The data is recalculated because a new period or field changes every value.
             CalculateData();

@@ -203,7 +203,7 @@ namespace BrameRo.Indicators
      }
      catch (FormatException)
      {
-         return;
+         ShowProperties();
      }
 
      // The lines are rebuilt with the new period before the chart is redrawn.

@@ -474,7 +474,7 @@ namespace BrameRo.Indicators
 			}
 			catch (FormatException)
 			{
-				return;
+				ShowProperties();
 			}
 
 			CalculateData();

@@ -121,7 +121,7 @@ namespace BrameRo.Indicators
             }
             catch (FormatException)
             {
-                return;
+                ShowProperties();
             }
             // A full recalculation is needed so every bar picks up the change.
             CalculateData();

@@ -573,7 +573,7 @@ namespace BrameRo.Indicators
             }
             catch (FormatException)
             {
-                return;
+                ShowProperties();
             }
 
             // Settings change every vertex, so a full recalculation is done rather than
