@@ -710,7 +710,8 @@ namespace BrameRo.Indicators
 
         /// <summary>
         /// Reads the controls back into the indicator. int.Parse throws a FormatException on empty
-        /// or non-numeric text, which leaves any fields assigned before it already changed.
+        /// or non-numeric text, which leaves any fields assigned before it already changed; the
+        /// boxes then show the stored values again.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {

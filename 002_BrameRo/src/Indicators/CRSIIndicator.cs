@@ -458,8 +458,9 @@ namespace BrameRo.Indicators
 
 		#region OnApplyProperties
 		/// <summary>
-		/// The text boxes must hold integers, or int.Parse throws and the apply stops there. After
-		/// that the whole series is recomputed and the chart redrawn.
+		/// The text boxes must hold integers, or int.Parse throws, the values after it are not
+		/// applied and the boxes show the stored values again. After that the whole series is
+		/// recomputed and the chart redrawn.
 		/// </summary>
 		public override void OnApplyProperties(object sender, EventArgs e)
 		{

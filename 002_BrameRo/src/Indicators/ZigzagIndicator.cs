@@ -558,7 +558,7 @@ namespace BrameRo.Indicators
 
         /// <summary>
         /// Invalid text in the reversal or width box makes Parse throw before any field is changed
-        /// past that point, and the apply stops there.
+        /// past that point; the boxes then show the stored values again.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
