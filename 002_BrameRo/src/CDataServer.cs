@@ -116,20 +116,10 @@ namespace BrameRo
                     while (oReader.BaseStream.Position < nRecv)
                     {
                         // The stream is topped up, as below, until the 3-byte header is present.
-                        while (3 > (nRecv - oReader.BaseStream.Position))
+                        if (!TopUp(oReader.BaseStream, ref nRecv, 3))
                         {
-                            byte[] arBuffer = new byte[5000];
-                            int nnRecv = m_oSocket.Receive(arBuffer);
-                            if (nnRecv == 0)
-                            {
-                                Reconnect();
-                                return;
-                            }
-                            nRecv += nnRecv;
-                            long nLastPosition = oReader.BaseStream.Position;
-                            oReader.BaseStream.Seek(0, SeekOrigin.End);
-                            oReader.BaseStream.Write(arBuffer, 0, nnRecv);
-                            oReader.BaseStream.Seek(nLastPosition, SeekOrigin.Begin);
+                            Reconnect();
+                            return;
                         }
                         PACKET_ID nPacketID = (PACKET_ID)oReader.ReadByte();
                         m_nPacketID = nPacketID;
@@ -139,24 +129,13 @@ namespace BrameRo
                         if (nPacketID != PACKET_ID.ntReport)//не читать всю посылку, если это рапорт
                         {
                             // Tops the stream up with blocking reads until the whole payload and
-                            // the trailing id byte are present, appending at the end and then
-                            // restoring the read position. A closed connection is reconnected.
-                            while (nPacketLength + 1 > (nRecv - oReader.BaseStream.Position))
+                            // the trailing id byte are present. A closed connection is
+                            // reconnected. This reads from m_oSocket, not oState.m_oSocket; the
+                            // two are the same only while no reconnect has replaced the socket.
+                            if (!TopUp(oReader.BaseStream, ref nRecv, nPacketLength + 1))
                             {
-                                byte[] arBuffer = new byte[5000];
-                                // This reads from m_oSocket, not oState.m_oSocket; the two are the
-                                // same only while no reconnect has replaced the socket.
-                                int nnRecv = m_oSocket.Receive(arBuffer);
-                                if (nnRecv == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-                                nRecv += nnRecv;
-                                long nLastPosition = oReader.BaseStream.Position;
-                                oReader.BaseStream.Seek(0, SeekOrigin.End);
-                                oReader.BaseStream.Write(arBuffer, 0, nnRecv);
-                                oReader.BaseStream.Seek(nLastPosition, SeekOrigin.Begin);
+                                Reconnect();
+                                return;
                             }
                         }
                         switch (nPacketID)

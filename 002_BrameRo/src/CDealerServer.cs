@@ -213,41 +213,19 @@ namespace BrameRo
                         while (binReader.BaseStream.Position < nCountRecived)
                         {
                             // Tops up, as below, until the 3-byte header is present.
-                            while (3 > nCountRecived - (int)binReader.BaseStream.Position)
+                            if (!TopUp(binReader.BaseStream, ref nCountRecived, 3))
                             {
-                                byte[] arBuffer = new byte[5000];
-                                int nReceived = m_oSocket.Receive(arBuffer);
-                                if (nReceived == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-
-                                nCountRecived += nReceived;
-                                long position = binReader.BaseStream.Position;
-                                binReader.BaseStream.Seek(0, SeekOrigin.End);
-                                binReader.BaseStream.Write(arBuffer, 0, nReceived);
-                                binReader.BaseStream.Seek(position, SeekOrigin.Begin);
+                                Reconnect();
+                                return;
                             }
                             PACKET_ID nPacketID = (PACKET_ID)binReader.ReadByte();
                             m_nPacketID = nPacketID;
                             UInt16 nSize = binReader.ReadUInt16();
                             // Tops up until the payload and the trailing id byte are present.
-                            while (nSize + 1 > nCountRecived - (int)binReader.BaseStream.Position)
+                            if (!TopUp(binReader.BaseStream, ref nCountRecived, nSize + 1))
                             {
-                                byte[] arBuffer = new byte[5000];
-                                int nReceived = m_oSocket.Receive(arBuffer);
-                                if (nReceived == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-
-                                nCountRecived += nReceived;
-                                long position = binReader.BaseStream.Position;
-                                binReader.BaseStream.Seek(0, SeekOrigin.End);
-                                binReader.BaseStream.Write(arBuffer, 0, nReceived);
-                                binReader.BaseStream.Seek(position, SeekOrigin.Begin);
+                                Reconnect();
+                                return;
                             }
                             switch (nPacketID)
                             {

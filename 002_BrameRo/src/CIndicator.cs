@@ -284,6 +284,27 @@ namespace BrameRo
             dest[len] = (byte)0;
             return dest;
         }
+        /// <summary>
+        /// Tops the stream up with blocking reads from m_oSocket until nNeeded bytes follow the
+        /// read position, appending at the end and then restoring the position. False when the
+        /// peer has closed the connection.
+        /// </summary>
+        protected bool TopUp(System.IO.Stream oStream, ref int nRecv, long nNeeded)
+        {
+            while (nNeeded > nRecv - oStream.Position)
+            {
+                byte[] arBuffer = new byte[5000];
+                int nnRecv = m_oSocket.Receive(arBuffer);
+                if (nnRecv == 0)
+                    return false;
+                nRecv += nnRecv;
+                long nLastPosition = oStream.Position;
+                oStream.Seek(0, System.IO.SeekOrigin.End);
+                oStream.Write(arBuffer, 0, nnRecv);
+                oStream.Seek(nLastPosition, System.IO.SeekOrigin.Begin);
+            }
+            return true;
+        }
         protected virtual bool Connect()
         {
             return false;

@@ -215,12 +215,12 @@ namespace BrameRo.Tests
                 Tick(oGraphic.m_oSymbol, s_dtStart.AddHours(61.5 + i / 2.0), 100 + i % 3);
                 oGraphic.TickReceived();
             }
-            Func<CIndicator, string> Lines = o => string.Join(" | ", Enumerable.Range(0, 3).Select(n =>
+            Func<CIndicator, string> LineTexts = o => string.Join(" | ", Enumerable.Range(0, 3).Select(n =>
                 string.Join(" ", Values(o, n).Select(f => f.ToString("R")).Reverse().SkipWhile(s => s == MIN.ToString("R")).Reverse())));
-            List<string> arLive = oGraphic.m_arIndicators.Select(Lines).ToList();
+            List<string> arLive = oGraphic.m_arIndicators.Select(LineTexts).ToList();
             oGraphic.CalculateIndicators();
 
-            Assert.Empty(oGraphic.m_arIndicators.Where((o, i) => Lines(o) != arLive[i]).Select(o => o.m_sName));
+            Assert.Empty(oGraphic.m_arIndicators.Where((o, i) => LineTexts(o) != arLive[i]).Select(o => o.m_sName));
         }
 
         [Fact]

@@ -104,21 +104,14 @@ namespace BrameRo.Tests
 
         /// <summary>
         /// A plain listener in place of the data server (bData) or the dealer server of the first
-        /// demo account, for frames that the stand-in always sends whole. Dispose sets the exit
-        /// flag first, so the client does not reconnect to the closed listener.
+        /// demo account, for frames that the stand-in always sends whole.
         /// </summary>
-        sealed class PlainServer : IDisposable
+        sealed class PlainServer : CPlainListener
         {
-            TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
-            List<Socket> m_arSockets = new List<Socket>();
             public CAccount m_oAccount;
 
-            public PlainServer(bool bData)
+            public PlainServer(bool bData) : base(bData ? "VirtualDataServer" : "VirtualDealerServer")
             {
-                m_oListener.Start();
-                string sPort = bData ? "VirtualDataServer" : "VirtualDealerServer";
-                foreach (string sField in new[] { sPort + "PrimaryIPPort", sPort + "SecondaryIPPort" })
-                    typeof(Config).GetField(sField).SetValue(Program.m_config, ((IPEndPoint)m_oListener.LocalEndpoint).Port);
                 CClient oClient = new CClient(LANGUAGE.RUSSIAN);
                 oClient.CreateAccount("1001", PASSWORD);
                 m_oAccount = oClient.oAccount;
@@ -141,14 +134,6 @@ namespace BrameRo.Tests
                 byte[] arHeader = Receive(oSocket, 3);
                 Receive(oSocket, (arHeader[1] | arHeader[2] << 8) + 1);
                 return oSocket;
-            }
-
-            public void Dispose()
-            {
-                Program.m_bExit = true;
-                foreach (Socket oSocket in m_arSockets)
-                    oSocket.Close();
-                m_oListener.Stop();
             }
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -152,6 +154,33 @@ namespace BrameRo.Tests
             Program.m_oQuotesServer = null;
             Program.m_oHistoryServer = null;
             Program.m_oClient = null;
+        }
+    }
+
+    /// <summary>
+    /// A plain listener in place of one kind of the terminal's servers: every configured port of
+    /// that kind names it. Dispose sets the exit flag first, so the client does not reconnect to
+    /// the closed listener.
+    /// </summary>
+    public class CPlainListener : IDisposable
+    {
+        protected TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
+        protected List<Socket> m_arSockets = new List<Socket>();
+
+        public CPlainListener(string sKind)
+        {
+            m_oListener.Start();
+            foreach (FieldInfo oField in typeof(Config).GetFields())
+                if (oField.Name.StartsWith(sKind) && oField.Name.EndsWith("IPPort"))
+                    oField.SetValue(Program.m_config, ((IPEndPoint)m_oListener.LocalEndpoint).Port);
+        }
+
+        public void Dispose()
+        {
+            Program.m_bExit = true;
+            foreach (Socket oSocket in m_arSockets)
+                oSocket.Close();
+            m_oListener.Stop();
         }
     }
 }

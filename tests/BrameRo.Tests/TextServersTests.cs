@@ -36,22 +36,15 @@ namespace BrameRo.Tests
 
         /// <summary>
         /// Plays a quotes or history server on a loopback port, for replies the stand-in doesn't
-        /// give; all the kind's configured hosts name it. Made after the session, it is disposed
-        /// first: it ends the session's client (as the session's end does), then closes, so that
-        /// the client doesn't connect again.
+        /// give. Made after the session, it is disposed first: it ends the session's client (as
+        /// the session's end does), then closes.
         /// </summary>
-        sealed class CTestServer : IDisposable
+        sealed class CTestServer : CPlainListener
         {
-            TcpListener m_oListener = new TcpListener(IPAddress.Loopback, 0);
-            List<Socket> m_arSockets = new List<Socket>();
             StreamReader m_oReader;
 
-            public CTestServer(string sKind)
+            public CTestServer(string sKind) : base(sKind)
             {
-                m_oListener.Start();
-                foreach (FieldInfo oField in typeof(Config).GetFields())
-                    if (oField.Name.StartsWith(sKind) && oField.Name.EndsWith("IPPort"))
-                        oField.SetValue(Program.m_config, ((IPEndPoint)m_oListener.LocalEndpoint).Port);
             }
 
             /// <summary>
@@ -91,14 +84,6 @@ namespace BrameRo.Tests
             public void Close()
             {
                 m_arSockets.Last().Close();
-            }
-
-            public void Dispose()
-            {
-                Program.m_bExit = true;
-                foreach (Socket oSocket in m_arSockets)
-                    oSocket.Close();
-                m_oListener.Stop();
             }
         }
 
