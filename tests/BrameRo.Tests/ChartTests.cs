@@ -271,6 +271,9 @@ namespace BrameRo.Tests
             CGraphic oGraphic = NewGraphic(10, 12, 11, 13);
             CIndicator oIndicator = Add(oGraphic, new CZigzagIndicator(oGraphic));
 
+            // A tick into the vertex's own candle, then one that opens the next candle.
+            Tick(oGraphic, 2.5, 12.5f);
+            AssertLiveEqualsFull(oIndicator, oGraphic);
             Tick(oGraphic, 3.5, 12.5f);
             AssertLiveEqualsFull(oIndicator, oGraphic);
         }
@@ -302,10 +305,11 @@ namespace BrameRo.Tests
         [Fact]
         public void ShortHistoryGrowsLiveAsTheFullCalculation()
         {
-            // Bollinger's period is 20 and Momentum needs 22 candles; the ticks open candles 17 to 22.
-            CGraphic oGraphic = NewGraphic(Enumerable.Range(0, 16).Select(i => 100 + (float)Math.Sin(i)).ToArray());
-            CIndicator[] arIndicators = { Add(oGraphic, new CBollingerIndicator(oGraphic)), Add(oGraphic, new CMomentumIndicator(oGraphic)) };
-            for (int i = 16; i < 22; i++)
+            // Bollinger's period is 20, Momentum needs 22 candles and Stochastic 7; the ticks open candles 4 to 22.
+            CGraphic oGraphic = NewGraphic(Enumerable.Range(0, 3).Select(i => 100 + (float)Math.Sin(i)).ToArray());
+            CIndicator[] arIndicators = { Add(oGraphic, new CBollingerIndicator(oGraphic)), Add(oGraphic, new CMomentumIndicator(oGraphic)),
+                Add(oGraphic, new CStochasticIndicator(oGraphic)) };
+            for (int i = 3; i < 22; i++)
                 Tick(oGraphic, i - 0.5, 100 + i % 3);
 
             foreach (CIndicator oIndicator in arIndicators)

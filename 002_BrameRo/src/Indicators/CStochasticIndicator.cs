@@ -356,6 +356,10 @@ namespace BrameRo.Indicators
             {
                 CSymbol oSymbol = m_oGraphic.m_oSymbol;
                 int n = m_oGraphic.m_oSymbol.m_arData.Count;
+                // The base call takes a %K line of placeholders off; they are put back, one for
+                // each candle the lists hold.
+                while (m_arIndicatorLines[0].m_arData.Count < arKData.Count)
+                    m_arIndicatorLines[0].m_arData.Add(float.MinValue);
 
                 //этот блок выполняется, если обновилась последняя свеча -------------------
                 if (m_arIndicatorLines[0].m_arData.Count == oSymbol.m_arData.Count)
@@ -377,19 +381,20 @@ namespace BrameRo.Indicators
                 float ll = float.MaxValue;
                 // Scans m_nPeriod1 candles ending at the index equal to line 0's current count,
                 // which is the newest candle only if the counts line up. float.MinValue lows and
-                // highs are skipped as empty.
-                for (int i = 0; i < m_nPeriod1; i++)
+                // highs are skipped as empty. With fewer candles than the period no window fits.
+                for (int i = 0; i < m_nPeriod1 && n >= m_nPeriod1; i++)
                 {
                     float l = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.LOW);
                     float h = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.HIGH);
                     if (l != float.MinValue && l < ll) ll = l;
                     if (h != float.MinValue && h > hh) hh = h;
                 }
-                arKData.Add((float)oSymbol.GetFieldData(n - 1, SOURCE_FIELD.CLOSE) - ll);
-                arDData.Add((float)(hh - ll));
+                arKData.Add(n < m_nPeriod1 ? float.MinValue : (float)oSymbol.GetFieldData(n - 1, SOURCE_FIELD.CLOSE) - ll);
+                arDData.Add(n < m_nPeriod1 ? float.MinValue : (float)(hh - ll));
                 // The smoothing window n-m_nPeriod2..n-1 assumes arKData has one entry per candle,
-                // including warm-up placeholders.
-                m_arIndicatorLines[0].m_arData.Add((float)(100.0 * CMathematics.SumOfArray(arKData, n - m_nPeriod2, n - 1) / CMathematics.SumOfArray(arDData, n - m_nPeriod2, n - 1)));
+                // including warm-up placeholders; before it is filled %K is a placeholder, as in
+                // CalculateData.
+                m_arIndicatorLines[0].m_arData.Add(n < m_nPeriod1 + m_nPeriod2 - 1 ? float.MinValue : (float)(100.0 * CMathematics.SumOfArray(arKData, n - m_nPeriod2, n - 1) / CMathematics.SumOfArray(arDData, n - m_nPeriod2, n - 1)));
                 List<float> temp = new List<float>();
                 // Recomputes the average over all the %K values and sets the %D line from it, as
                 // CalculateData does.

@@ -373,10 +373,13 @@ namespace BrameRo.Indicators
                 }
 
             }
-            // The last real bar, skipping the trailing empty candles reserved as free chart space.
+            // The last real bar, skipping the trailing empty candles reserved as free chart space
+            // (none while a tick is worked in).
             // Its value is forced to the current leg's field so the line is drawn up to the latest
             // bar even without a confirmed vertex; before the first reversal the up field is used.
-            int j = m_oGraphic.m_oSymbol.m_arData.Count - m_oGraphic.m_oSymbol.nFreeSpaceCandles - 1;
+            int j = m_oGraphic.m_oSymbol.m_arData.Count - 1;
+            while (j > 0 && m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldUp) == float.MinValue)
+                j--;
             if (j > 0)
             {
                 switch (NextTop)
@@ -418,6 +421,14 @@ namespace BrameRo.Indicators
                 // were present; otherwise the following indexing throws and the update is only
                 // logged.
                 m_TopIndexes.RemoveAt(m_TopIndexes.Count - 1);
+
+                // When the last confirmed vertex is the last bar, the saved state is from after
+                // that bar, so the bar can't be replayed: the whole line is worked out again.
+                if (m_TopIndexes[m_TopIndexes.Count - 1] == m_oGraphic.m_oSymbol.m_arData.Count - 1)
+                {
+                    CalculateData();
+                    return;
+                }
 
                 // Removes line and result entries past the last confirmed vertex so the loop below
                 // can append them again from the current bar data.
