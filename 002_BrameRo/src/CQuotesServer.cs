@@ -144,6 +144,27 @@ namespace BrameRo
 			}
         }
 
+        /// <summary>
+        /// Reads on synchronously until the text ends with sEnd. If the peer closes, it reconnects
+        /// and gives false; the caller then returns without re-arming the asynchronous receive,
+        /// because Reconnect starts a new one.
+        /// </summary>
+        private bool ReceiveUntil(ref string sData, string sEnd)
+        {
+            while (!sData.EndsWith(sEnd, StringComparison.Ordinal))
+            {
+                byte[] buffer = new byte[5000];
+                int dataRead = m_oSocket.Receive(buffer);
+                if (dataRead == 0)
+                {
+                    Reconnect();
+                    return false;
+                }
+                sData += Encoding.ASCII.GetString(buffer, 0, dataRead);
+            }
+            return true;
+        }
+
         private void ReceiveCallback(IAsyncResult ar)
         {
             StateObject so = (StateObject)ar.AsyncState;
@@ -225,21 +246,9 @@ namespace BrameRo
                             break;
                         case SERVER_STATE.SET_OPT_OK:
                             // The list can arrive over several receives, so this keeps reading
-                            // until the text ends with its "." line. If the peer closes, it
-                            // reconnects and returns, as the stream loops below do.
-                            while (sData.Length < 3 || sData[sData.Length - 1] != '\n' || sData[sData.Length - 2] != '\r' || sData[sData.Length - 3] != '.')
-                            {
-                                byte[] buffer = new byte[5000];
-                                int dataRead = m_oSocket.Receive(buffer);
-                                if (dataRead == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-                                StringBuilder builder = new StringBuilder();
-                                builder.Append(Encoding.ASCII.GetString(buffer, 0, dataRead));
-                                sData += builder.ToString();
-                            }
+                            // until the text ends with its "." line.
+                            if (!ReceiveUntil(ref sData, ".\r\n"))
+                                return;
                             string[] arData = sData.Split('\n');
                             foreach (string a in arData)
                             {
@@ -343,24 +352,11 @@ namespace BrameRo
                             break;
                         case SERVER_STATE.QUOTES_STREAM:
                         case SERVER_STATE.LAST:
-                            // A snapshot or stream block can arrive over several receives. This
-                            // loop keeps reading synchronously until the text ends in CR LF, so
-                            // the split below never sees a half line. If the peer closes, it
-                            // reconnects and returns without re-arming the asynchronous receive,
-                            // because Reconnect starts a new one.
-                            while (sData.Length < 2 || sData[sData.Length - 1] != '\n' || sData[sData.Length - 2] != '\r')
-                            {
-                                byte[] buffer = new byte[5000];
-                                int dataRead = m_oSocket.Receive(buffer);
-                                if (dataRead == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-                                StringBuilder builder = new StringBuilder();
-                                builder.Append(Encoding.ASCII.GetString(buffer, 0, dataRead));
-                                sData += builder.ToString();
-                            }
+                            // A snapshot or stream block can arrive over several receives, so
+                            // reading goes on until the text ends in CR LF, and the split below
+                            // never sees a half line.
+                            if (!ReceiveUntil(ref sData, "\r\n"))
+                                return;
                             string[] arLines = sData.Split('\n');
                             foreach (string sLine in arLines)
                             {
@@ -413,19 +409,8 @@ namespace BrameRo
                             if (nPrevState != SERVER_STATE.QUOTES_STREAM) { m_nState = SERVER_STATE.READY; StartQuotesStream(); }
                             break;
 						case SERVER_STATE.ELST:
-                            while (sData.Length < 2 || sData[sData.Length - 1] != '\n' || sData[sData.Length - 2] != '\r')
-                            {
-                                byte[] buffer = new byte[5000];
-                                int dataRead = m_oSocket.Receive(buffer);
-                                if (dataRead == 0)
-                                {
-                                    Reconnect();
-                                    return;
-                                }
-                                StringBuilder builder = new StringBuilder();
-                                builder.Append(Encoding.ASCII.GetString(buffer, 0, dataRead));
-                                sData += builder.ToString();
-                            }
+                            if (!ReceiveUntil(ref sData, "\r\n"))
+                                return;
                             string[] arELines = sData.Split('\n');
                             foreach (string sLine in arELines)
                             {
