@@ -234,7 +234,7 @@ namespace BrameRo.Tests
                 new CMACDHistoIndicator(oGraphic), new CStochasticIndicator(oGraphic), new CRAVIIndicator(oGraphic),
                 new CAlligatorIndicator(oGraphic), new CVolumeIndicator(oGraphic), new CFractalIndicator(oGraphic),
                 new CMomentumIndicator(oGraphic), new CPriceChannelIndicator(oGraphic), new CZigzagIndicator(oGraphic),
-                oRSI, new CBollingerIndicator(oGraphic), new CIchimokuIndicator(oGraphic) })
+                oRSI, new CBollingerIndicator(oGraphic), new CIchimokuIndicator(oGraphic), new CPriceOscillatorIndicator(oGraphic) })
             {
                 Add(oGraphic, oIndicator).ShowProperties();
                 foreach (TextBox oBox in oIndicator.Page.Controls.OfType<TextBox>().Where(o => o != oRSILevel))

@@ -186,19 +186,26 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// The line's color and width are also copied to the zero line. int.Parse throws on bad
-        /// text.
+        /// The line's color and width are also copied to the zero line. On bad text int.Parse
+        /// throws, the values after it are not applied and the boxes show the stored values again.
         /// </summary>
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
-            m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
-            m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
-            m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
-            m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
+            try
+            {
+                m_nPeriod1 = int.Parse(ShortPeriodUpDown.Text);
+                m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
+                m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
+                m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
+                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
+            }
+            catch (FormatException)
+            {
+                ShowProperties();
+            }
             CalculateData();
             m_oGraphic.m_oForm.UpdateGraphic();
         }
