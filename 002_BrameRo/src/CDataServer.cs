@@ -99,7 +99,7 @@ namespace BrameRo
                 int nRecv = oState.m_oSocket.EndReceive(ar);
                 if (nRecv == 0)
                 {
-                    Reconnect();
+                    Reconnect(oState.m_oSocket);
                     return;
                 }
 
@@ -118,7 +118,7 @@ namespace BrameRo
                         // The stream is topped up, as below, until the 3-byte header is present.
                         if (!TopUp(oReader.BaseStream, ref nRecv, 3))
                         {
-                            Reconnect();
+                            Reconnect(oState.m_oSocket);
                             return;
                         }
                         PACKET_ID nPacketID = (PACKET_ID)oReader.ReadByte();
@@ -134,7 +134,7 @@ namespace BrameRo
                             // two are the same only while no reconnect has replaced the socket.
                             if (!TopUp(oReader.BaseStream, ref nRecv, nPacketLength + 1))
                             {
-                                Reconnect();
+                                Reconnect(oState.m_oSocket);
                                 return;
                             }
                         }
@@ -529,7 +529,7 @@ namespace BrameRo
             }
             catch (SocketException)
             {
-                Reconnect();
+                Reconnect(oState.m_oSocket);
                 return;
             }
             catch (Exception oException)
@@ -537,7 +537,7 @@ namespace BrameRo
                 // The rest of the buffer is lost and the next receive could start inside a
                 // frame, so the link is started again, in step.
                 Program.ExceptionMessage(oException);
-                Reconnect();
+                Reconnect(oState.m_oSocket);
                 return;
             }
             try
@@ -553,7 +553,7 @@ namespace BrameRo
             }
             catch (SocketException)
             {
-                Reconnect();
+                Reconnect(oState.m_oSocket);
                 return;
             }
             catch (Exception oException)
@@ -712,13 +712,16 @@ namespace BrameRo
 
         /// <summary>
         /// Recurses into Start and then Connect, which loops until it gets a connection; it does
-        /// nothing once the exit flag is set, or while another thread reconnects (the keep-alive
-        /// timer and the receive can see the same drop). Start catches its own errors.
+        /// nothing once the exit flag is set, or once another thread has replaced the failed socket
+        /// (the keep-alive timer and the receive can see the same drop). Start catches its own
+        /// errors.
         /// </summary>
-        private void Reconnect()
+        private void Reconnect(Socket oFailedSocket)
         {
-            if (!Program.m_bExit && Monitor.TryEnter(m_oReconnectLock))
+            lock (m_oReconnectLock)
             {
+                if (Program.m_bExit || oFailedSocket != m_oSocket)
+                    return;
                 Program.Log("Data server reconnect");
                 try
                 {
@@ -732,7 +735,6 @@ namespace BrameRo
                 }
                 catch (Exception) { }
                 Start();
-                Monitor.Exit(m_oReconnectLock);
             }
         }
 
@@ -936,7 +938,7 @@ namespace BrameRo
         {
             if (m_oSocket == null)
             {
-                Reconnect();
+                Reconnect(m_oSocket);
             }
             try
             {
@@ -945,7 +947,7 @@ namespace BrameRo
             }            
             catch (SocketException)
             {
-                Reconnect();
+                Reconnect(m_oSocket);
             }
             catch (Exception oException)
             {

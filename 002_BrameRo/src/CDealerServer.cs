@@ -198,7 +198,7 @@ namespace BrameRo
                     int nCountRecived = oState.m_oSocket.EndReceive(ar);
                     if (nCountRecived == 0)
                     {
-                        Reconnect();
+                        Reconnect(oState.m_oSocket);
                         return;
                     }
 
@@ -215,7 +215,7 @@ namespace BrameRo
                             // Tops up, as below, until the 3-byte header is present.
                             if (!TopUp(binReader.BaseStream, ref nCountRecived, 3))
                             {
-                                Reconnect();
+                                Reconnect(oState.m_oSocket);
                                 return;
                             }
                             PACKET_ID nPacketID = (PACKET_ID)binReader.ReadByte();
@@ -224,7 +224,7 @@ namespace BrameRo
                             // Tops up until the payload and the trailing id byte are present.
                             if (!TopUp(binReader.BaseStream, ref nCountRecived, nSize + 1))
                             {
-                                Reconnect();
+                                Reconnect(oState.m_oSocket);
                                 return;
                             }
                             switch (nPacketID)
@@ -848,7 +848,7 @@ namespace BrameRo
             }
             catch (SocketException)
             {
-                Reconnect();
+                Reconnect(oState.m_oSocket);
                 return;
             }
             catch (Exception error)
@@ -856,7 +856,7 @@ namespace BrameRo
                 // The rest of the buffer is lost and the next receive could start inside a
                 // frame, so the link is started again, in step.
                 Program.ExceptionMessage(error);
-                Reconnect();
+                Reconnect(oState.m_oSocket);
                 return;
             }
 
@@ -872,7 +872,7 @@ namespace BrameRo
             }
             catch (SocketException)
             {
-                Reconnect();            
+                Reconnect(oState.m_oSocket);            
             }
             catch (Exception error)
             {
@@ -1040,7 +1040,7 @@ namespace BrameRo
         {
             if (m_oSocket == null)
             {
-                Reconnect();
+                Reconnect(m_oSocket);
             }
             try
             {
@@ -1048,7 +1048,7 @@ namespace BrameRo
             }
             catch (SocketException)
             {
-                Reconnect();
+                Reconnect(m_oSocket);
             }
             catch (Exception error)
             {
@@ -1152,12 +1152,16 @@ namespace BrameRo
 
         private readonly object m_oReconnectLock = new object();
 
-        // The keep-alive timer and the receive can see the same drop: the first one reconnects and
-        // the other returns. Start catches its own errors.
-        private void Reconnect()
+        // The keep-alive timer and the receive can see the same drop: the first one reconnects,
+        // and the other, waiting for it, then finds its socket replaced and returns. A drop of the
+        // new socket, seen while the first still finishes, is reconnected after it. Start catches
+        // its own errors.
+        private void Reconnect(Socket oFailedSocket)
         {
-            if (!Program.m_bExit && Monitor.TryEnter(m_oReconnectLock))
+            lock (m_oReconnectLock)
             {
+                if (Program.m_bExit || oFailedSocket != m_oSocket)
+                    return;
                 Program.Log("Dealer server reconnect");
                 try
                 {
@@ -1173,7 +1177,6 @@ namespace BrameRo
                 {
                 }
                 Start();
-                Monitor.Exit(m_oReconnectLock);
             }
         }
 
