@@ -41,7 +41,9 @@ namespace BrameRo.Tests
 
         static COrder[] Orders(CAccount oAccount, CInstrument oInstrument)
         {
-            return oAccount.m_arOrders.ToArray().Where(o => o.nIstrumentID == oInstrument.nID).ToArray();
+            // The copy is taken while the socket thread may remove an order, which can leave a
+            // null at its end; the next poll reads the list again.
+            return oAccount.m_arOrders.ToArray().Where(o => o != null && o.nIstrumentID == oInstrument.nID).ToArray();
         }
 
         /// <summary>
