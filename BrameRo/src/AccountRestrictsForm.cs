@@ -124,7 +124,7 @@ namespace BrameRo
         private void menuItem1_Click(object sender, EventArgs e)
         {
             // Returns to the main form before closing this one.
-            Program.m_oForm1.Show();
+            Program.m_oMainForm.Show();
             this.Close();
         }
     }

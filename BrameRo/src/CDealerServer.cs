@@ -143,45 +143,45 @@ namespace BrameRo
 
         private void CloseMainForm()
         {
-            if (Program.m_oForm1 != null)
+            if (Program.m_oMainForm != null)
             {
-                if (Program.m_oForm1.InvokeRequired)
+                if (Program.m_oMainForm.InvokeRequired)
                 {
-                    Program.m_oForm1.Invoke(new CloseMainFormDelegate(Program.m_oForm1.Close));
-                    Program.m_oForm1 = null;
+                    Program.m_oMainForm.Invoke(new CloseMainFormDelegate(Program.m_oMainForm.Close));
+                    Program.m_oMainForm = null;
                 }
             }
         }
 
         private void UpdateForm()
         {
-            if (Program.m_oForm1 != null)
+            if (Program.m_oMainForm != null)
             {
-                if (Program.m_oForm1.InvokeRequired)
+                if (Program.m_oMainForm.InvokeRequired)
                 {
-                    Program.m_oForm1.Invoke(new UpdateFormDelegate(Program.m_oForm1.UpdateForm));
+                    Program.m_oMainForm.Invoke(new UpdateFormDelegate(Program.m_oMainForm.UpdateForm));
                 }
             }
         }
 
         private void ShowDealerMessageForm()
         {
-            if (Program.m_oForm1 != null)
+            if (Program.m_oMainForm != null)
             {
-                if (Program.m_oForm1.InvokeRequired)
+                if (Program.m_oMainForm.InvokeRequired)
                 {
-                    Program.m_oForm1.Invoke(new ShowDealerMessageDelegate(Program.m_oForm1.ShowDealerMessage));
+                    Program.m_oMainForm.Invoke(new ShowDealerMessageDelegate(Program.m_oMainForm.ShowDealerMessage));
                 }
             }
         }
 
         private void ShowAccountRestrictsForm()
         {
-            if (Program.m_oForm1 != null)
+            if (Program.m_oMainForm != null)
             {
-                if (Program.m_oForm1.InvokeRequired)
+                if (Program.m_oMainForm.InvokeRequired)
                 {
-                    Program.m_oForm1.Invoke(new ShowAccountRestrictsFormDelegate(Program.m_oForm1.ShowAccountRestrictsForm));
+                    Program.m_oMainForm.Invoke(new ShowAccountRestrictsFormDelegate(Program.m_oMainForm.ShowAccountRestrictsForm));
                 }
             }
         }

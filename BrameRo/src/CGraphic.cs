@@ -24,8 +24,8 @@ namespace BrameRo
         public int m_nScreenDataPoints;
         public int m_nStartIndex;
 
-        public Color m_cColorUp = Color.Blue;
-        public Color m_cColorDown = Color.Black;
+        public Color m_oColorUp = Color.Blue;
+        public Color m_oColorDown = Color.Black;
 
         public int nRightScaleWidth;
 
@@ -83,16 +83,16 @@ namespace BrameRo
             MenuItem oItem = new MenuItem();
             oItem.Text = Program.m_oLocalization.sZoomIn;
             oItem.Click += new EventHandler(OnZoomIn);
-            m_oForm.m_oGraphicContextMenu.MenuItems.Add(oItem);
+            m_oForm.m_oGraphicMenuItem.MenuItems.Add(oItem);
 
             oItem = new MenuItem();
             oItem.Text = Program.m_oLocalization.sZoomOut;
             oItem.Click += new EventHandler(OnZoomOut);
-            m_oForm.m_oGraphicContextMenu.MenuItems.Add(oItem);
+            m_oForm.m_oGraphicMenuItem.MenuItems.Add(oItem);
 
             oItem = new MenuItem();         // Add indicator main menu item
             oItem.Text = Program.m_oLocalization.sAddIndicator;
-            m_oForm.m_oGraphicContextMenu.MenuItems.Add(oItem);
+            m_oForm.m_oGraphicMenuItem.MenuItems.Add(oItem);
 
             MenuItem oTrends = new MenuItem();
             oTrends.Text = Program.m_oLocalization.sTrendIndicators;
@@ -170,7 +170,7 @@ namespace BrameRo
             oItem = new MenuItem();
             oItem.Text = Program.m_oLocalization.sProperties;
             oItem.Click += new EventHandler(OnProperties);
-            m_oForm.m_oGraphicContextMenu.MenuItems.Add(oItem);
+            m_oForm.m_oGraphicMenuItem.MenuItems.Add(oItem);
 
         }
 
@@ -1134,9 +1134,9 @@ namespace BrameRo
                 // This must match the fK in DrawDataScale so the candles line up with the grid.
                 // Both divide a height equal to m_nSymbolAreaHeight by the same range.
                 float fK = rColumns.Height / (m_fLocalMax - m_fLocalMin);
-                Pen penDn = new Pen(m_cColorDown);
-                Pen penUp = new Pen(m_cColorUp);
-                SolidBrush brushDn = new SolidBrush(m_cColorDown);
+                Pen penDn = new Pen(m_oColorDown);
+                Pen penUp = new Pen(m_oColorUp);
+                SolidBrush brushDn = new SolidBrush(m_oColorDown);
                 float fStep = (float)0.9 * rColumns.Width / m_nScreenDataPoints;
                 for (int i = m_nStartIndex; i < m_nScreenDataPoints + m_nStartIndex; i++)
                 {
@@ -1531,7 +1531,7 @@ namespace BrameRo
                 Program.m_oQuotesServer.SubscribeInstrument(sName, 'A');
                 Program.m_oQuotesServer.SubscribeInstrument(sName, 'B');
                 Program.m_oQuotesServer.UpdateInstrumentsData();
-                Program.m_oForm1.UpdateSubscribedInstrument();
+                Program.m_oMainForm.UpdateSubscribedInstrument();
             }
 
             m_oForm.UpdateGraphic();
@@ -1711,8 +1711,8 @@ namespace BrameRo
                 {
                     m_oPropertiesForm.dateTimePicker1.Enabled = false;
                 }
-                m_oPropertiesForm.pictureBox3.BackColor = m_cColorUp;
-                m_oPropertiesForm.pictureBox4.BackColor = m_cColorDown;
+                m_oPropertiesForm.pictureBox3.BackColor = m_oColorUp;
+                m_oPropertiesForm.pictureBox4.BackColor = m_oColorDown;
                 foreach (CIndicator oIndicator in m_arIndicators)
                 {
                     oIndicator.ShowProperties();
@@ -1732,8 +1732,8 @@ namespace BrameRo
                 m_oSymbol.RequestData(m_oPropertiesForm.dateTimePicker1.Value, ((CCandle)m_oSymbol.m_arData[0]).dtDateTime);
             }
 
-            m_cColorUp = m_oPropertiesForm.pictureBox3.BackColor;
-            m_cColorDown = m_oPropertiesForm.pictureBox4.BackColor;
+            m_oColorUp = m_oPropertiesForm.pictureBox3.BackColor;
+            m_oColorDown = m_oPropertiesForm.pictureBox4.BackColor;
 
             foreach (CIndicator oIndicator in m_arIndicators)
             {

@@ -26,9 +26,9 @@ namespace BrameRo
         {
             // Form1 must be updated on its UI thread. When no invoke is required, or there is no
             // form, nothing is called.
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new HistoryDataReceivedDelegate(Program.m_oForm1.HistoryDataReceived));
+                Program.m_oMainForm.Invoke(new HistoryDataReceivedDelegate(Program.m_oMainForm.HistoryDataReceived));
             }
         }
 

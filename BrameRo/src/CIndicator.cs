@@ -202,7 +202,7 @@ namespace BrameRo
         }
         public static void ClearLinesData()
         {
-            foreach (CIndicator oIndicator in Program.m_oForm1.m_oGraphic.m_arIndicators)
+            foreach (CIndicator oIndicator in Program.m_oMainForm.m_oGraphic.m_arIndicators)
             {
                 foreach (CIndicatorLine oIndicatorLine in oIndicator.m_arIndicatorLines)
                 {

@@ -25,8 +25,8 @@ namespace BrameRo
 
         public float						m_fLocalMin; // минимум в видимой области
         public float						m_fLocalMax; // максимум в видимой области
-        public Color						m_nColor = Color.Red; // Цвет графика индикатора
-        public Color						m_nHorisontalLinesColor = Color.Red; // Цвет горизонтальных линий
+        public Color						m_oColor = Color.Red; // Цвет графика индикатора
+        public Color						m_oHorisontalLinesColor = Color.Red; // Цвет горизонтальных линий
         public DashStyle					m_nLineStyle;									// Стиль линии
         public int						m_nHorisontalLinesWidth = 1;							// Толщина линии
         public int						m_nWidth = 1;											// Толщина линии
@@ -65,7 +65,7 @@ namespace BrameRo
                 // Pixels per value unit. The indicator's own range is never flat (CIndicator pads it),
                 // while the shared price range comes from the chart.
                 float fYRatio = r.Height / (m_fLocalMax - m_fLocalMin);
-                Pen pen=new Pen  (m_nColor );
+                Pen pen=new Pen  (m_oColor );
                 pen.Width = (float) m_nWidth;
                 pen.DashStyle =m_nLineStyle ;
 
@@ -139,7 +139,7 @@ namespace BrameRo
                         Program.ExceptionMessage(e); 
                     }
                 }
-                Pen pen1 = new Pen(m_nHorisontalLinesColor);
+                Pen pen1 = new Pen(m_oHorisontalLinesColor);
                 pen1.Width = (float)m_nHorisontalLinesWidth;
                 foreach (float value in m_arHorisontalLines)
                 {

@@ -58,18 +58,18 @@ namespace BrameRo
         delegate void UpdateNewsListDelegate();
         private void UpdateNewsList()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new UpdateNewsListDelegate(Program.m_oForm1.UpdateNewsList));
+                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList));
             }
         }
 
         delegate void ShowNewsFormDelegate();
         private void ShowNewsForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new ShowNewsFormDelegate(Program.m_oForm1.ShowNewsForm));
+                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm));
             }
         }
 
@@ -700,7 +700,7 @@ namespace BrameRo
 			{
 				m_sExtendedNews = oNews.sText;
 				// Called on the main window's thread (a click), so the form opens there directly.
-	            Program.m_oForm1.ShowNewsForm();
+	            Program.m_oMainForm.ShowNewsForm();
 			}
         }
 

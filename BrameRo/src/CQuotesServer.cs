@@ -75,11 +75,11 @@ namespace BrameRo
         {
 			try 
 			{
-				if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired){
-					if (Program.m_oForm1.m_oGraphic != null){
+				if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired){
+					if (Program.m_oMainForm.m_oGraphic != null){
 						// Marshalled to the UI thread. Nothing is done when the call is already on
 						// that thread or the form is gone.
-						Program.m_oForm1.Invoke(new HistoryTickReceivedDelegate(Program.m_oForm1.m_oGraphic.TickReceived));
+						Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate(Program.m_oMainForm.m_oGraphic.TickReceived));
 					}
 				}
 			}catch(System.Exception oException){
@@ -89,9 +89,9 @@ namespace BrameRo
 
         private void UpdateForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new UpdateFormDelegate(Program.m_oForm1.UpdateForm));
+                Program.m_oMainForm.Invoke(new UpdateFormDelegate(Program.m_oMainForm.UpdateForm));
             }
         }
 
@@ -99,28 +99,28 @@ namespace BrameRo
 
         private void UpdatePositions()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new UpdatePositionsDelegate(Program.m_oForm1.UpdatePositions));
+                Program.m_oMainForm.Invoke(new UpdatePositionsDelegate(Program.m_oMainForm.UpdatePositions));
             }
         }
 
         private void UpdateSubscribedInstrument()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new UpdateSubscribedInstrumentDelegate(Program.m_oForm1.UpdateSubscribedInstrument));
+                Program.m_oMainForm.Invoke(new UpdateSubscribedInstrumentDelegate(Program.m_oMainForm.UpdateSubscribedInstrument));
             }
         }
 
         private void CloseMainForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new CloseMainFormDelegate(Program.m_oForm1.Close));
+                Program.m_oMainForm.Invoke(new CloseMainFormDelegate(Program.m_oMainForm.Close));
                 // The reference is cleared after closing so the other helpers stop calling into
                 // the closed form.
-                Program.m_oForm1 = null;
+                Program.m_oMainForm = null;
             }
         }
 
@@ -384,9 +384,9 @@ namespace BrameRo
                                             m_oLastChangedInstrument = oInstrument;
 
 											// Если пришел тик инструмента, выбранного на графике, пополним Массив тиков для анализованного инструмента
-                                            if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null &&
-                                                sName == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName &&
-                                                oInstrument.cField == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.cField)
+                                            if (Program.m_oMainForm != null && Program.m_oMainForm.m_oGraphic != null &&
+                                                sName == Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.sName &&
+                                                oInstrument.cField == Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.cField)
                                             {
                                                 CTickHistory tHistory = new CTickHistory();
                                                 tHistory.cField = sField[0];

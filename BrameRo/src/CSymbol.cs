@@ -204,8 +204,8 @@ namespace BrameRo
             // from the last stored time.
             UpdateEmptyFreeSpaceCandles();
 
-            if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null)
-                Program.m_oForm1.m_oGraphic.CalculateIndicators();
+            if (Program.m_oMainForm != null && Program.m_oMainForm.m_oGraphic != null)
+                Program.m_oMainForm.m_oGraphic.CalculateIndicators();
         }
 
 
@@ -255,7 +255,7 @@ namespace BrameRo
                     m_arData.RemoveRange(0, Program.m_config.GraphicsCurrentSymbolCandlesCountToDel);
                 }
 
-                Program.m_oForm1.m_oGraphic.CalculateIndicators();
+                Program.m_oMainForm.m_oGraphic.CalculateIndicators();
             }
         }
 

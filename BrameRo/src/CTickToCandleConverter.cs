@@ -10,7 +10,7 @@ namespace BrameRo
     {
         private static CCandle GetLastCandle()
         {
-            return (CCandle)Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData[Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData.Count - 1];
+            return (CCandle)Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData[Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData.Count - 1];
         }
         /// <summary>
         /// Steps forward from the last candle's time by whole periods until at or past the tick time.

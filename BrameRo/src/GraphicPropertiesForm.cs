@@ -221,7 +221,7 @@ namespace BrameRo
 
         private void ShowMainPropertiesPanel(object sender, EventArgs e)
         {
-            foreach (CIndicator oIndicator in Program.m_oForm1.m_oGraphic.m_arIndicators)
+            foreach (CIndicator oIndicator in Program.m_oMainForm.m_oGraphic.m_arIndicators)
             {
                 oIndicator.Page.Hide();
             }
@@ -232,7 +232,7 @@ namespace BrameRo
         {
             // Settings are applied before the form hides, so the chart is updated with the current
             // values.
-            Program.m_oForm1.m_oGraphic.ApplyProperties(sender, e);
+            Program.m_oMainForm.m_oGraphic.ApplyProperties(sender, e);
             this.Hide();
         }
 

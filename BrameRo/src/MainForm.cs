@@ -13,7 +13,7 @@ namespace BrameRo
 {
 	public partial class MainForm : System.Windows.Forms.Form
 	{
-		public System.Windows.Forms.MenuItem m_oGraphicContextMenu;
+		public System.Windows.Forms.MenuItem m_oGraphicMenuItem;
 		public bool mbCreateQuotesList = false;
 		public CGraphic m_oGraphic;
 
@@ -49,7 +49,7 @@ namespace BrameRo
 			menuItem14.Text = Program.m_oLocalization.sSettings;
 			menuItem19.Text = Program.m_oLocalization.sInstruments;
 			menuItem17.Text = Program.m_oLocalization.sApply;
-			m_oGraphicContextMenu.Text = Program.m_oLocalization.sGraphics;
+			m_oGraphicMenuItem.Text = Program.m_oLocalization.sGraphics;
 			
 			positionsListView.Columns[1].Text = Program.m_oLocalization.sInstrument;
 			positionsListView.Columns[2].Text = Program.m_oLocalization.sLot;
@@ -99,11 +99,11 @@ namespace BrameRo
 			{
 				positionsListView.Columns.RemoveAt(7);
 			}
-			GraphicsPictureBox.Hide();
-			m_oGraphic = new CGraphic(new Rectangle(GraphicsPictureBox.Left, GraphicsPictureBox.Top, GraphicsPictureBox.Width, GraphicsPictureBox.Height), this);
-			GraphicsPictureBox.MouseDown += new MouseEventHandler(m_oGraphic.OnMouseDown);
-			GraphicsPictureBox.MouseMove += new MouseEventHandler(m_oGraphic.OnMouseMove);
-			GraphicsPictureBox.MouseUp += new MouseEventHandler(m_oGraphic.OnMouseUp);
+			GraphicsPanel.Hide();
+			m_oGraphic = new CGraphic(new Rectangle(GraphicsPanel.Left, GraphicsPanel.Top, GraphicsPanel.Width, GraphicsPanel.Height), this);
+			GraphicsPanel.MouseDown += new MouseEventHandler(m_oGraphic.OnMouseDown);
+			GraphicsPanel.MouseMove += new MouseEventHandler(m_oGraphic.OnMouseMove);
+			GraphicsPanel.MouseUp += new MouseEventHandler(m_oGraphic.OnMouseUp);
 			m_oGraphic.Update();
 			
 			UpdateForm();
@@ -829,7 +829,7 @@ namespace BrameRo
 			newsListView.Hide();
 			label6.Hide();
 			ticksListView.Hide();
-			GraphicsPictureBox.Hide();
+			GraphicsPanel.Hide();
 		}
 
 		private void menuItem7_Click(object sender, System.EventArgs e)
@@ -844,7 +844,7 @@ namespace BrameRo
 			newsListView.Hide();
 			label6.Hide();
 			ticksListView.Hide();
-			GraphicsPictureBox.Hide();
+			GraphicsPanel.Hide();
 		}
 		
 
@@ -859,7 +859,7 @@ namespace BrameRo
 			newsListView.Focus();
 			label6.Hide();
 			ticksListView.Hide();
-			GraphicsPictureBox.Hide();
+			GraphicsPanel.Hide();
 		}
 
 		private void menuItem5_Click(object sender, System.EventArgs e)
@@ -873,7 +873,7 @@ namespace BrameRo
 			label6.Show();
 			ticksListView.Show();
 			ticksListView.Focus();
-			GraphicsPictureBox.Hide();
+			GraphicsPanel.Hide();
 		}
 		
 		private void OnNewsListItemCheck(object sender, System.EventArgs e)
@@ -908,10 +908,10 @@ namespace BrameRo
 			label6.Show();
 			ticksListView.Hide();
 
-			GraphicsPictureBox.Show();
+			GraphicsPanel.Show();
 			
 			
-			GraphicsPictureBox.Show();
+			GraphicsPanel.Show();
 			
 		}
 
@@ -926,8 +926,8 @@ namespace BrameRo
 			label6.Show();
 			ticksListView.Hide();
 
-			GraphicsPictureBox.Show();
-			GraphicsPictureBox.Show();
+			GraphicsPanel.Show();
+			GraphicsPanel.Show();
 		
 		}
 
@@ -1177,7 +1177,7 @@ namespace BrameRo
 				if(m_oGraphic!=null)
 				{
 					m_oGraphic.Update();
-					GraphicsPictureBox.Refresh();
+					GraphicsPanel.Refresh();
 				}
 			}
                 	catch(Exception e)
@@ -1197,7 +1197,7 @@ namespace BrameRo
 					m_oGraphic.ShowNewestCandles();
 					m_oGraphic.CalculateIndicators();
 					m_oGraphic.Update();
-					GraphicsPictureBox.Refresh();
+					GraphicsPanel.Refresh();
 				}
 			}
 			catch(Exception e)

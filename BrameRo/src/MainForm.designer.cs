@@ -33,7 +33,7 @@ namespace BrameRo
 			this.menuItem7 = new System.Windows.Forms.MenuItem();
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
 			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.m_oGraphicContextMenu = new System.Windows.Forms.MenuItem();
+			this.m_oGraphicMenuItem = new System.Windows.Forms.MenuItem();
 			this.menuItem17 = new System.Windows.Forms.MenuItem();
 			this.menuItem19 = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
@@ -92,7 +92,7 @@ namespace BrameRo
 			this.columnHeader29 = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader30 = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader31 = new System.Windows.Forms.ColumnHeader();
-			this.GraphicsPictureBox = new System.Windows.Forms.Panel();
+			this.GraphicsPanel = new System.Windows.Forms.Panel();
 			this.SuspendLayout();
 			// 
 			// mainMenu1
@@ -106,7 +106,7 @@ namespace BrameRo
 			this.menuItem1.MenuItems.Add( this.menuItem7 );
 			this.menuItem1.MenuItems.Add( this.menuItem4 );
 			this.menuItem1.MenuItems.Add( this.menuItem5 );
-			this.menuItem1.MenuItems.Add( this.m_oGraphicContextMenu );
+			this.menuItem1.MenuItems.Add( this.m_oGraphicMenuItem );
 			this.menuItem1.MenuItems.Add( this.menuItem3 );
 			this.menuItem1.MenuItems.Add( this.menuItem12 );
 			this.menuItem1.MenuItems.Add( this.menuItem13 );
@@ -133,12 +133,12 @@ namespace BrameRo
 			this.menuItem5.Text = "Котировки";
 			this.menuItem5.Click += new System.EventHandler( this.menuItem5_Click );
 			// 
-			// m_oGraphicContextMenu
+			// m_oGraphicMenuItem
 			// 
-			this.m_oGraphicContextMenu.MenuItems.Add( this.menuItem17 );
-			this.m_oGraphicContextMenu.MenuItems.Add( this.menuItem19 );
-			this.m_oGraphicContextMenu.Text = "Графики";
-			this.m_oGraphicContextMenu.Click += new System.EventHandler( this.menuItem16_Click );
+			this.m_oGraphicMenuItem.MenuItems.Add( this.menuItem17 );
+			this.m_oGraphicMenuItem.MenuItems.Add( this.menuItem19 );
+			this.m_oGraphicMenuItem.Text = "Графики";
+			this.m_oGraphicMenuItem.Click += new System.EventHandler( this.menuItem16_Click );
 			// 
 			// menuItem17
 			// 
@@ -510,13 +510,13 @@ namespace BrameRo
 			// 
 			this.columnHeader31.Text = "ColumnHeader";
 			// 
-			// GraphicsPictureBox
+			// GraphicsPanel
 			// 
-			this.GraphicsPictureBox.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.GraphicsPictureBox.Location = new System.Drawing.Point( 0, 0 );
-			this.GraphicsPictureBox.Name = "GraphicsPictureBox";
-			this.GraphicsPictureBox.Size = new System.Drawing.Size( 176, 180 );
-			this.GraphicsPictureBox.Paint += new System.Windows.Forms.PaintEventHandler(this.OnGraphTabPaint);
+			this.GraphicsPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.GraphicsPanel.Location = new System.Drawing.Point( 0, 0 );
+			this.GraphicsPanel.Name = "GraphicsPanel";
+			this.GraphicsPanel.Size = new System.Drawing.Size( 176, 180 );
+			this.GraphicsPanel.Paint += new System.Windows.Forms.PaintEventHandler(this.OnGraphTabPaint);
 			// 
 			// MainForm
 			// 
@@ -524,7 +524,7 @@ namespace BrameRo
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
 			this.AutoScroll = true;
 			this.ClientSize = new System.Drawing.Size( 176, 180 );
-			this.Controls.Add( this.GraphicsPictureBox );
+			this.Controls.Add( this.GraphicsPanel );
 			this.Controls.Add( this.positionsListView );
 			this.Controls.Add( this.label1 );
 			this.Controls.Add( this.label3 );
@@ -607,7 +607,7 @@ namespace BrameRo
 		private System.Windows.Forms.ColumnHeader columnHeader30;
 		private System.Windows.Forms.ColumnHeader columnHeader31;
 		private System.Windows.Forms.MenuItem menuItem17;
-        private System.Windows.Forms.Panel GraphicsPictureBox;
+        private System.Windows.Forms.Panel GraphicsPanel;
         public System.Windows.Forms.MenuItem menuItem19;
 	}
 }

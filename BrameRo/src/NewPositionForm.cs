@@ -500,7 +500,7 @@ namespace BrameRo
 
 				Program.m_oQuotesServer.UpdateInstrumentsData();
 
-				Program.m_oForm1.UpdateSubscribedInstrument();
+				Program.m_oMainForm.UpdateSubscribedInstrument();
 			}
 		}
 		#endregion

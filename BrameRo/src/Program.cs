@@ -34,7 +34,7 @@ namespace BrameRo
         static public CHistoryServer		m_oHistoryServer = null;
         static public CClient			m_oClient = null;
 
-        static public MainForm			m_oForm1;
+        static public MainForm			m_oMainForm;
         static public Encoding			m_oEncoding;
         static public bool				m_bDealerMessageShown = false;
         static public string			m_sDealerMessage = "";
@@ -98,7 +98,7 @@ namespace BrameRo
                 Log ("------------------------------------------------------------");
                 Log ("------------------------------------------------------------");
                 Log ("Start session SolraFen v." + BrameRo.Properties.Resources.Version);
-                m_oForm1 = new MainForm();
+                m_oMainForm = new MainForm();
 
                 m_config = Config.Instance ;
                 
@@ -157,18 +157,18 @@ namespace BrameRo
                         m_oDataServer.m_oSocket = m_oDealerServer.m_oSocket;
                     }
 
-                    m_oForm1.CreateForm();
+                    m_oMainForm.CreateForm();
                     // The sign-in form closes only after the main form is built, which keeps a
                     // window on screen while the servers connect.
                     AuthentificationFormClose();
 
 
-                    System.Windows.Forms.Application.Run(m_oForm1);		
-                    if (m_oForm1.m_oGraphic != null)
+                    System.Windows.Forms.Application.Run(m_oMainForm);		
+                    if (m_oMainForm.m_oGraphic != null)
                     {
                         // Runs after the message loop ends, saving the chart's symbol before the
                         // servers stop.
-                        m_oForm1.m_oGraphic.m_oSymbol.Save();
+                        m_oMainForm.m_oGraphic.m_oSymbol.Save();
 
                     }
 
@@ -225,7 +225,7 @@ namespace BrameRo
         {
             try
             {
-                m_oForm1.Visible = false;
+                m_oMainForm.Visible = false;
             }
             catch { }
             m_oSpeshalForm = new BrameRo.Forms.ChangePasswordForm();
@@ -235,8 +235,8 @@ namespace BrameRo
             {
                 // The main window belongs to Main's thread: before Application.Run it has no
                 // handle yet and Run shows it; once running, it is shown there through Invoke.
-                if (m_oForm1.IsHandleCreated)
-                    m_oForm1.Invoke(new ShowMainFormDelegate(m_oForm1.Show));
+                if (m_oMainForm.IsHandleCreated)
+                    m_oMainForm.Invoke(new ShowMainFormDelegate(m_oMainForm.Show));
             }
             catch { }
         }

@@ -331,7 +331,7 @@ namespace BrameRo
 				Program.m_config.arTickListViewColumns.Sort();
 			}
 			makeQuotesContextMenu();
-			Program.m_oForm1.mbCreateQuotesList = true;
+			Program.m_oMainForm.mbCreateQuotesList = true;
 		}
 
 		private void fillQuotesContextMenu()

@@ -29,7 +29,7 @@ namespace BrameRo.Tests
 
         public void Dispose()
         {
-            Program.m_oForm1 = null;
+            Program.m_oMainForm = null;
             Program.m_oHistoryServer = null;
         }
 
@@ -65,8 +65,8 @@ namespace BrameRo.Tests
         static CGraphic NewGraphic(params float[] arCloses)
         {
             Program.m_oHistoryServer = new CHistoryServer();
-            Program.m_oForm1 = new MainForm();
-            CGraphic oGraphic = Program.m_oForm1.m_oGraphic = new CGraphic(new Rectangle(0, 0, 240, 268), Program.m_oForm1);
+            Program.m_oMainForm = new MainForm();
+            CGraphic oGraphic = Program.m_oMainForm.m_oGraphic = new CGraphic(new Rectangle(0, 0, 240, 268), Program.m_oMainForm);
             oGraphic.m_oSymbol = NewSymbol("H", arCloses);
             oGraphic.m_oSymbol.UpdateEmptyFreeSpaceCandles();
             oGraphic.Update();
@@ -141,7 +141,7 @@ namespace BrameRo.Tests
         public void EveryIndicatorOfTheAddMenuComputesValues()
         {
             CGraphic oGraphic = NewGraphic(Wave(80));
-            MenuItem oAddMenu = oGraphic.m_oForm.m_oGraphicContextMenu.MenuItems.Cast<MenuItem>().Single(o => o.Text == Program.m_oLocalization.sAddIndicator);
+            MenuItem oAddMenu = oGraphic.m_oForm.m_oGraphicMenuItem.MenuItems.Cast<MenuItem>().Single(o => o.Text == Program.m_oLocalization.sAddIndicator);
             foreach (MenuItem oGroup in oAddMenu.MenuItems)
                 foreach (MenuItem oItem in oGroup.MenuItems)
                     oItem.PerformClick();

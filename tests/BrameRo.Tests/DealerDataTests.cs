@@ -469,7 +469,7 @@ namespace BrameRo.Tests
         public void MainWindowIsLeftToMainsThreadByThePasswordForm()
         {
             Program.m_oLocalization = CLocalization.Instance;
-            Program.m_oForm1 = new MainForm();
+            Program.m_oMainForm = new MainForm();
             try
             {
                 // As the data server's thread shows it during sign-in, before Application.Run.
@@ -478,12 +478,12 @@ namespace BrameRo.Tests
                 StubSession.WaitFor(() => Program.m_oSpeshalForm != null && Program.m_oSpeshalForm.IsHandleCreated, "password form");
                 Program.m_oSpeshalForm.Invoke((Action)Program.m_oSpeshalForm.Close);
                 Assert.True(oThread.Join(5000), "password form closed");
-                Assert.False(Program.m_oForm1.IsHandleCreated, "the main window was created on the form's thread");
+                Assert.False(Program.m_oMainForm.IsHandleCreated, "the main window was created on the form's thread");
             }
             finally
             {
-                Program.m_oForm1.Dispose();
-                Program.m_oForm1 = null;
+                Program.m_oMainForm.Dispose();
+                Program.m_oMainForm = null;
             }
         }
     }

@@ -188,7 +188,7 @@ namespace BrameRo.Tests
             arNews.Add(new CNews(1, "first", dtNow, false, false));
             try
             {
-                using (MainForm oForm = Program.m_oForm1 = new MainForm())
+                using (MainForm oForm = Program.m_oMainForm = new MainForm())
                 {
                     oForm.UpdateNewsList();
                     // Two items arrive in one reply, each put at the top of the collection.
@@ -208,7 +208,7 @@ namespace BrameRo.Tests
             {
                 foreach (Form oForm in Application.OpenForms.OfType<MessageForm>().ToArray())
                     oForm.Dispose();
-                Program.m_oForm1 = null;
+                Program.m_oMainForm = null;
                 Program.m_oNewsServer = null;
             }
         }

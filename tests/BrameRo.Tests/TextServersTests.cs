@@ -220,7 +220,7 @@ namespace BrameRo.Tests
                 StubSession.WaitFor(() => State(oNews) == "NEWS_STREAM", "the stream again");
                 // A plain item's text is opened from the main window's thread, as a click does.
                 CNews oPlain = oNews.m_arNews.First(o => !o.bExtended);
-                Program.m_oForm1 = new MainForm();
+                Program.m_oMainForm = new MainForm();
                 try
                 {
                     oNews.ShowExtendedNews(oPlain);
@@ -230,8 +230,8 @@ namespace BrameRo.Tests
                 }
                 finally
                 {
-                    Program.m_oForm1.Dispose();
-                    Program.m_oForm1 = null;
+                    Program.m_oMainForm.Dispose();
+                    Program.m_oMainForm = null;
                 }
             }
         }

@@ -74,9 +74,9 @@ namespace BrameRo.Indicators
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Blue;
-            m_arIndicatorLines[1].m_nColor = Color.Red;
-            m_arIndicatorLines[2].m_nColor = Color.LightGreen;
+            m_arIndicatorLines[0].m_oColor = Color.Blue;
+            m_arIndicatorLines[1].m_oColor = Color.Red;
+            m_arIndicatorLines[2].m_oColor = Color.LightGreen;
             this.label27 = new System.Windows.Forms.Label();
             this.AlligatorLipsTypeCombo = new System.Windows.Forms.ComboBox();
             this.label26 = new System.Windows.Forms.Label();
@@ -479,9 +479,9 @@ namespace BrameRo.Indicators
             AlligatorJawShiftUpDown.Text = m_nTimeShift1.ToString();
             AlligatorTeethShiftUpDown.Text = m_nTimeShift2.ToString();
             AlligatorLipsShiftUpDown.Text = m_nTimeShift3.ToString();
-            AlligatorJawColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
-            AlligatorTeethColorBox.BackColor = m_arIndicatorLines[1].m_nColor;
-            AlligatorLipsColorBox.BackColor = m_arIndicatorLines[2].m_nColor;
+            AlligatorJawColorBox.BackColor = m_arIndicatorLines[0].m_oColor;
+            AlligatorTeethColorBox.BackColor = m_arIndicatorLines[1].m_oColor;
+            AlligatorLipsColorBox.BackColor = m_arIndicatorLines[2].m_oColor;
             AlligatorJawLineWidthUpDown.Text = m_arIndicatorLines[0].m_nWidth.ToString();
             AlligatorTeethLineWidthUpDown.Text = m_arIndicatorLines[1].m_nWidth.ToString();
             AlligatorLipsLineWidthUpDown.Text = m_arIndicatorLines[2].m_nWidth.ToString();
@@ -509,9 +509,9 @@ namespace BrameRo.Indicators
                 m_arIndicatorLines[0].m_nWidth = int.Parse(AlligatorJawLineWidthUpDown.Text);
                 m_arIndicatorLines[1].m_nWidth = int.Parse(AlligatorTeethLineWidthUpDown.Text);
                 m_arIndicatorLines[2].m_nWidth = int.Parse(AlligatorLipsLineWidthUpDown.Text);
-                m_arIndicatorLines[0].m_nColor = AlligatorJawColorBox.BackColor;
-                m_arIndicatorLines[1].m_nColor = AlligatorTeethColorBox.BackColor;
-                m_arIndicatorLines[2].m_nColor = AlligatorLipsColorBox.BackColor;
+                m_arIndicatorLines[0].m_oColor = AlligatorJawColorBox.BackColor;
+                m_arIndicatorLines[1].m_oColor = AlligatorTeethColorBox.BackColor;
+                m_arIndicatorLines[2].m_oColor = AlligatorLipsColorBox.BackColor;
                 m_nField = (SOURCE_FIELD)AlligatorSourceFieldCombo.SelectedIndex;
             }
             catch (FormatException)

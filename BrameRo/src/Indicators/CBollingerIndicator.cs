@@ -49,9 +49,9 @@ namespace BrameRo.Indicators
 			m_arIndicatorLines.Add(new CIndicatorLine(this));
 			m_arIndicatorLines.Add(new CIndicatorLine(this));
 
-			m_arIndicatorLines[0].m_nColor = Color.Red;
-			m_arIndicatorLines[1].m_nColor = Color.LightGreen;
-			m_arIndicatorLines[2].m_nColor = Color.Red;
+			m_arIndicatorLines[0].m_oColor = Color.Red;
+			m_arIndicatorLines[1].m_oColor = Color.LightGreen;
+			m_arIndicatorLines[2].m_oColor = Color.Red;
 			
 			SourceFieldCombo = new ComboBox();
             this.ColorBox2 = new PictureBox();
@@ -344,9 +344,9 @@ namespace BrameRo.Indicators
 			// constructor must match MA_TYPE and SOURCE_FIELD.
 			TypeCombo.SelectedIndex = (int) m_nType;
 			SourceFieldCombo.SelectedIndex = (int) m_nField;
-			ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
-			ColorBox2.BackColor = m_arIndicatorLines[1].m_nColor;
-			ColorBox3.BackColor = m_arIndicatorLines[2].m_nColor;
+			ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
+			ColorBox2.BackColor = m_arIndicatorLines[1].m_oColor;
+			ColorBox3.BackColor = m_arIndicatorLines[2].m_oColor;
 			WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
 			WidthUpDown2.Text = m_arIndicatorLines[1].m_nWidth.ToString();
 			WidthUpDown3.Text = m_arIndicatorLines[2].m_nWidth.ToString();
@@ -369,9 +369,9 @@ namespace BrameRo.Indicators
 				m_nPeriod = int.Parse(PeriodUpDown.Text);
 				m_nType = (MA_TYPE) TypeCombo.SelectedIndex;
 				m_nField = (SOURCE_FIELD) SourceFieldCombo.SelectedIndex;
-				m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-				m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-				m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
+				m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
+				m_arIndicatorLines[1].m_oColor = ColorBox2.BackColor;
+				m_arIndicatorLines[2].m_oColor = ColorBox3.BackColor;
 				m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
 				m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
 				m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);

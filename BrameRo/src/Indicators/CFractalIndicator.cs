@@ -20,10 +20,10 @@ namespace BrameRo.Indicators
         private enum FRACTAL_COVER { TOP, BOTTOM, NONE };
 
         CultureInfo m_oCulture = new CultureInfo("en-US");
-        public Color m_nColor1 = Color.Blue;
-        public Color m_nColor2 = Color.Red;
-        public Color m_nColor3 = Color.Green;
-        public Color m_nColor4 = Color.Gray;
+        public Color m_oColor1 = Color.Blue;
+        public Color m_oColor2 = Color.Red;
+        public Color m_oColor3 = Color.Green;
+        public Color m_oColor4 = Color.Gray;
         public int m_nLineWidth = 2;
         /// <summary>
         /// Highest index where a fractal was last found, so CalculateLastValue can rescan a short
@@ -136,12 +136,12 @@ namespace BrameRo.Indicators
             // Pixels per price unit; a flat range (max equal to min) gives an infinite factor.
             float fScaleFactor = (float)r.Height / (m_fLocalMax - m_fLocalMin);
 
-            // The pen names do not follow their colours: the "red" pen uses m_nColor2 and the
-            // "green" pen uses m_nColor1.
-            Pen oRedPen = new Pen(m_nColor2);
-            Pen oGreenPen = new Pen(m_nColor1);
-            Pen oLightGreenPen = new Pen(m_nColor3);
-            Pen oGreyPen = new Pen(m_nColor4);
+            // The pen names do not follow their colours: the "red" pen uses m_oColor2 and the
+            // "green" pen uses m_oColor1.
+            Pen oRedPen = new Pen(m_oColor2);
+            Pen oGreenPen = new Pen(m_oColor1);
+            Pen oLightGreenPen = new Pen(m_oColor3);
+            Pen oGreyPen = new Pen(m_oColor4);
             
             oRedPen.Width = m_nLineWidth;
             oGreenPen.Width = m_nLineWidth;
@@ -367,10 +367,10 @@ namespace BrameRo.Indicators
 
         public override void ShowProperties()
         {
-            oColorBox1.BackColor = m_nColor1;
-            oColorBox2.BackColor = m_nColor2;
-            oColorBox3.BackColor = m_nColor3;
-            oColorBox4.BackColor = m_nColor4;
+            oColorBox1.BackColor = m_oColor1;
+            oColorBox2.BackColor = m_oColor2;
+            oColorBox3.BackColor = m_oColor3;
+            oColorBox4.BackColor = m_oColor4;
             oLineWidthUpDown.Text = m_nLineWidth.ToString();
         }
 		
@@ -381,10 +381,10 @@ namespace BrameRo.Indicators
             {
                 // A bad width throws before any colour is applied.
                 m_nLineWidth = int.Parse(oLineWidthUpDown.Text);
-                m_nColor1 = oColorBox1.BackColor;
-                m_nColor2 = oColorBox2.BackColor;
-                m_nColor3 = oColorBox3.BackColor;
-                m_nColor4 = oColorBox4.BackColor;
+                m_oColor1 = oColorBox1.BackColor;
+                m_oColor2 = oColorBox2.BackColor;
+                m_oColor3 = oColorBox3.BackColor;
+                m_oColor4 = oColorBox4.BackColor;
             }
             catch (FormatException)
             {

@@ -56,11 +56,11 @@ namespace BrameRo.Indicators
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines.Add(new CIndicatorLine(this));
 
-            m_arIndicatorLines[0].m_nColor = Color.Red;           //Линия 1 "Красный". 
-            m_arIndicatorLines[1].m_nColor = Color.DarkViolet;    //Линия 2 "ТёмноФиолетовый". 
-            m_arIndicatorLines[2].m_nColor = Color.Red;           //Линия 3 "Красный". 
-            m_arIndicatorLines[3].m_nColor = Color.Blue;          //Линия 4 "Синий". 
-            m_arIndicatorLines[4].m_nColor = Color.Black;          //Линия 5 "Чёрный". 
+            m_arIndicatorLines[0].m_oColor = Color.Red;           //Линия 1 "Красный". 
+            m_arIndicatorLines[1].m_oColor = Color.DarkViolet;    //Линия 2 "ТёмноФиолетовый". 
+            m_arIndicatorLines[2].m_oColor = Color.Red;           //Линия 3 "Красный". 
+            m_arIndicatorLines[3].m_oColor = Color.Blue;          //Линия 4 "Синий". 
+            m_arIndicatorLines[4].m_oColor = Color.Black;          //Линия 5 "Чёрный". 
 
 
             ColorBox1 = new PictureBox();
@@ -630,10 +630,10 @@ namespace BrameRo.Indicators
             // gives 20, so the value 105 is drawn 100 px above r.Bottom.
             float fCFk = r.Height / (m_fLocalMax - m_fLocalMin);
 
-            Pen oPen1 = new Pen(oLine1.m_nColor);
+            Pen oPen1 = new Pen(oLine1.m_oColor);
             oPen1.Width = oLine1.m_nWidth;
             oPen1.DashStyle = oLine1.m_nLineStyle;
-            Pen oPen2 = new Pen(oLine2.m_nColor);
+            Pen oPen2 = new Pen(oLine2.m_oColor);
             oPen2.Width = oLine2.m_nWidth;
             oPen2.DashStyle = oLine2.m_nLineStyle;
             // Each candle uses 90% of its slot. For example, 900 px over 90 points gives 9 px, and
@@ -696,11 +696,11 @@ namespace BrameRo.Indicators
             PeriodUpDown1.Text = m_nPeriod1.ToString();
             PeriodUpDown2.Text = m_nPeriod2.ToString();
             PeriodUpDown3.Text = m_nPeriod3.ToString();
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
-            ColorBox2.BackColor = m_arIndicatorLines[1].m_nColor;
-            ColorBox3.BackColor = m_arIndicatorLines[2].m_nColor;
-            ColorBox4.BackColor = m_arIndicatorLines[3].m_nColor;
-            ColorBox5.BackColor = m_arIndicatorLines[4].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
+            ColorBox2.BackColor = m_arIndicatorLines[1].m_oColor;
+            ColorBox3.BackColor = m_arIndicatorLines[2].m_oColor;
+            ColorBox4.BackColor = m_arIndicatorLines[3].m_oColor;
+            ColorBox5.BackColor = m_arIndicatorLines[4].m_oColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
             WidthUpDown2.Text = m_arIndicatorLines[1].m_nWidth.ToString();
             WidthUpDown3.Text = m_arIndicatorLines[2].m_nWidth.ToString();
@@ -720,11 +720,11 @@ namespace BrameRo.Indicators
                 m_nPeriod1 = int.Parse(PeriodUpDown1.Text);
                 m_nPeriod2 = int.Parse(PeriodUpDown2.Text);
                 m_nPeriod3 = int.Parse(PeriodUpDown3.Text);
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-                m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
-                m_arIndicatorLines[3].m_nColor = ColorBox4.BackColor;
-                m_arIndicatorLines[4].m_nColor = ColorBox5.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_oColor = ColorBox2.BackColor;
+                m_arIndicatorLines[2].m_oColor = ColorBox3.BackColor;
+                m_arIndicatorLines[3].m_oColor = ColorBox4.BackColor;
+                m_arIndicatorLines[4].m_oColor = ColorBox5.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
                 m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
                 m_arIndicatorLines[2].m_nWidth = int.Parse(WidthUpDown3.Text);

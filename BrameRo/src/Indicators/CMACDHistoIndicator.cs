@@ -65,10 +65,10 @@ namespace BrameRo.Indicators
             : base("MACDHisto", oGraphic, false)
         {
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_oColor = Color.Blue;
             m_arIndicatorLines[0].m_nLineType = LINE_TYPE.HISTOGRAM;
             m_arIndicatorLines[0].AddHorisontalLine(0);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+            m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
 
             Signallabel = new Label();
             LongPeriodLabel = new Label();
@@ -279,7 +279,7 @@ namespace BrameRo.Indicators
             SignalPeriodUpDown.Text = m_nPeriod3.ToString();
             TypeCombo.SelectedIndex = (int)m_nType;
             SourceFieldCombo.SelectedIndex = (int)m_nField;
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
 
@@ -297,9 +297,9 @@ namespace BrameRo.Indicators
                 m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
                 m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
                 m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_oHorisontalLinesColor = ColorBox1.BackColor;
                 m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
             }
             catch (FormatException)

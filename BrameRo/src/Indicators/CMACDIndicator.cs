@@ -54,8 +54,8 @@ namespace BrameRo.Indicators
             // matters.
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines.Add(new CIndicatorLine(this));            
-            m_arIndicatorLines[0].m_nColor = Color.Red;
-            m_arIndicatorLines[1].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_oColor = Color.Red;
+            m_arIndicatorLines[1].m_oColor = Color.Blue;
             m_arIndicatorLines[1].m_nLineStyle = DashStyle.Dash;
             Signallabel = new Label();
             LongPeriodLabel = new Label();
@@ -281,8 +281,8 @@ namespace BrameRo.Indicators
             // SourceFieldCombo.
             TypeCombo.SelectedIndex = (int)m_nType;
             SourceFieldCombo.SelectedIndex = (int)m_nField;
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
-            ColorBox2.BackColor = m_arIndicatorLines[1].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
+            ColorBox2.BackColor = m_arIndicatorLines[1].m_oColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
             WidthUpDown2.Text = m_arIndicatorLines[1].m_nWidth.ToString();
         }
@@ -297,8 +297,8 @@ namespace BrameRo.Indicators
                 m_nPeriod3 = int.Parse(SignalPeriodUpDown.Text);
                 m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
                 m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_oColor = ColorBox2.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
                 m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
             }

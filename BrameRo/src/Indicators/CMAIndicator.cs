@@ -294,7 +294,7 @@ namespace BrameRo.Indicators
             this.oSourceFieldComboBox.SelectedIndex = (int)m_nField;
             this.oTypeComboBox.SelectedIndex = (int)m_nType;
             // показать цвет 
-            this.oColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
+            this.oColorBox.BackColor = m_arIndicatorLines[0].m_oColor;
             // показать ширину
             this.oLineWidthUpDown.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
@@ -313,7 +313,7 @@ namespace BrameRo.Indicators
                 // установить ширину линии
                 m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
                 // установить цвет
-                m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+                m_arIndicatorLines[0].m_oColor = this.oColorBox.BackColor;
             }
             catch (FormatException)
             {

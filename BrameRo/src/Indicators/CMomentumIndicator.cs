@@ -27,7 +27,7 @@ namespace BrameRo.Indicators
         {
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines[0].AddHorisontalLine(100);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+            m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
 
             m_nPrecisionDigits = 2;
 
@@ -161,7 +161,7 @@ namespace BrameRo.Indicators
             // The combo items are added in the order Open, High, Low, Close, so SelectedIndex is
             // taken to match the SOURCE_FIELD order.
             oSourceFieldComboBox.SelectedIndex = (int)m_nField;
-            oColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
+            oColorBox.BackColor = m_arIndicatorLines[0].m_oColor;
             oLineWidthUpDown.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
 
@@ -175,7 +175,7 @@ namespace BrameRo.Indicators
                 m_nAverangingPeriod = int.Parse(oAverangingPeriodUpDown.Text);
                 m_nField = (SOURCE_FIELD)oSourceFieldComboBox.SelectedIndex;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
-                m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+                m_arIndicatorLines[0].m_oColor = oColorBox.BackColor;
             }
             catch (FormatException)
             {

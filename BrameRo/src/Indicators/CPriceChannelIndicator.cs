@@ -179,10 +179,10 @@ namespace BrameRo.Indicators
     {
      oAverangingPeriodUpDown.Text=m_nAverangingPeriod.ToString();
 
-     oColorBox1.BackColor=m_arIndicatorLines[0].m_nColor;
+     oColorBox1.BackColor=m_arIndicatorLines[0].m_oColor;
      oLineWidthUpDown1.Text=m_arIndicatorLines[0].m_nWidth.ToString();
 
-     oColorBox2.BackColor=m_arIndicatorLines[1].m_nColor;
+     oColorBox2.BackColor=m_arIndicatorLines[1].m_oColor;
      oLineWidthUpDown2.Text=m_arIndicatorLines[1].m_nWidth.ToString();
     } 
    
@@ -196,10 +196,10 @@ namespace BrameRo.Indicators
          m_nAverangingPeriod=int.Parse(oAverangingPeriodUpDown.Text);
 
          m_arIndicatorLines[0].m_nWidth=int.Parse(oLineWidthUpDown1.Text);
-         m_arIndicatorLines[0].m_nColor=oColorBox1.BackColor;
+         m_arIndicatorLines[0].m_oColor=oColorBox1.BackColor;
 
          m_arIndicatorLines[1].m_nWidth=int.Parse(oLineWidthUpDown2.Text);
-         m_arIndicatorLines[1].m_nColor=oColorBox2.BackColor;
+         m_arIndicatorLines[1].m_oColor=oColorBox2.BackColor;
      }
      catch (FormatException)
      {

@@ -36,9 +36,9 @@ namespace BrameRo.Indicators
             : base("Price Oscillator", oGraphic, false)
         {
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_oColor = Color.Blue;
             m_arIndicatorLines[0].AddHorisontalLine(0);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+            m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
 
             LongPeriodLabel = new Label();
             ShortPeriodLabel = new Label();
@@ -181,7 +181,7 @@ namespace BrameRo.Indicators
             LongPeriodUpDown.Text = m_nPeriod2.ToString();
             TypeCombo.SelectedIndex = (int)m_nType;
             SourceFieldCombo.SelectedIndex = (int)m_nField;
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
 
@@ -197,9 +197,9 @@ namespace BrameRo.Indicators
                 m_nPeriod2 = int.Parse(LongPeriodUpDown.Text);
                 m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
                 m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_oHorisontalLinesColor = ColorBox1.BackColor;
                 m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown1.Text);
             }
             catch (FormatException)

@@ -32,7 +32,7 @@ namespace BrameRo.Indicators
             // Values are shown with no decimals because they are already scaled by 10000.
             m_nPrecisionDigits = 0;
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Red;
+            m_arIndicatorLines[0].m_oColor = Color.Red;
             TypeComboBox = new ComboBox();
             ColorBox1 = new PictureBox();
             Period2UpDown = new TextBox();
@@ -183,7 +183,7 @@ namespace BrameRo.Indicators
             // The selected index maps straight onto MA_TYPE, so the combo items must stay in enum
             // order.
             TypeComboBox.SelectedIndex = (int)m_nType;
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
 
@@ -198,7 +198,7 @@ namespace BrameRo.Indicators
                 m_nPeriod1 = int.Parse(Period1UpDown.Text);
                 m_nPeriod2 = int.Parse(Period2UpDown.Text);
                 m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);            
             }
             catch (FormatException)

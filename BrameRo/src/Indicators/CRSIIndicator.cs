@@ -77,7 +77,7 @@ namespace BrameRo.Indicators
 			// Reference lines on the 0 to 100 scale.
 			m_arIndicatorLines[0].AddHorisontalLine(30);
 			m_arIndicatorLines[0].AddHorisontalLine(70);
-			m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+			m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
 			
 			m_nPrecisionDigits = 0;
 			
@@ -448,8 +448,8 @@ namespace BrameRo.Indicators
 			SourceFieldCombo.SelectedIndex = (int)m_nField;
 			PeriodUpDown.Text = m_nAverangingPeriod.ToString();
 
-			ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
-			ColorBox2.BackColor = m_arIndicatorLines[0].m_nHorisontalLinesColor;
+			ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
+			ColorBox2.BackColor = m_arIndicatorLines[0].m_oHorisontalLinesColor;
 			
 			WidthUpDown1.Text=m_arIndicatorLines[0].m_nWidth.ToString();
 			WidthUpDown2.Text = m_arIndicatorLines[0].m_nHorisontalLinesWidth.ToString();
@@ -468,9 +468,9 @@ namespace BrameRo.Indicators
 			{
 				m_nAverangingPeriod=int.Parse(PeriodUpDown.Text);
 				m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
-				m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+				m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
 				m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown2.Text);
-				m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox2.BackColor;
+				m_arIndicatorLines[0].m_oHorisontalLinesColor = ColorBox2.BackColor;
 				m_nField=(SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
 			}
 			catch (FormatException)

@@ -76,14 +76,14 @@ namespace BrameRo.Indicators
             m_nPrecisionDigits = 0;
             m_arIndicatorLines.Add(new CIndicatorLine(this));
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Red;
-            m_arIndicatorLines[1].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_oColor = Color.Red;
+            m_arIndicatorLines[1].m_oColor = Color.Blue;
             m_arIndicatorLines[1].m_nLineStyle = DashStyle.Dash;
             // The 30 and 70 guide levels are drawn on the %K line; their color and width are
             // edited through the third color box and width field.
             m_arIndicatorLines[0].AddHorisontalLine(30);
             m_arIndicatorLines[0].AddHorisontalLine(70);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+            m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
 
             ColorBox1 = new PictureBox();
             Period3UpDown = new TextBox();
@@ -415,11 +415,11 @@ namespace BrameRo.Indicators
             // The combo box index comes from m_nType, so the enum values must stay 0..2 in the
             // SMA, WMA, EMA order.
             TypeComboBox.SelectedIndex = (int)m_nType;
-            ColorBox1.BackColor = m_arIndicatorLines[0].m_nColor;
-            ColorBox2.BackColor = m_arIndicatorLines[1].m_nColor;
+            ColorBox1.BackColor = m_arIndicatorLines[0].m_oColor;
+            ColorBox2.BackColor = m_arIndicatorLines[1].m_oColor;
             // The third color and width apply to the horizontal guide levels of line 0, not to a
             // separate line.
-            ColorBox3.BackColor = m_arIndicatorLines[0].m_nHorisontalLinesColor;
+            ColorBox3.BackColor = m_arIndicatorLines[0].m_oHorisontalLinesColor;
             WidthUpDown1.Text = m_arIndicatorLines[0].m_nWidth.ToString();
             WidthUpDown2.Text = m_arIndicatorLines[1].m_nWidth.ToString();
             WidthUpDown3.Text = m_arIndicatorLines[0].m_nHorisontalLinesWidth.ToString();
@@ -438,9 +438,9 @@ namespace BrameRo.Indicators
                 m_nPeriod2 = int.Parse(Period2UpDown.Text);
                 m_nPeriod3 = int.Parse(Period3UpDown.Text);
                 m_nType = (MA_TYPE)TypeComboBox.SelectedIndex;
-                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-                m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox3.BackColor;
+                m_arIndicatorLines[0].m_oColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_oColor = ColorBox2.BackColor;
+                m_arIndicatorLines[0].m_oHorisontalLinesColor = ColorBox3.BackColor;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(WidthUpDown1.Text);
                 m_arIndicatorLines[1].m_nWidth = int.Parse(WidthUpDown2.Text);
                 m_arIndicatorLines[0].m_nHorisontalLinesWidth = int.Parse(WidthUpDown3.Text);

@@ -19,11 +19,11 @@ namespace BrameRo.Indicators
         {
             // создаем одну линию
             m_arIndicatorLines.Add(new CIndicatorLine(this));
-            m_arIndicatorLines[0].m_nColor = Color.Blue;
+            m_arIndicatorLines[0].m_oColor = Color.Blue;
             m_arIndicatorLines[0].m_nLineType = LINE_TYPE.HISTOGRAM;
             // Zero baseline for the histogram, in the same colour as the bars.
             m_arIndicatorLines[0].AddHorisontalLine(0);
-            m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
+            m_arIndicatorLines[0].m_oHorisontalLinesColor = Color.Blue;
             //---
             m_nPrecisionDigits = 0;
 
@@ -103,7 +103,7 @@ namespace BrameRo.Indicators
         public override void ShowProperties()
         {
             // показать цвет
-            this.oColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
+            this.oColorBox.BackColor = m_arIndicatorLines[0].m_oColor;
             // показать ширину
             this.oLineWidthUpDown.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
@@ -113,11 +113,11 @@ namespace BrameRo.Indicators
             try
             {
                 // установить цвет
-                m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+                m_arIndicatorLines[0].m_oColor = this.oColorBox.BackColor;
                 // установить ширину 
                 m_arIndicatorLines[0].m_nWidth = int.Parse(this.oLineWidthUpDown.Text);
                 // установить цвет горизонтальных линий
-                m_arIndicatorLines[0].m_nHorisontalLinesColor = this.oColorBox.BackColor;
+                m_arIndicatorLines[0].m_oHorisontalLinesColor = this.oColorBox.BackColor;
             }
             catch (FormatException)
             {

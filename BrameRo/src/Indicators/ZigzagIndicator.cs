@@ -563,7 +563,7 @@ namespace BrameRo.Indicators
             oSourceFieldUpComboBox.SelectedIndex = (int)m_nFieldUp;
             oSourceFieldDownComboBox.SelectedIndex = (int)m_nFieldDown;
             oMethodComboBox.SelectedIndex = (int)m_nMethod;
-            oColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
+            oColorBox.BackColor = m_arIndicatorLines[0].m_oColor;
             oLineWidthUpDown.Text = m_arIndicatorLines[0].m_nWidth.ToString();
         }
 
@@ -580,7 +580,7 @@ namespace BrameRo.Indicators
                 m_nFieldUp = (SOURCE_FIELD)oSourceFieldUpComboBox.SelectedIndex;
                 m_nMethod = (ZIGZAG_METHOD)oMethodComboBox.SelectedIndex;
                 m_arIndicatorLines[0].m_nWidth = int.Parse(oLineWidthUpDown.Text);
-                m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+                m_arIndicatorLines[0].m_oColor = oColorBox.BackColor;
             }
             catch (FormatException)
             {
