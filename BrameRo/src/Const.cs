@@ -8,10 +8,10 @@ namespace BrameRo
   /// </summary>
   internal class Const
   {
-	public const int С_INSTRUMENT = 1;
-	public const int С_TIME       = 2;
-	public const int С_BIDLAST    = 3;
-	public const int С_ASK        = 4;
+	public const int C_INSTRUMENT = 1;
+	public const int C_TIME       = 2;
+	public const int C_BIDLAST    = 3;
+	public const int C_ASK        = 4;
     public const int C_PERCENT    = 5;
 	public const int C_PREVRATE1  = 6;
 	public const int C_PREVRATE2  = 7;

@@ -247,40 +247,40 @@ namespace BrameRo
 									int columnID = Program.m_config.arTickListViewColumns[l];
 									switch (columnID)
 									{
-										case 1:
+										case Const.C_INSTRUMENT:
 											oNewItem.SubItems.Add(oInstrument.sName);
 											break;
-										case 2:
+										case Const.C_TIME:
 											oNewItem.SubItems.Add(""); //Время 
 											break;
-										case 3:
+										case Const.C_BIDLAST:
 											oNewItem.SubItems.Add("");
 											break;
-										case 4:
+										case Const.C_ASK:
 											oNewItem.SubItems.Add("");
 											break;
-										case 5:
+										case Const.C_PERCENT:
 											oNewItem.SubItems.Add("");
 											break;
-										case 6:
+										case Const.C_PREVRATE1:
 											oNewItem.SubItems.Add("");
 											break;
-										case 7:
+										case Const.C_PREVRATE2:
 											oNewItem.SubItems.Add("");
 											break;
-										case 8:
+										case Const.C_MAXRATETIME:
 											oNewItem.SubItems.Add("");
 											break;
-										case 9:
+										case Const.C_MINRATETIME:
 											oNewItem.SubItems.Add("");
 											break;
-										case 10:
+										case Const.C_MAXRATE:
 											oNewItem.SubItems.Add("");
 											break;
-										case 11:
+										case Const.C_MINRATE:
 											oNewItem.SubItems.Add("");
 											break;
-										case 12:
+										case Const.C_OPENRATE:
 											oNewItem.SubItems.Add("");
 											break;
 									}
@@ -362,11 +362,11 @@ namespace BrameRo
 								int columnID = Program.m_config.arTickListViewColumns[l];
 								switch (columnID)
 								{
-									case 2:
+									case Const.C_TIME:
 										oItem.SubItems[itemsCount].Text = oInstrument.dtValueTime.ToString("HH':'mm':'ss");
 										break;
 
-									case 3:
+									case Const.C_BIDLAST:
 										if (oInstrument.cField == 'B' || oInstrument.cField == 'L')
 										{
 											oItem.SubItems[itemsCount].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
@@ -378,19 +378,19 @@ namespace BrameRo
 											// only lands in the Ask column when column 4 directly
 											// follows column 3 in the config, as it does in the
 											// default list.
-											if (Program.m_config.arTickListViewColumns.Contains(4))
+											if (Program.m_config.arTickListViewColumns.Contains(Const.C_ASK))
 												oItem.SubItems[itemsCount + 1].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										}
 										break;
 
-									case 4:
+									case Const.C_ASK:
 										if (oInstrument.cField == 'A')
 										{
 											oItem.SubItems[itemsCount].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										}
 										break;
 
-									case 5:
+									case Const.C_PERCENT:
 										// Change from the open, in percent. For example, value
 										// 1.1050 with open 1.1000 gives (1.1050 / 1.1000 - 1) *
 										// 100 = 0.45. This is float division, so an open of zero
@@ -399,31 +399,31 @@ namespace BrameRo
 										oItem.SubItems[itemsCount].Text = oPercent.ToString("F2", m_oCulture);
 										break;
 
-									case 6:
+									case Const.C_PREVRATE1:
 										oItem.SubItems[itemsCount].Text = oInstrument.fLastValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
-									case 7:
+									case Const.C_PREVRATE2:
 										oItem.SubItems[itemsCount].Text = oInstrument.fLastValue2.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
-									case 8:
+									case Const.C_MAXRATETIME:
 										oItem.SubItems[itemsCount].Text = oInstrument.dtHighValueTime.ToString("HH':'mm':'ss");
 										break;
 
-									case 9:
+									case Const.C_MINRATETIME:
 										oItem.SubItems[itemsCount].Text = oInstrument.dtLowValueTime.ToString("HH':'mm':'ss");
 										break;
 
-									case 10:
+									case Const.C_MAXRATE:
 										oItem.SubItems[itemsCount].Text = oInstrument.fHigh.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
-									case 11:
+									case Const.C_MINRATE:
 										oItem.SubItems[itemsCount].Text = oInstrument.fLow.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
-									case 12:
+									case Const.C_OPENRATE:
 										oItem.SubItems[itemsCount].Text = oInstrument.fOpen.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 								}
@@ -1048,10 +1048,10 @@ namespace BrameRo
 		{
 			if(Program.m_config.arTickListViewColumns.Count==0)
 			{
-				Program.m_config.arTickListViewColumns.Add(1);
-				Program.m_config.arTickListViewColumns.Add(2);
-				Program.m_config.arTickListViewColumns.Add(3);
-				Program.m_config.arTickListViewColumns.Add(4);
+				Program.m_config.arTickListViewColumns.Add(Const.C_INSTRUMENT);
+				Program.m_config.arTickListViewColumns.Add(Const.C_TIME);
+				Program.m_config.arTickListViewColumns.Add(Const.C_BIDLAST);
+				Program.m_config.arTickListViewColumns.Add(Const.C_ASK);
 			}
 		}
 
@@ -1068,62 +1068,62 @@ namespace BrameRo
 				int nColumnID = Program.m_config.arTickListViewColumns[i];
 				switch(nColumnID)
 				{
-					case 1:
+					case Const.C_INSTRUMENT:
 						columnHeader13.Text = Program.m_oLocalization.sInstrument;
 						columnHeader13.Width = 44;
 						ticksListView.Columns.Add(columnHeader13);
 						break;
-					case 2:
+					case Const.C_TIME:
 						columnHeader14.Text = Program.m_oLocalization.sTime;
 						columnHeader14.Width = 55;
 						ticksListView.Columns.Add(columnHeader14);
 						break;
-					case 3:
+					case Const.C_BIDLAST:
 						columnHeader15.Text = Program.m_oLocalization.sBidLast;
 						columnHeader15.Width = 55;
 						ticksListView.Columns.Add(columnHeader15);
 						break;
-					case 4:
+					case Const.C_ASK:
 						columnHeader16.Text = Program.m_oLocalization.sAsk;
 						columnHeader16.Width = 55;
 						ticksListView.Columns.Add(columnHeader16);
 						break;
-					case 5:
+					case Const.C_PERCENT:
 						columnHeader29.Text = Program.m_oLocalization.sPercent;
 						columnHeader29.Width = 55;
 						ticksListView.Columns.Add(columnHeader29);
 						break;
-					case 6:
+					case Const.C_PREVRATE1:
 						columnHeader30.Text = Program.m_oLocalization.sPrevRate1;
 						columnHeader30.Width = 55;
 						ticksListView.Columns.Add(columnHeader30);
 						break;
-					case 7:
+					case Const.C_PREVRATE2:
 						columnHeader31.Text = Program.m_oLocalization.sPrevRate2;
 						columnHeader31.Width = 55;
 						ticksListView.Columns.Add(columnHeader31);
 						break;
-					case 8:
+					case Const.C_MAXRATETIME:
 						columnHeader27.Text = Program.m_oLocalization.sMaxRateTime;
 						columnHeader27.Width = 55;
 						ticksListView.Columns.Add(columnHeader27);
 						break;
-					case 9:
+					case Const.C_MINRATETIME:
 						columnHeader28.Text = Program.m_oLocalization.sMinRateTime;
 						columnHeader28.Width = 55;
 						ticksListView.Columns.Add(columnHeader28);
 						break;
-					case 10:
+					case Const.C_MAXRATE:
 						columnHeader24.Text = Program.m_oLocalization.sMaxRate;
 						columnHeader24.Width = 55;
 						ticksListView.Columns.Add(columnHeader24);
 						break;
-					case 11:
+					case Const.C_MINRATE:
 						columnHeader25.Text = Program.m_oLocalization.sMinRate;
 						columnHeader25.Width = 55;
 						ticksListView.Columns.Add(columnHeader25);
 						break;
-					case 12:
+					case Const.C_OPENRATE:
 						columnHeader26.Text = Program.m_oLocalization.sOpenRate;
 						columnHeader26.Width = 55;
 						ticksListView.Columns.Add(columnHeader26);
