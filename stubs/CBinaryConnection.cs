@@ -16,7 +16,7 @@ namespace BrokerStub
     public class CBinaryConnection : CConnection
     {
         /// <summary>
-        /// The key of the client's CServer.Encrypt (protocol.md 1.5), whose inverse the login and
+        /// The key of the client's CServer.Encrypt, whose inverse the login and
         /// password frames need.
         /// </summary>
         static readonly byte[] m_arKey = Encoding.ASCII.GetBytes("ENCRYPTION_KEY_PLACEHOLDER");
@@ -285,7 +285,7 @@ namespace BrokerStub
             }
             Send(PACKET_ID.ntMaxMinLotNlf, w => { w.Write(fMin * 100); w.Write(fMax * 100); });
             // Only the data parser knows the special condition. Its text is UTF-16 with one unit
-            // more than the length says (protocol.md 2.7): a NUL.
+            // more than the length says: a NUL.
             if (m_bData && m_oAccount.nCondition != (int)CDataServer.WORK_STATION.WORK)
                 Send(PACKET_ID.ntUserSpecalCondition, w =>
                 {

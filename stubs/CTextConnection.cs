@@ -12,7 +12,7 @@ namespace BrokerStub
     public abstract class CTextConnection : CConnection
     {
         /// <summary>
-        /// The client sets its state only after sending some requests (protocol.md 7.4, 7.5), so
+        /// The client sets its state only after sending some requests, so
         /// their replies wait this long.
         /// </summary>
         protected const int REPLY_DELAY_MS = 50;
