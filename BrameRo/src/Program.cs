@@ -293,7 +293,7 @@ namespace BrameRo
             {
                 // Values that fall out of range are logged, and the base date built so far is
                 // returned.
-                time = time.AddDays((double)nDate);
+                time = time.AddDays(nDate);
                 time = time.AddMinutes(nTime);
             }
             catch (System.ArgumentOutOfRangeException e)
@@ -340,19 +340,19 @@ namespace BrameRo
         public static void ExceptionMessage(System.Exception e)
         {
             string sTemp = "";
-            string[] sParts = e.StackTrace.Split('\n');
-            foreach (string sPart in sParts)
+            string[] arFrames = e.StackTrace.Split('\n');
+            foreach (string sPart in arFrames)
             {
-                string[] arLines = sPart.Split(' ');
-                if (arLines.Length >= 2)
+                string[] arWords = sPart.Split(' ');
+                if (arWords.Length >= 2)
                 {
-                    string sString = arLines[arLines.Length - 1];
+                    string sString = arWords[arWords.Length - 1];
                     int nLineNumber = 0;
                     try
                     {
                         // Frames without a trailing line number fail to parse and are skipped.
                         nLineNumber = int.Parse(sString);
-                        string sFile = arLines[arLines.Length - 2];
+                        string sFile = arWords[arWords.Length - 2];
                         sFile = sFile.Substring(sFile.LastIndexOf('\\') + 1);
                         sTemp = sTemp + "- " + sFile + " " + nLineNumber + " ";
                     }
@@ -419,12 +419,12 @@ namespace BrameRo
         /// 0 means free and 1 means a disconnect prompt is showing; it stops several threads from
         /// asking at once.
         /// </summary>
-        static int usingResource = 0;
+        static int m_nDisconnectPromptBusy = 0;
         static public bool ShowLoseInternetMessage()
         {
             // Only the first caller shows the dialog; any caller that arrives while it is open
             // gets false straight away.
-            if (Interlocked.Exchange(ref usingResource, 1) == 0)
+            if (Interlocked.Exchange(ref m_nDisconnectPromptBusy, 1) == 0)
             {
                 Log("DealerServer: Internet connection failed");
                 if (MessageBox.Show(Custumisation.AllLang[Config.LanguageID].DisconnectMessage
@@ -441,7 +441,7 @@ namespace BrameRo
                     ConnMgr.EstablishConnection();
                     // Released only after reconnecting, so a second drop during the retry does not
                     // open a second prompt.
-                    Interlocked.Exchange(ref usingResource, 0);
+                    Interlocked.Exchange(ref m_nDisconnectPromptBusy, 0);
                     return true;
                 }
             }
@@ -461,8 +461,7 @@ namespace BrameRo
         /// </summary>
         public static CSymbol GetSymbol(string sName, char cField, string sPeriod)
         {
-            CQuotesInstrument oInstrument = GetInstrument(sName, cField);
-            return oInstrument.GetSymbol(sPeriod);
+            return GetInstrument(sName, cField).GetSymbol(sPeriod);
         }
 
     }
