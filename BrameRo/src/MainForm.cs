@@ -151,8 +151,8 @@ namespace BrameRo
 			menuItem12.MenuItems.Clear();
 			menuItem19.MenuItems.Clear();
 			MenuItem oItem;
-			MenuItem oItemZn;
-			MenuItem oItemZf;
+			MenuItem oNameItem;
+			MenuItem oFieldItem;
 			
 			foreach(CQuotesInstrument oInstrument in Program.m_arQuotesInstruments)
 			{
@@ -170,30 +170,30 @@ namespace BrameRo
 					menuItem12.MenuItems.Add(oItem);
 				}
 				
-				oItemZn = null;
+				oNameItem = null;
 
 				// The chart menu groups entries by instrument name. The submenu for a name is
 				// reused, and each field of that name adds its own entry listing the symbol
 				// periods.
-				foreach(MenuItem oItemZ in menuItem19.MenuItems)
+				foreach(MenuItem oExistingItem in menuItem19.MenuItems)
 				{
-					if(oItemZ.Text==oInstrument.sName)
+					if(oExistingItem.Text==oInstrument.sName)
 					{
-						oItemZn = oItemZ;
+						oNameItem = oExistingItem;
 						break;
 					}
 				}
-				if(oItemZn==null)
+				if(oNameItem==null)
 				{
-					oItemZn = new MenuItem();
-					oItemZn.Text = oInstrument.sName;
-					menuItem19.MenuItems.Add(oItemZn);
+					oNameItem = new MenuItem();
+					oNameItem.Text = oInstrument.sName;
+					menuItem19.MenuItems.Add(oNameItem);
 				}
-				oItemZf = new MenuItem();
+				oFieldItem = new MenuItem();
 				
-				oItemZf.Text = oInstrument.sField;
+				oFieldItem.Text = oInstrument.sField;
 				
-				oItemZn.MenuItems.Add(oItemZf);
+				oNameItem.MenuItems.Add(oFieldItem);
 				
 						
 				foreach(CSymbol oSymbol in oInstrument.m_arSymbols)
@@ -201,7 +201,7 @@ namespace BrameRo
 					MenuItem oItemSymbol = new MenuItem();
 					oItemSymbol.Text = oSymbol.sPeriod;
 					oItemSymbol.Click += new System.EventHandler(this.ChangeCurrentSymbolMenuClick);
-					oItemZf.MenuItems.Add(oItemSymbol);
+					oFieldItem.MenuItems.Add(oItemSymbol);
 				}
 			}
 		}
@@ -244,8 +244,8 @@ namespace BrameRo
 								// The value pass below fills them in.
 								for (int l = 0; l < Program.m_config.arTickListViewColumns.Count; l++)
 								{
-									int columnID = Program.m_config.arTickListViewColumns[l];
-									switch (columnID)
+									int nColumnID = Program.m_config.arTickListViewColumns[l];
+									switch (nColumnID)
 									{
 										case Const.C_INSTRUMENT:
 											oNewItem.SubItems.Add(oInstrument.sName);
@@ -350,26 +350,26 @@ namespace BrameRo
 								oItem.ForeColor = Color.Black;
 							}
 
-							int itemsCount = 1;
+							int nSubItemIndex = 1;
 
-							// itemsCount starts at 1 because subitem 0 belongs to the fixed blank
+							// nSubItemIndex starts at 1 because subitem 0 belongs to the fixed blank
 							// first column that createQuotesList always adds. Each configured
 							// column ID then maps to the next subitem in config order, so the
 							// config list must not change between building the rows and filling
 							// them.
-							for (int l = 0; l < Program.m_config.arTickListViewColumns.Count; itemsCount++, l++)
+							for (int l = 0; l < Program.m_config.arTickListViewColumns.Count; nSubItemIndex++, l++)
 							{
-								int columnID = Program.m_config.arTickListViewColumns[l];
-								switch (columnID)
+								int nColumnID = Program.m_config.arTickListViewColumns[l];
+								switch (nColumnID)
 								{
 									case Const.C_TIME:
-										oItem.SubItems[itemsCount].Text = oInstrument.dtValueTime.ToString("HH':'mm':'ss");
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.dtValueTime.ToString("HH':'mm':'ss");
 										break;
 
 									case Const.C_BIDLAST:
 										if (oInstrument.cField == 'B' || oInstrument.cField == 'L')
 										{
-											oItem.SubItems[itemsCount].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+											oItem.SubItems[nSubItemIndex].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										}
 										else
 										{
@@ -379,14 +379,14 @@ namespace BrameRo
 											// follows column 3 in the config, as it does in the
 											// default list.
 											if (Program.m_config.arTickListViewColumns.Contains(Const.C_ASK))
-												oItem.SubItems[itemsCount + 1].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+												oItem.SubItems[nSubItemIndex + 1].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										}
 										break;
 
 									case Const.C_ASK:
 										if (oInstrument.cField == 'A')
 										{
-											oItem.SubItems[itemsCount].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+											oItem.SubItems[nSubItemIndex].Text = oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										}
 										break;
 
@@ -395,36 +395,36 @@ namespace BrameRo
 										// 1.1050 with open 1.1000 gives (1.1050 / 1.1000 - 1) *
 										// 100 = 0.45. This is float division, so an open of zero
 										// yields Infinity or NaN text rather than an exception.
-										float oPercent = (oInstrument.fValue / oInstrument.fOpen - 1) * 100;
-										oItem.SubItems[itemsCount].Text = oPercent.ToString("F2", m_oCulture);
+										float fPercent = (oInstrument.fValue / oInstrument.fOpen - 1) * 100;
+										oItem.SubItems[nSubItemIndex].Text = fPercent.ToString("F2", m_oCulture);
 										break;
 
 									case Const.C_PREVRATE1:
-										oItem.SubItems[itemsCount].Text = oInstrument.fLastValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.fLastValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
 									case Const.C_PREVRATE2:
-										oItem.SubItems[itemsCount].Text = oInstrument.fLastValue2.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.fLastValue2.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
 									case Const.C_MAXRATETIME:
-										oItem.SubItems[itemsCount].Text = oInstrument.dtHighValueTime.ToString("HH':'mm':'ss");
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.dtHighValueTime.ToString("HH':'mm':'ss");
 										break;
 
 									case Const.C_MINRATETIME:
-										oItem.SubItems[itemsCount].Text = oInstrument.dtLowValueTime.ToString("HH':'mm':'ss");
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.dtLowValueTime.ToString("HH':'mm':'ss");
 										break;
 
 									case Const.C_MAXRATE:
-										oItem.SubItems[itemsCount].Text = oInstrument.fHigh.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.fHigh.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
 									case Const.C_MINRATE:
-										oItem.SubItems[itemsCount].Text = oInstrument.fLow.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.fLow.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 
 									case Const.C_OPENRATE:
-										oItem.SubItems[itemsCount].Text = oInstrument.fOpen.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+										oItem.SubItems[nSubItemIndex].Text = oInstrument.fOpen.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 										break;
 								}
 							}
@@ -463,16 +463,16 @@ namespace BrameRo
 							CQuotesInstrument oQuotesInstrument = Program.GetInstrument(oPosition.oInstrument.sName, oPosition.cInstrumentRequestLetter);
 							if (oQuotesInstrument != null && oQuotesInstrument.bValidValue)
 							{
-								int phisProfit = oPosition.GetPipsProfit();
-								float fpProfit = oPosition.GetProfit();
+								int nPipsProfit = oPosition.GetPipsProfit();
+								float fProfit = oPosition.GetProfit();
 								sCurrentRate = oQuotesInstrument.fValue.ToString("F" + oQuotesInstrument.nPrecisionDigits.ToString(), m_oCulture);
-								sProfit = fpProfit.ToString("F2", m_oCulture);
-								sPipsProfit = phisProfit.ToString(m_oCulture);
-								if (phisProfit > 0)
+								sProfit = fProfit.ToString("F2", m_oCulture);
+								sPipsProfit = nPipsProfit.ToString(m_oCulture);
+								if (nPipsProfit > 0)
 								{
 									oItem.ForeColor = Color.Green;
 								}
-								else if (phisProfit < 0)
+								else if (nPipsProfit < 0)
 								{
 									oItem.ForeColor = Color.Red;
 								}
@@ -484,7 +484,7 @@ namespace BrameRo
 									// Full profit adds the position's stored fFullProfit to its
 									// current profit. For example, 12.50 + 3.25 is shown as
 									// "15.75".
-									float fFullProfit = oPosition.fFullProfit + fpProfit;
+									float fFullProfit = oPosition.fFullProfit + fProfit;
 									sFullProfit = fFullProfit.ToString("F2", m_oCulture);
 								}
 							}
@@ -541,19 +541,19 @@ namespace BrameRo
 						// lower than the position count.
 						if (oPosition.oInstrument != null)
 						{
-							CQuotesInstrument oQoutesInstrument = Program.GetInstrument(oPosition.oInstrument.sName, oPosition.cInstrumentRequestLetter);
-							if (oQoutesInstrument != null && oQoutesInstrument.bValidValue)
+							CQuotesInstrument oQuotesInstrument = Program.GetInstrument(oPosition.oInstrument.sName, oPosition.cInstrumentRequestLetter);
+							if (oQuotesInstrument != null && oQuotesInstrument.bValidValue)
 							{
-								int phisProfit = oPosition.GetPipsProfit();
-								float fpProfit = oPosition.GetProfit();
-								sCurrentRate = oQoutesInstrument.fValue.ToString("F" + oQoutesInstrument.nPrecisionDigits.ToString(), m_oCulture);
-								sProfit = fpProfit.ToString("F2", m_oCulture);
-								sPipsProfit = phisProfit.ToString(m_oCulture);
-								if (phisProfit > 0)
+								int nPipsProfit = oPosition.GetPipsProfit();
+								float fProfit = oPosition.GetProfit();
+								sCurrentRate = oQuotesInstrument.fValue.ToString("F" + oQuotesInstrument.nPrecisionDigits.ToString(), m_oCulture);
+								sProfit = fProfit.ToString("F2", m_oCulture);
+								sPipsProfit = nPipsProfit.ToString(m_oCulture);
+								if (nPipsProfit > 0)
 								{
 									oItem.ForeColor = Color.Green;
 								}
-								else if (phisProfit < 0)
+								else if (nPipsProfit < 0)
 								{
 									oItem.ForeColor = Color.Red;
 								}
@@ -562,7 +562,7 @@ namespace BrameRo
 
 								if (Program.m_oClient.oAccount.nType == ACCOUNT_TYPE.REAL || Program.m_oClient.oAccount.nType == ACCOUNT_TYPE.BUKA)
 								{
-									float fFullProfit = oPosition.fFullProfit + fpProfit;
+									float fFullProfit = oPosition.fFullProfit + fProfit;
 									sFullProfit = fFullProfit.ToString("F2", m_oCulture);
 								}
 							}
@@ -690,14 +690,14 @@ namespace BrameRo
 		private void menu_item_Click(object sender, System.EventArgs e)
 		{
 			MenuItem oMenuItem = (MenuItem)sender;
-			bool bIsLQs = false;
-			// Instruments with field 'A' are looked up first. Field 'L' is tried only when no 'A'
-			// entry exists, and that choice decides which pair of fields is subscribed or
-			// unsubscribed.
+			bool bIsLastField = false;
+			// Instruments with field 'A' are looked up first. GetInstrument creates missing entries,
+			// so the 'L' lookup is reached only for an empty name, and that returns null as well;
+			// the 'A'/'B' pair is the one subscribed or unsubscribed.
 			CQuotesInstrument oInstrument = Program.GetInstrument(oMenuItem.Text, 'A');
 			if (oInstrument == null) {
 				oInstrument = Program.GetInstrument(oMenuItem.Text, 'L');
-				bIsLQs = true;
+				bIsLastField = true;
 			}
 
 			if (oInstrument == null)
@@ -705,7 +705,7 @@ namespace BrameRo
 			
 			if(GetTickListViewItem(oMenuItem.Text)!=null)
 			{
-				if (bIsLQs)
+				if (bIsLastField)
 				{
 					Program.m_oQuotesServer.UnsubscribeInstrument(oMenuItem.Text, 'L');
 					Program.m_oQuotesServer.UnsubscribeInstrument(oMenuItem.Text, 'P');
@@ -726,7 +726,7 @@ namespace BrameRo
 				}
 			}
 			else {
-				if (bIsLQs)
+				if (bIsLastField)
 				{
 					Program.m_oQuotesServer.SubscribeInstrument(oMenuItem.Text, 'L');
 					Program.m_oQuotesServer.SubscribeInstrument(oMenuItem.Text, 'P');
@@ -915,7 +915,7 @@ namespace BrameRo
 			
 		}
 
-		private void menuItem16_Click(object sender, System.EventArgs e)
+		private void m_oGraphicMenuItem_Click(object sender, System.EventArgs e)
 		{
 			label5.Hide();
 			positionsListView.Hide();
@@ -1206,7 +1206,7 @@ namespace BrameRo
 			}
 		}
 		
-		private void OnGraphTabPaint(object sender, PaintEventArgs e)
+		private void OnGraphicsPanelPaint(object sender, PaintEventArgs e)
 		{
 			if(m_oGraphic != null)
 			{

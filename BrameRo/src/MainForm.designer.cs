@@ -138,7 +138,7 @@ namespace BrameRo
 			this.m_oGraphicMenuItem.MenuItems.Add( this.menuItem17 );
 			this.m_oGraphicMenuItem.MenuItems.Add( this.menuItem19 );
 			this.m_oGraphicMenuItem.Text = "Графики";
-			this.m_oGraphicMenuItem.Click += new System.EventHandler( this.menuItem16_Click );
+			this.m_oGraphicMenuItem.Click += new System.EventHandler( this.m_oGraphicMenuItem_Click );
 			// 
 			// menuItem17
 			// 
@@ -516,7 +516,7 @@ namespace BrameRo
 			this.GraphicsPanel.Location = new System.Drawing.Point( 0, 0 );
 			this.GraphicsPanel.Name = "GraphicsPanel";
 			this.GraphicsPanel.Size = new System.Drawing.Size( 176, 180 );
-			this.GraphicsPanel.Paint += new System.Windows.Forms.PaintEventHandler(this.OnGraphTabPaint);
+			this.GraphicsPanel.Paint += new System.Windows.Forms.PaintEventHandler(this.OnGraphicsPanelPaint);
 			// 
 			// MainForm
 			// 
