@@ -9,10 +9,10 @@ namespace BrameRo
 	public class PropertiesForm : Form
 	{
 		private System.Globalization.CultureInfo m_oCulture = new System.Globalization.CultureInfo("en-US");
-		private string oldtext = "0";
-		private char NumberDecimalSeparator = '.';
-		private int posChanging;
-		List<CMenuItem> mMenuItems;
+		private string m_sLastValidDepositText = "0";
+		private char m_cDecimalSeparator = '.';
+		private int m_nCaretCorrection;
+		List<CMenuItem> m_arQuoteColumnItems;
 
 		private System.ComponentModel.IContainer components;
 		private MainMenu mainMenu1;
@@ -55,8 +55,8 @@ namespace BrameRo
 			menuItem4.Text = Program.m_oLocalization.sPassword;
 			menuItem5.Text = Program.m_oLocalization.sDeposit;
 			menuItem16.Text = Program.m_oLocalization.sQuotesView;
-			fillQuotesContextMenu();
-			makeQuotesContextMenu();
+			fillQuotesViewMenuItems();
+			makeQuotesViewMenu();
 			
 			menuItem3.Checked = true;
             LoadNewsCountLabel.Visible = true;        
@@ -78,10 +78,10 @@ namespace BrameRo
 			checkBox1.Checked = Program.m_config.RussianNews;
 			checkBox2.Checked = Program.m_config.EnglishNews;
 			NewsTextBox.Text = Program.m_config.NewsHistoryLenght.ToString();
-			// oldtext holds the last accepted deposit text. Reverts and change detection compare
+			// m_sLastValidDepositText holds the last accepted deposit text. Reverts and change detection compare
 			// against it.
-			oldtext = Program.m_oClient.oAccount.fDeposit.ToString("0.00",m_oCulture);
-			ChangeDepoTextBox.Text = oldtext;
+			m_sLastValidDepositText = Program.m_oClient.oAccount.fDeposit.ToString("0.00",m_oCulture);
+			ChangeDepoTextBox.Text = m_sLastValidDepositText;
 			
             // Setting "OK" last means that the text changes caused by loading values above do not
             // leave the key reading "Apply".
@@ -253,13 +253,13 @@ namespace BrameRo
 				
 				// The password boxes are read, then cleared before the request is sent. This keeps
 				// the passwords from staying on screen after Apply.
-				string moOldStr = OldPassTextBox.Text;
-				string moNewStr = NewPassTextBox.Text;
+				string sOldPassword = OldPassTextBox.Text;
+				string sNewPassword = NewPassTextBox.Text;
 				OldPassTextBox.Text = "";
 				NewPassTextBox.Text = "";
 				NewPassTextBox2.Text = "";
 				
-				Program.m_oDealerServer.ChangePassword(moOldStr, moNewStr, PACKET_ID.ntChangePassEx);
+				Program.m_oDealerServer.ChangePassword(sOldPassword, sNewPassword, PACKET_ID.ntChangePassEx);
 				
 				menuItem2.Text = "OK";
 			    menuItem2.Enabled = true;				
@@ -322,75 +322,75 @@ namespace BrameRo
 		/// </summary>
 		private void menuItemRate_Click(object sender, System.EventArgs e)
 		{
-			CMenuItem mRate = (CMenuItem)sender;
-			if(Program.m_config.arTickListViewColumns.Contains(mRate.Id))
-				Program.m_config.arTickListViewColumns.Remove(mRate.Id);
+			CMenuItem oItem = (CMenuItem)sender;
+			if(Program.m_config.arTickListViewColumns.Contains(oItem.Id))
+				Program.m_config.arTickListViewColumns.Remove(oItem.Id);
 			else
 			{
-				Program.m_config.arTickListViewColumns.Add(mRate.Id);			
+				Program.m_config.arTickListViewColumns.Add(oItem.Id);			
 				Program.m_config.arTickListViewColumns.Sort();
 			}
-			makeQuotesContextMenu();
+			makeQuotesViewMenu();
 			Program.m_oMainForm.mbCreateQuotesList = true;
 		}
 
-		private void fillQuotesContextMenu()
+		private void fillQuotesViewMenuItems()
 		{
-			mMenuItems = new List<CMenuItem>();
+			m_arQuoteColumnItems = new List<CMenuItem>();
 			
-			mMenuItems.Add(new CMenuItem((int)CPos.cpTime,Program.m_oLocalization.sTime));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpBid,Program.m_oLocalization.sBidLast));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpAsk,Program.m_oLocalization.sAsk));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpPercent,Program.m_oLocalization.sPercent));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpPrevRate1,Program.m_oLocalization.sPrevRate1));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpPrevRate2,Program.m_oLocalization.sPrevRate2));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpMaxRateTime,Program.m_oLocalization.sMaxRateTime));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpMinRateTime,Program.m_oLocalization.sMinRateTime));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpMaxRate,Program.m_oLocalization.sMaxRate));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpMinRate,Program.m_oLocalization.sMinRate));
-			mMenuItems.Add(new CMenuItem((int)CPos.cpOpenRate,Program.m_oLocalization.sOpenRate));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpTime,Program.m_oLocalization.sTime));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpBid,Program.m_oLocalization.sBidLast));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpAsk,Program.m_oLocalization.sAsk));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpPercent,Program.m_oLocalization.sPercent));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpPrevRate1,Program.m_oLocalization.sPrevRate1));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpPrevRate2,Program.m_oLocalization.sPrevRate2));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpMaxRateTime,Program.m_oLocalization.sMaxRateTime));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpMinRateTime,Program.m_oLocalization.sMinRateTime));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpMaxRate,Program.m_oLocalization.sMaxRate));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpMinRate,Program.m_oLocalization.sMinRate));
+			m_arQuoteColumnItems.Add(new CMenuItem((int)CPos.cpOpenRate,Program.m_oLocalization.sOpenRate));
 		}
 
 		/// <summary>
 		/// Builds fresh items from the templates on each call, because the Checked state is taken
 		/// from the config at build time.
 		/// </summary>
-		private void makeQuotesContextMenu()
+		private void makeQuotesViewMenu()
 		{
 			menuItem16.MenuItems.Clear();
-			foreach (CMenuItem moMenu in mMenuItems)
+			foreach (CMenuItem oTemplate in m_arQuoteColumnItems)
 			{
-				CMenuItem mRate = new CMenuItem(moMenu.Id,moMenu.Text);
-				mRate.Click+=new EventHandler(menuItemRate_Click);
-				if(Program.m_config.arTickListViewColumns.Contains(moMenu.Id))
-					mRate.Checked = true;
-				menuItem16.MenuItems.Add(mRate);
+				CMenuItem oItem = new CMenuItem(oTemplate.Id,oTemplate.Text);
+				oItem.Click+=new EventHandler(menuItemRate_Click);
+				if(Program.m_config.arTickListViewColumns.Contains(oTemplate.Id))
+					oItem.Checked = true;
+				menuItem16.MenuItems.Add(oItem);
 			}
 		}
 
 		/// <summary>
 		/// Digit keys after the separator are rejected once two decimals exist, counting selected
 		/// text as about to be replaced. Example: text "12.34", caret after the point, no
-		/// selection: 5 - 2 - 0 = 3 &gt; 2, so the key is dropped. posChanging records whether the
+		/// selection: 5 - 2 - 0 = 3 &gt; 2, so the key is dropped. m_nCaretCorrection records whether the
 		/// key inserts (-1) or is a control key (+1), so Revert can put the caret back where it
 		/// was.
 		/// </summary>
 		private void ChangeDepoTextBox_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			int indexPoint = ChangeDepoTextBox.Text.IndexOf(NumberDecimalSeparator);
-			if (e.KeyChar == NumberDecimalSeparator)
+			int nPointIndex = ChangeDepoTextBox.Text.IndexOf(m_cDecimalSeparator);
+			if (e.KeyChar == m_cDecimalSeparator)
 			{
-				posChanging = -1;
+				m_nCaretCorrection = -1;
 				e.Handled = false;
 				return;
 			}
 			if (char.IsDigit(e.KeyChar))
 			{
-				if (indexPoint >= 0)
+				if (nPointIndex >= 0)
 				{
-					if (ChangeDepoTextBox.SelectionStart > indexPoint)
+					if (ChangeDepoTextBox.SelectionStart > nPointIndex)
 					{
-						int i = ChangeDepoTextBox.Text.Length - indexPoint;
+						int i = ChangeDepoTextBox.Text.Length - nPointIndex;
 						i -= ChangeDepoTextBox.SelectionLength;
 						if (i > 2)
 						{
@@ -399,13 +399,13 @@ namespace BrameRo
 						}
 					}
 				}
-				posChanging = -1;
+				m_nCaretCorrection = -1;
 				e.Handled = false;
 				return;
 			}
 			if (char.IsControl(e.KeyChar))
 			{
-				posChanging = 1;
+				m_nCaretCorrection = 1;
 				e.Handled = false;
 				return;
 			}
@@ -439,17 +439,17 @@ namespace BrameRo
 			catch 
 			{
 				// Text that does not parse under the en-US culture is thrown away in favour of the
-				// last accepted text held in oldtext.
+				// last accepted text held in m_sLastValidDepositText.
 				Revert(ChangeDepoTextBox.SelectionStart);
 				return;
 			}
-			int indexPoint = ChangeDepoTextBox.Text.IndexOf(NumberDecimalSeparator);
-			if (indexPoint >= 0)
+			int nPointIndex = ChangeDepoTextBox.Text.IndexOf(m_cDecimalSeparator);
+			if (nPointIndex >= 0)
 			{
 				// Counts the digits after the separator. "5.123" gives 5 - 1 - 1 = 3, which is
 				// reverted, so two decimals is the limit.
-				int dlin = ChangeDepoTextBox.Text.Length - indexPoint-1;
-				if (dlin > 2)
+				int nDecimals = ChangeDepoTextBox.Text.Length - nPointIndex-1;
+				if (nDecimals > 2)
 				{
 					Revert(ChangeDepoTextBox.SelectionStart);
 					return;
@@ -467,21 +467,21 @@ namespace BrameRo
 				SetNewText("100000");
 				return;
 			}
-			float moFloat = 0;
+			float fOldDeposit = 0;
 			try
 			{
-				moFloat = float.Parse(oldtext, m_oCulture);
+				fOldDeposit = float.Parse(m_sLastValidDepositText, m_oCulture);
 			}
 			catch { }
 			// The soft key only switches to "Apply" when the value really differs from the last
 			// accepted text. Typing "10.0" over "10" keeps it unchanged.
-			if (Math.Abs(moFloat - NewDeposit) > float.Epsilon)
+			if (Math.Abs(fOldDeposit - NewDeposit) > float.Epsilon)
 			{
 				menuItem2.Text = Program.m_oLocalization.sApply;
 			}
-			// oldtext is updated only after all checks pass, so Revert always restores text that
+			// m_sLastValidDepositText is updated only after all checks pass, so Revert always restores text that
 			// parsed and was in range.
-			oldtext = ChangeDepoTextBox.Text;
+			m_sLastValidDepositText = ChangeDepoTextBox.Text;
 		}
 
 		/// <summary>
@@ -494,17 +494,17 @@ namespace BrameRo
 		}
 
 		/// <summary>
-		/// Caret offset: an insertion had already moved the caret one place right, so posChanging
+		/// Caret offset: an insertion had already moved the caret one place right, so m_nCaretCorrection
 		/// of -1 moves it back. A control key such as backspace had moved it left, so +1 restores
 		/// it. The result is clamped into the restored text.
 		/// </summary>
 		private void Revert(int selectionStart)
 		{
-			ChangeDepoTextBox.Text = oldtext;
-			selectionStart += posChanging;
+			ChangeDepoTextBox.Text = m_sLastValidDepositText;
+			selectionStart += m_nCaretCorrection;
 			if (selectionStart >= ChangeDepoTextBox.Text.Length)
 			{
-				selectionStart = oldtext.Length;
+				selectionStart = m_sLastValidDepositText.Length;
 			}
 			else if (selectionStart < 0)
 			{
