@@ -45,7 +45,7 @@ namespace BrameRo
                             // The files are looked up next to the executable's first module, not
                             // in the working directory.
                             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-                            //Retrieve the instance of Target class from the xml file
+                            //Retrieve the instance of CLocalization class from the xml file
                             using (System.IO.FileStream fs = new System.IO.FileStream(path + "\\" + sLangFile, System.IO.FileMode.Open))
                             {
                                 System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
@@ -63,7 +63,7 @@ namespace BrameRo
                         catch (Exception ex)
                         {
                             // Falls back to the defaults in angle brackets so the interface still
-                            // has text, and the error is reported to the user.
+                            // has text, and the error is logged.
                             instance = new CLocalization();
                             Program.ExceptionMessage(ex); 
                         }
