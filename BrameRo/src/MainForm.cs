@@ -4,10 +4,6 @@ using System.Threading;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ComboBox = System.Windows.Forms.ComboBox;
-using TrackBar = System.Windows.Forms.TrackBar;
-using Panel = System.Windows.Forms.Panel;
-using TreeView = System.Windows.Forms.TreeView;
 
 namespace BrameRo
 {
