@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
@@ -23,21 +22,21 @@ namespace BrameRo.Indicators
         /// </summary>
         public int m_nPeriod1 = 5;
         /// <summary>
-        /// Второй период (короткий).
+        /// Второй период (окно сглаживания %K).
         /// </summary>
         public int m_nPeriod2 = 3;
         /// <summary>
-        /// Третий период (длинный).
+        /// Третий период (%D).
         /// </summary>
         public int m_nPeriod3 = 3;
         /// <summary>
-        /// Массив с данными для K.
+        /// Массив разностей закрытия и минимального минимума за период %K.
         /// </summary>
-        private List<float> arKData;
+        private List<float> arCloseLowDiff;
         /// <summary>
-        /// Массив с данными для D.
+        /// Массив размахов (максимальный максимум минус минимальный минимум) за период %K.
         /// </summary>
-        private List<float> arDData;
+        private List<float> arHighLowRange;
         private Label Periodlabel1;
         private TextBox Period1UpDown;
         private PictureBox ColorBox1;
@@ -288,8 +287,8 @@ namespace BrameRo.Indicators
                 return;
             }
             arKFastData = new ArrayList();
-            arKData = new List<float>();
-            arDData = new List<float>();
+            arCloseLowDiff = new List<float>();
+            arHighLowRange = new List<float>();
             // For each candle the close-minus-lowest-low and the high-low range over the last
             // m_nPeriod1 candles are stored separately, so they can later be summed over
             // m_nPeriod2 before dividing.
@@ -297,26 +296,26 @@ namespace BrameRo.Indicators
             {
                 if (i >= (m_nPeriod1 - 1))
                 {
-                    float hh = oSymbol.GetFieldData(i, SOURCE_FIELD.HIGH);
-                    float ll = oSymbol.GetFieldData(i, SOURCE_FIELD.LOW);
+                    float fHighestHigh = oSymbol.GetFieldData(i, SOURCE_FIELD.HIGH);
+                    float fLowestLow = oSymbol.GetFieldData(i, SOURCE_FIELD.LOW);
 
                     // The window covers candles i-m_nPeriod1+1 through i, including i, which
-                    // seeded hh and ll. Example: period 5 at i=4 scans candles 0..4.
+                    // seeded fHighestHigh and fLowestLow. Example: period 5 at i=4 scans candles 0..4.
                     for (int k = (i - m_nPeriod1 + 1); k <= i; k++)
                     {
-                        float l_HighCur = oSymbol.GetFieldData(k, SOURCE_FIELD.HIGH);
-                        float l_LowCur = oSymbol.GetFieldData(k, SOURCE_FIELD.LOW);
+                        float fHigh = oSymbol.GetFieldData(k, SOURCE_FIELD.HIGH);
+                        float fLow = oSymbol.GetFieldData(k, SOURCE_FIELD.LOW);
 
-                        if (ll > l_LowCur) ll = l_LowCur;
-                        if (hh < l_HighCur) hh = l_HighCur;
+                        if (fLowestLow > fLow) fLowestLow = fLow;
+                        if (fHighestHigh < fHigh) fHighestHigh = fHigh;
                     }
-                    arKData.Add((float)oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE) - ll);
-                    arDData.Add((float)(hh - ll));
+                    arCloseLowDiff.Add(oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE) - fLowestLow);
+                    arHighLowRange.Add(fHighestHigh - fLowestLow);
                 }
                 else
                 {
-                    arKData.Add(float.MinValue);
-                    arDData.Add(float.MinValue);
+                    arCloseLowDiff.Add(float.MinValue);
+                    arHighLowRange.Add(float.MinValue);
                     // Line 0 gets one placeholder here for each warm-up candle. The next loop then
                     // appends more, starting at m_nPeriod1-1, so the warm-up slots come from both
                     // loops together.
@@ -333,7 +332,7 @@ namespace BrameRo.Indicators
                     // %K = 100 × sum(close−LL) / sum(HH−LL) over the last m_nPeriod2 entries. If
                     // the range sum is zero, the float result is NaN or infinity instead of an
                     // exception.
-                    m_arIndicatorLines[0].m_arData.Add((float)(100.0 * CMathematics.SumOfArray(arKData, (j - m_nPeriod2 + 1), j) / CMathematics.SumOfArray(arDData, (j - m_nPeriod2 + 1), j)));
+                    m_arIndicatorLines[0].m_arData.Add((float)(100.0 * CMathematics.SumOfArray(arCloseLowDiff, (j - m_nPeriod2 + 1), j) / CMathematics.SumOfArray(arHighLowRange, (j - m_nPeriod2 + 1), j)));
                 }
                 else
                 {
@@ -355,10 +354,10 @@ namespace BrameRo.Indicators
             try
             {
                 CSymbol oSymbol = m_oGraphic.m_oSymbol;
-                int n = m_oGraphic.m_oSymbol.m_arData.Count;
+                int nCandles = m_oGraphic.m_oSymbol.m_arData.Count;
                 // The base call takes a %K line of placeholders off; they are put back, one for
                 // each candle the lists hold.
-                while (m_arIndicatorLines[0].m_arData.Count < arKData.Count)
+                while (m_arIndicatorLines[0].m_arData.Count < arCloseLowDiff.Count)
                     m_arIndicatorLines[0].m_arData.Add(float.MinValue);
 
                 //этот блок выполняется, если обновилась последняя свеча -------------------
@@ -370,36 +369,36 @@ namespace BrameRo.Indicators
                     // The base call takes a %D line of placeholders off entirely; it is rebuilt below.
                     if (m_arIndicatorLines[1].m_arData.Count > 0)
                         m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
-                    arKData.RemoveAt(arKData.Count - 1);
-                    arDData.RemoveAt(arDData.Count - 1);
+                    arCloseLowDiff.RemoveAt(arCloseLowDiff.Count - 1);
+                    arHighLowRange.RemoveAt(arHighLowRange.Count - 1);
                     if (arKFastData.Count > 0)
                     {
                         arKFastData.RemoveAt(arKFastData.Count - 1);
                     }
                 }
-                float hh = float.MinValue;
-                float ll = float.MaxValue;
+                float fHighestHigh = float.MinValue;
+                float fLowestLow = float.MaxValue;
                 // Scans m_nPeriod1 candles ending at the index equal to line 0's current count,
                 // which is the newest candle only if the counts line up. float.MinValue lows and
                 // highs are skipped as empty. With fewer candles than the period no window fits.
-                for (int i = 0; i < m_nPeriod1 && n >= m_nPeriod1; i++)
+                for (int i = 0; i < m_nPeriod1 && nCandles >= m_nPeriod1; i++)
                 {
-                    float l = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.LOW);
-                    float h = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.HIGH);
-                    if (l != float.MinValue && l < ll) ll = l;
-                    if (h != float.MinValue && h > hh) hh = h;
+                    float fLow = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.LOW);
+                    float fHigh = oSymbol.GetFieldData((m_arIndicatorLines[0].m_arData.Count - i), SOURCE_FIELD.HIGH);
+                    if (fLow != float.MinValue && fLow < fLowestLow) fLowestLow = fLow;
+                    if (fHigh != float.MinValue && fHigh > fHighestHigh) fHighestHigh = fHigh;
                 }
-                arKData.Add(n < m_nPeriod1 ? float.MinValue : (float)oSymbol.GetFieldData(n - 1, SOURCE_FIELD.CLOSE) - ll);
-                arDData.Add(n < m_nPeriod1 ? float.MinValue : (float)(hh - ll));
-                // The smoothing window n-m_nPeriod2..n-1 assumes arKData has one entry per candle,
+                arCloseLowDiff.Add(nCandles < m_nPeriod1 ? float.MinValue : oSymbol.GetFieldData(nCandles - 1, SOURCE_FIELD.CLOSE) - fLowestLow);
+                arHighLowRange.Add(nCandles < m_nPeriod1 ? float.MinValue : fHighestHigh - fLowestLow);
+                // The smoothing window nCandles-m_nPeriod2..nCandles-1 assumes arCloseLowDiff has one entry per candle,
                 // including warm-up placeholders; before it is filled %K is a placeholder, as in
                 // CalculateData.
-                m_arIndicatorLines[0].m_arData.Add(n < m_nPeriod1 + m_nPeriod2 - 1 ? float.MinValue : (float)(100.0 * CMathematics.SumOfArray(arKData, n - m_nPeriod2, n - 1) / CMathematics.SumOfArray(arDData, n - m_nPeriod2, n - 1)));
-                List<float> temp = new List<float>();
+                m_arIndicatorLines[0].m_arData.Add(nCandles < m_nPeriod1 + m_nPeriod2 - 1 ? float.MinValue : (float)(100.0 * CMathematics.SumOfArray(arCloseLowDiff, nCandles - m_nPeriod2, nCandles - 1) / CMathematics.SumOfArray(arHighLowRange, nCandles - m_nPeriod2, nCandles - 1)));
+                List<float> arMA = new List<float>();
                 // Recomputes the average over all the %K values and sets the %D line from it, as
                 // CalculateData does.
-                temp = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
-                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(temp);
+                arMA = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
+                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(arMA);
             }
             catch (Exception ex)
             {
