@@ -98,7 +98,7 @@ namespace BrameRo.Indicators
    public override void CalculateData()
 	{
      base.CalculateData();
-     // With fewer bars than the period, nothing is computed and the lines are left as they are.
+     // With fewer bars than the period, nothing is computed and the lines stay empty.
      if(m_oGraphic.m_oSymbol.m_arData.Count<m_nAverangingPeriod)return;
 
      for(int i=0;i<m_oGraphic.m_oSymbol.m_arData.Count;i++)
@@ -108,26 +108,26 @@ namespace BrameRo.Indicators
        if(m_oGraphic.m_oSymbol.GetFieldData(i,SOURCE_FIELD.OPEN)!=float.MinValue)
         {
          // float.MinValue is kept as the stored value for bars too early to fill a window.
-         float dHigh=float.MinValue;
-         float dLow=float.MinValue;
-         float fHighSum=float.MinValue;
-         float fLowSum=float.MaxValue;
+         float fHigh=float.MinValue;
+         float fLow=float.MinValue;
+         float fHighest=float.MinValue;
+         float fLowest=float.MaxValue;
          if(i>=m_nAverangingPeriod-1)
           {
            // The window ends at bar i and runs backward. With period 3 and i = 5, it takes bars 5,
            // 4 and 3.
            for(int j=0;j<m_nAverangingPeriod;j++)
              { 
-              float dValueHigh =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.HIGH);
-              float dValueLow =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.LOW);
-              if(dValueHigh> fHighSum) fHighSum = dValueHigh ;
-              if(dValueLow < fLowSum)fLowSum = dValueLow ;
+              float fBarHigh =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.HIGH);
+              float fBarLow =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.LOW);
+              if(fBarHigh> fHighest) fHighest = fBarHigh ;
+              if(fBarLow < fLowest)fLowest = fBarLow ;
              }
-		   dHigh  = fHighSum;
-		   dLow = fLowSum ;
+		   fHigh  = fHighest;
+		   fLow = fLowest ;
           }
-         m_arIndicatorLines[0].m_arData.Add(dHigh);
-         m_arIndicatorLines[1].m_arData.Add(dLow); 
+         m_arIndicatorLines[0].m_arData.Add(fHigh);
+         m_arIndicatorLines[1].m_arData.Add(fLow); 
         } 
       }
     }
@@ -151,24 +151,24 @@ namespace BrameRo.Indicators
      // Only bars past the current line length are appended, so earlier values are not recomputed.
      for(int i=m_arIndicatorLines[0].m_arData.Count;i<m_oGraphic.m_oSymbol.m_arData.Count;i++)
         {
-         float dHigh=float.MinValue;
-         float dLow=float.MinValue;
-		 float fHighSum=float.MinValue;
-         float fLowSum=float.MaxValue;
+         float fHigh=float.MinValue;
+         float fLow=float.MinValue;
+		 float fHighest=float.MinValue;
+         float fLowest=float.MaxValue;
          if(i>=m_nAverangingPeriod-1)
           {
            for(int j=0;j<m_nAverangingPeriod;j++)
             { 
-             float dValueHigh =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.HIGH);
-             float dValueLow =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.LOW);
-             if(dValueHigh> fHighSum) fHighSum = dValueHigh ;
-             if(dValueLow < fLowSum)fLowSum = dValueLow ;
+             float fBarHigh =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.HIGH);
+             float fBarLow =m_oGraphic.m_oSymbol.GetFieldData(i-j,SOURCE_FIELD.LOW);
+             if(fBarHigh> fHighest) fHighest = fBarHigh ;
+             if(fBarLow < fLowest)fLowest = fBarLow ;
             }
-           dHigh  = fHighSum;
-		   dLow = fLowSum ;
+           fHigh  = fHighest;
+		   fLow = fLowest ;
           }
-         m_arIndicatorLines[0].m_arData.Add(dHigh);
-         m_arIndicatorLines[1].m_arData.Add(dLow);
+         m_arIndicatorLines[0].m_arData.Add(fHigh);
+         m_arIndicatorLines[1].m_arData.Add(fLow);
         }
 	   } 
   	 catch(Exception eX) {Program.Log("Ошибка при попытке обновления PriceChannal "+ eX.Message.ToString());} 
