@@ -45,9 +45,9 @@ namespace BrameRo.Indicators
         private ZIGZAG_METHOD m_nMethod;
 
         private List<int> m_TopIndexes;
-        private Top NextTop;
-        private float MaxValue;
-        private float MinValue;
+        private Top m_nNextTop;
+        private float m_fMaxValue;
+        private float m_fMinValue;
         private float m_fReversalParameterForMin;
         private float m_fReversalParameterForMax;
         private List<float> m_result;
@@ -179,23 +179,23 @@ namespace BrameRo.Indicators
         /// Builds the list of vertex indexes from every entry that is not float.MinValue, then
         /// fills the gaps between neighbouring vertices by straight-line interpolation.
         /// </summary>
-        private void GetCorrectPeriodValues(List<float> Values, int Start, int End)
+        private void InterpolateBetweenTops(List<float> Values, int Start, int End)
         {
-            List<int> tTopIndexes = new List<int>();
+            List<int> arTopIndexes = new List<int>();
             for (int i = Start; i <= End; i++)
                 if (Values[i] != float.MinValue)
-                    tTopIndexes.Add(i);
-            GetCorrectPeriodValues(Values, tTopIndexes, Start, End);
+                    arTopIndexes.Add(i);
+            InterpolateBetweenTops(Values, arTopIndexes, Start, End);
         }
         /// <summary>
         /// Each consecutive pair of vertex indexes is joined by a straight segment; with fewer than
         /// two indexes the loop does nothing and the values stay as they are.
         /// </summary>
-        private void GetCorrectPeriodValues(List<float> Values, List<int> tTopIndexes, int Start, int End)
+        private void InterpolateBetweenTops(List<float> Values, List<int> arTopIndexes, int Start, int End)
         {
-            for (int i = 0; i < tTopIndexes.Count - 1; i++)
+            for (int i = 0; i < arTopIndexes.Count - 1; i++)
             {
-                LineEncriment(Values, tTopIndexes[i], tTopIndexes[i + 1]);
+                LineEncriment(Values, arTopIndexes[i], arTopIndexes[i + 1]);
             }
         }
         /// <summary>
@@ -206,9 +206,9 @@ namespace BrameRo.Indicators
         /// </summary>
         private void LineEncriment(List<float> Values, int Start, int End)
         {
-            float EncrimentIndex = (Values[End] - Values[Start]) / (End - Start);
+            float fStep = (Values[End] - Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
-                Values[i] = Values[i - 1] + EncrimentIndex;
+                Values[i] = Values[i - 1] + fStep;
         }
         /// <summary>
         /// Same interpolation as the List overload, but for the untyped list of the indicator line;
@@ -216,9 +216,9 @@ namespace BrameRo.Indicators
         /// </summary>
         private void LineEncriment(ArrayList Values, int Start, int End)
         {
-            float EncrimentIndex = ((float)Values[End] - (float)Values[Start]) / (End - Start);
+            float fStep = ((float)Values[End] - (float)Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
-                Values[i] = (float)Values[i - 1] + EncrimentIndex;
+                Values[i] = (float)Values[i - 1] + fStep;
         }
 
         /// <summary>
@@ -228,10 +228,10 @@ namespace BrameRo.Indicators
         /// placeholder is appended. In both cases exactly one value is added, which keeps result
         /// aligned with the bar index.
         /// </summary>
-        private float CheckCurrent(SOURCE_FIELD m_nField, Top CurrentTop, int Index, List<float> result, List<int> TopIndexes, float LastExtremum, SOURCE_FIELD LastExtremumType)
+        private float CheckCurrent(SOURCE_FIELD nField, Top CurrentTop, int Index, List<float> result, List<int> TopIndexes, float LastExtremum, SOURCE_FIELD nLastExtremumField)
         {
-            float fCurrent = m_oGraphic.m_oSymbol.GetFieldData(Index, m_nField);
-            float fLastTopPoint = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], m_nField);
+            float fCurrent = m_oGraphic.m_oSymbol.GetFieldData(Index, nField);
+            float fLastTopPoint = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], nField);
             if (CurrentTop == Top.Down && fCurrent < fLastTopPoint ||
                 CurrentTop == Top.Up && fCurrent > fLastTopPoint)
             {
@@ -241,8 +241,8 @@ namespace BrameRo.Indicators
                 TopIndexes[TopIndexes.Count - 1] = Index;
                 result.Add(fCurrent);
                 // The returned value becomes the new reference for the opposite reversal test, so
-                // it is read from the other field, LastExtremumType.
-                return m_oGraphic.m_oSymbol.GetFieldData(Index, LastExtremumType);
+                // it is read from the other field, nLastExtremumField.
+                return m_oGraphic.m_oSymbol.GetFieldData(Index, nLastExtremumField);
             }
             else
             {
@@ -266,19 +266,19 @@ namespace BrameRo.Indicators
             if (m_oGraphic.m_oSymbol.m_arData.Count > 0)
                 m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(0, m_nFieldDown));
 
-            NextTop = Top.None;
+            m_nNextTop = Top.None;
 
             // Both extremes start from bar 0, which is stored as the first vertex.
-            MaxValue = m_oGraphic.m_oSymbol.GetFieldData(0, m_nFieldUp);
-            MinValue = m_oGraphic.m_oSymbol.GetFieldData(0, m_nFieldDown);
+            m_fMaxValue = m_oGraphic.m_oSymbol.GetFieldData(0, m_nFieldUp);
+            m_fMinValue = m_oGraphic.m_oSymbol.GetFieldData(0, m_nFieldDown);
 
             // In PERCENT mode the threshold scales with the price it is measured from. For example
             // a 0.5 percent setting at a low of 80 gives 80*0.5/100 = 0.4. In POINT mode the raw
             // setting is used in both directions.
             if (m_nMethod == ZIGZAG_METHOD.PERCENT)
             {
-                m_fReversalParameterForMin = MinValue * m_fReversalParameter / 100;
-                m_fReversalParameterForMax = MaxValue * m_fReversalParameter / 100;
+                m_fReversalParameterForMin = m_fMinValue * m_fReversalParameter / 100;
+                m_fReversalParameterForMax = m_fMaxValue * m_fReversalParameter / 100;
             }
             else
             {
@@ -292,38 +292,38 @@ namespace BrameRo.Indicators
             m_TopIndexes.Add(0);
             for (int i = 1; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
-                float c = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
-                float mmm = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                float fUpValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                float fDownValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
                 // Bars whose up field equals float.MinValue are skipped without appending to
                 // m_result, so in that case m_result no longer lines up one-to-one with bar
                 // indexes.
-                if (c != float.MinValue)
+                if (fUpValue != float.MinValue)
                 {
-                    switch (NextTop)
+                    switch (m_nNextTop)
                     {
                         // Before the first reversal either direction can start the zigzag. A fall
                         // below the minimum by more than the threshold is tested first, so it wins
                         // when both hold on the same bar.
                         case Top.None:
-                            if (MinValue - mmm > m_fReversalParameterForMin)
+                            if (m_fMinValue - fDownValue > m_fReversalParameterForMin)
                             {
                                 m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown));
-                                NextTop = Top.Up;
-                                MaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                                m_nNextTop = Top.Up;
+                                m_fMaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
                                 m_TopIndexes.Add(i);
                                 if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                    m_fReversalParameterForMax = MaxValue * m_fReversalParameter / 100;
+                                    m_fReversalParameterForMax = m_fMaxValue * m_fReversalParameter / 100;
                             }
                             else
                             {
-                                if (c - MaxValue > m_fReversalParameterForMax)
+                                if (fUpValue - m_fMaxValue > m_fReversalParameterForMax)
                                 {
                                     m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp));
-                                    NextTop = Top.Down;
-                                    MinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                                    m_nNextTop = Top.Down;
+                                    m_fMinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
                                     m_TopIndexes.Add(i);
                                     if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                        m_fReversalParameterForMin = MinValue * m_fReversalParameter / 100;
+                                        m_fReversalParameterForMin = m_fMinValue * m_fReversalParameter / 100;
                                 }
                                 else
                                     m_result.Add(float.MinValue);
@@ -333,40 +333,40 @@ namespace BrameRo.Indicators
                             // Comparing against the tracked minimum: a drop of more than the
                             // threshold confirms a down vertex and switches to looking for an up
                             // reversal.
-                            if (MinValue - mmm > m_fReversalParameterForMin)
+                            if (m_fMinValue - fDownValue > m_fReversalParameterForMin)
                             {
                                 m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown));
-                                NextTop = Top.Up;
-                                MaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                                m_nNextTop = Top.Up;
+                                m_fMaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
                                 m_TopIndexes.Add(i);
                                 if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                    m_fReversalParameterForMax = MaxValue * m_fReversalParameter / 100;
+                                    m_fReversalParameterForMax = m_fMaxValue * m_fReversalParameter / 100;
                             }
                             else
                             {
                                 // No reversal here, so the running up-leg extreme is extended if
-                                // this bar's up field exceeds the last vertex; MinValue follows
+                                // this bar's up field exceeds the last vertex; m_fMinValue follows
                                 // the down field of that vertex.
-                                MinValue = CheckCurrent(m_nFieldUp, Top.Up, i, m_result, m_TopIndexes, MinValue, m_nFieldDown);
+                                m_fMinValue = CheckCurrent(m_nFieldUp, Top.Up, i, m_result, m_TopIndexes, m_fMinValue, m_nFieldDown);
                             }
                             break;
                         case Top.Up:
                             // A rise of more than the threshold above the tracked maximum confirms
                             // an up vertex.
-                            if (c - MaxValue > m_fReversalParameterForMax)
+                            if (fUpValue - m_fMaxValue > m_fReversalParameterForMax)
                             {
                                 m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp));
-                                NextTop = Top.Down;
-                                MinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                                m_nNextTop = Top.Down;
+                                m_fMinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
                                 m_TopIndexes.Add(i);
                                 if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                    m_fReversalParameterForMin = MinValue * m_fReversalParameter / 100;
+                                    m_fReversalParameterForMin = m_fMinValue * m_fReversalParameter / 100;
                             }
                             else
                             {
                                 // No reversal here, so the running down-leg extreme is extended if
                                 // this bar's down field is below the last vertex.
-                                MaxValue = CheckCurrent(m_nFieldDown, Top.Down, i, m_result, m_TopIndexes, MaxValue, m_nFieldUp);
+                                m_fMaxValue = CheckCurrent(m_nFieldDown, Top.Down, i, m_result, m_TopIndexes, m_fMaxValue, m_nFieldUp);
                             }
                             break;
                     }
@@ -377,27 +377,27 @@ namespace BrameRo.Indicators
             // (none while a tick is worked in).
             // Its value is forced to the current leg's field so the line is drawn up to the latest
             // bar even without a confirmed vertex; before the first reversal the up field is used.
-            int j = m_oGraphic.m_oSymbol.m_arData.Count - 1;
-            while (j > 0 && m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldUp) == float.MinValue)
-                j--;
-            if (j > 0)
+            int nLastBar = m_oGraphic.m_oSymbol.m_arData.Count - 1;
+            while (nLastBar > 0 && m_oGraphic.m_oSymbol.GetFieldData(nLastBar, m_nFieldUp) == float.MinValue)
+                nLastBar--;
+            if (nLastBar > 0)
             {
-                switch (NextTop)
+                switch (m_nNextTop)
                 {
                     case Top.Down:
-                        m_result[j] = m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldDown);
+                        m_result[nLastBar] = m_oGraphic.m_oSymbol.GetFieldData(nLastBar, m_nFieldDown);
                         break;
                     case Top.None:
                     case Top.Up:
-                        m_result[j] = m_oGraphic.m_oSymbol.GetFieldData(j, m_nFieldUp);
+                        m_result[nLastBar] = m_oGraphic.m_oSymbol.GetFieldData(nLastBar, m_nFieldUp);
                         break;
                 }
 
                 // The last bar is always added as the provisional vertex that CalculateLastValue
                 // drops, even when it is the latest confirmed one.
-                m_TopIndexes.Add(j);
+                m_TopIndexes.Add(nLastBar);
             }
-            GetCorrectPeriodValues(m_result, m_TopIndexes, 0, m_result.Count - 1);
+            InterpolateBetweenTops(m_result, m_TopIndexes, 0, m_result.Count - 1);
 
             // The indicator line is appended to, not cleared, here; base.CalculateData is relied
             // on for any reset.
@@ -438,68 +438,68 @@ namespace BrameRo.Indicators
                     m_result.RemoveAt(i);
                 }
                 // Same state machine as CalculateData, resumed from the vertex after the saved
-                // NextTop, MinValue, MaxValue and thresholds.
+                // m_nNextTop, m_fMinValue, m_fMaxValue and thresholds.
                 for (int i = m_TopIndexes[m_TopIndexes.Count - 1] + 1; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
                 {
-                    float c = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
-                    float mmm = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
-                    if (c != float.MinValue)
+                    float fUpValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                    float fDownValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                    if (fUpValue != float.MinValue)
                     {
-                        switch (NextTop)
+                        switch (m_nNextTop)
                         {
                             case Top.None:
-                                if (MinValue - mmm > m_fReversalParameterForMin)
+                                if (m_fMinValue - fDownValue > m_fReversalParameterForMin)
                                 {
                                     m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown));
-                                    NextTop = Top.Up;
-                                    MaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                                    m_nNextTop = Top.Up;
+                                    m_fMaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
                                     m_TopIndexes.Add(i);
                                     if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                        m_fReversalParameterForMax = MaxValue * m_fReversalParameter / 100;
+                                        m_fReversalParameterForMax = m_fMaxValue * m_fReversalParameter / 100;
                                 }
                                 else
                                 {
-                                    if (c - MaxValue > m_fReversalParameterForMax)
+                                    if (fUpValue - m_fMaxValue > m_fReversalParameterForMax)
                                     {
                                         m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp));
-                                        NextTop = Top.Down;
-                                        MinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                                        m_nNextTop = Top.Down;
+                                        m_fMinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
                                         m_TopIndexes.Add(i);
                                         if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                            m_fReversalParameterForMin = MinValue * m_fReversalParameter / 100;
+                                            m_fReversalParameterForMin = m_fMinValue * m_fReversalParameter / 100;
                                     }
                                     else
                                         m_result.Add(float.MinValue);
                                 }
                                 break;
                             case Top.Down:
-                                if (MinValue - mmm > m_fReversalParameterForMin)
+                                if (m_fMinValue - fDownValue > m_fReversalParameterForMin)
                                 {
                                     m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown));
-                                    NextTop = Top.Up;
-                                    MaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
+                                    m_nNextTop = Top.Up;
+                                    m_fMaxValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp);
                                     m_TopIndexes.Add(i);
                                     if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                        m_fReversalParameterForMax = MaxValue * m_fReversalParameter / 100;
+                                        m_fReversalParameterForMax = m_fMaxValue * m_fReversalParameter / 100;
                                 }
                                 else
                                 {
-                                    MinValue = CheckCurrent(m_nFieldUp, Top.Up, i, m_result, m_TopIndexes, MinValue, m_nFieldDown);
+                                    m_fMinValue = CheckCurrent(m_nFieldUp, Top.Up, i, m_result, m_TopIndexes, m_fMinValue, m_nFieldDown);
                                 }
                                 break;
                             case Top.Up:
-                                if (c - MaxValue > m_fReversalParameterForMax)
+                                if (fUpValue - m_fMaxValue > m_fReversalParameterForMax)
                                 {
                                     m_result.Add(m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldUp));
-                                    NextTop = Top.Down;
-                                    MinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
+                                    m_nNextTop = Top.Down;
+                                    m_fMinValue = m_oGraphic.m_oSymbol.GetFieldData(i, m_nFieldDown);
                                     m_TopIndexes.Add(i);
                                     if (m_nMethod == ZIGZAG_METHOD.PERCENT)
-                                        m_fReversalParameterForMin = MinValue * m_fReversalParameter / 100;
+                                        m_fReversalParameterForMin = m_fMinValue * m_fReversalParameter / 100;
                                 }
                                 else
                                 {
-                                    MaxValue = CheckCurrent(m_nFieldDown, Top.Down, i, m_result, m_TopIndexes, MaxValue, m_nFieldUp);
+                                    m_fMaxValue = CheckCurrent(m_nFieldDown, Top.Down, i, m_result, m_TopIndexes, m_fMaxValue, m_nFieldUp);
                                 }
                                 break;
                         }
@@ -509,32 +509,32 @@ namespace BrameRo.Indicators
 
                 // Unlike CalculateData, free-space candles are not skipped here and the last
                 // result entry is overwritten, which assumes m_result ends at the last bar.
-                int jj = m_oGraphic.m_oSymbol.m_arData.Count - 1;
-                if (jj > 0)
+                int nLastBar = m_oGraphic.m_oSymbol.m_arData.Count - 1;
+                if (nLastBar > 0)
                 {
-                    switch (NextTop)
+                    switch (m_nNextTop)
                     {
                         case Top.Down:
-                            m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(jj, m_nFieldDown);
+                            m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(nLastBar, m_nFieldDown);
                             break;
                         case Top.None:
                         case Top.Up:
-                            m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(jj, m_nFieldUp);
+                            m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(nLastBar, m_nFieldUp);
                             break;
                     }
 
-                    m_TopIndexes.Add(jj);
+                    m_TopIndexes.Add(nLastBar);
                 }
 
 
                 // Only the last two segments, or the single segment when there are just two
                 // vertices, are re-interpolated, since earlier segments cannot change.
-                int i1;
+                int nFirstSegment;
 
                 if (m_TopIndexes.Count == 2) 
-                    i1 = 0; 
+                    nFirstSegment = 0; 
                 else 
-                    i1 = m_TopIndexes.Count - 3;
+                    nFirstSegment = m_TopIndexes.Count - 3;
 
                 // Copies only the newly appended values; earlier entries already hold interpolated
                 // values from prior passes.
@@ -542,7 +542,7 @@ namespace BrameRo.Indicators
                     m_arIndicatorLines[0].m_arData.Add(m_result[i]);
 
 
-                for (int i = i1; i < m_TopIndexes.Count - 1; i++)
+                for (int i = nFirstSegment; i < m_TopIndexes.Count - 1; i++)
                 {
                     LineEncriment(m_arIndicatorLines[0].m_arData, m_TopIndexes[i], m_TopIndexes[i + 1]);
                 }
