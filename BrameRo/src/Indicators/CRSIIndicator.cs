@@ -212,7 +212,6 @@ namespace BrameRo.Indicators
 
 			List<float> arValue=new List<float>();
 
-			int ii=0;
 			// One float.MinValue per period bar, so each value's index is the bar it belongs to.
 			// The first real value lands at index m_nAverangingPeriod.
 			for(int k=0; k<m_nAverangingPeriod; k++)
@@ -222,10 +221,10 @@ namespace BrameRo.Indicators
 
 			// The combo's SelectedIndex picks the branch for each bar. The first bar is forced to
 			// Simple to seed the averages, and later bars restore the chosen index.
-			int nSelectIndexField = AlgoritmMetodFieldCombo.SelectedIndex;
+			int nSelectedAlgorithm = AlgoritmMetodFieldCombo.SelectedIndex;
 			fSummUpBack = 0;
 			fSummDownBack = 0;
-			bool flag_first = true;
+			bool bFirstExponentStep = true;
 			// The averages before the newest bar, which the Back pair holds again at the end.
 			float fSummUpPrev = 0;
 			float fSummDownPrev = 0;
@@ -235,11 +234,11 @@ namespace BrameRo.Indicators
 			{
 				if(i==m_nAverangingPeriod+1)
 				{
-					AlgoritmMetodFieldCombo.SelectedIndex = 0;
+					AlgoritmMetodFieldCombo.SelectedIndex = (int)ALGORITM_TYPE.Simple;
 				}
 				else
 				{
-					AlgoritmMetodFieldCombo.SelectedIndex = nSelectIndexField;
+					AlgoritmMetodFieldCombo.SelectedIndex = nSelectedAlgorithm;
 				}
 
 				switch(AlgoritmMetodFieldCombo.SelectedIndex)
@@ -265,7 +264,7 @@ namespace BrameRo.Indicators
 
 					// Seeds the exponential averages with the simple means, e.g. up 7 over 14
 					// gives 0.5.
-					if(nSelectIndexField==(int)ALGORITM_TYPE.Exponent)
+					if(nSelectedAlgorithm==(int)ALGORITM_TYPE.Exponent)
 					{
 						fSummUpBack=fSummUp/m_nAverangingPeriod;
 						fSummDownBack=fSummDown/m_nAverangingPeriod;
@@ -277,13 +276,13 @@ namespace BrameRo.Indicators
 					//если было присвоено значени EXPONENT(первый проход прошел)
 					//то вертаем назад увеличение счетчика
 					//снимаем флаг и двигаем назат вперед 
-					if(flag_first)
+					if(bFirstExponentStep)
 					{
 						// Steps back one bar so the first exponential value is for bar period+1,
 						// right after the seed. This adds one iteration, so values reach the last
 						// non-free bar.
 						i--;
-						flag_first=false;
+						bFirstExponentStep=false;
 					}
 					{
 					float fPrice = m_oGraphic.m_oSymbol.GetFieldData(i, m_nField);
@@ -314,7 +313,6 @@ namespace BrameRo.Indicators
 				// Reset because the Simple branch accumulates with +=.
 				fSummUp=0;
 				fSummDown=0;
-				ii++;
 			}
 
 			//Все значения по RSI вычислены, теперь строим кривые в окошках
@@ -420,18 +418,18 @@ namespace BrameRo.Indicators
 					break;
 				}
 
-				List<float>f_arValue=new List<float>();
+				List<float>arSmoothWindow=new List<float>();
 				// The window is the last period-1 stored line values plus the new raw value. With
 				// fewer stored values the start index is negative, which throws and is logged
 				// below.
-				for(int i=(int)(this.m_arIndicatorLines[0].m_arData.Count) - m_nAverangingPeriod+1; i<this.m_arIndicatorLines[0].m_arData.Count; i++)
+				for(int i=this.m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod+1; i<this.m_arIndicatorLines[0].m_arData.Count; i++)
 				{
-					f_arValue.Add((float)(this.m_arIndicatorLines[0].m_arData[i]));
+					arSmoothWindow.Add((float)(this.m_arIndicatorLines[0].m_arData[i]));
 				}
-				f_arValue.Add(arValue[0]);
+				arSmoothWindow.Add(arValue[0]);
 				
 				// The last element of the result is the new point.
-				arValue=CMathematics.CalculateMA(f_arValue,(MA_TYPE)MetodsFieldCombo.SelectedIndex, int.Parse(MetodsFieldLevel.Text), f_arValue.Count - int.Parse(MetodsFieldLevel.Text), f_arValue.Count - 1);
+				arValue=CMathematics.CalculateMA(arSmoothWindow,(MA_TYPE)MetodsFieldCombo.SelectedIndex, int.Parse(MetodsFieldLevel.Text), arSmoothWindow.Count - int.Parse(MetodsFieldLevel.Text), arSmoothWindow.Count - 1);
 				this.m_arIndicatorLines[0].m_arData.Add(arValue[arValue.Count - 1]);
 			}
 			catch(Exception E)
