@@ -6,8 +6,8 @@ using System.Collections;
 namespace BrameRo.Indicators
 {
     /// <summary>
-    /// RAVI line: the gap between a fast and a slow simple moving average of closes, in hundredths
-    /// of a percent of the slow one.
+    /// RAVI line: the gap between a fast and a slow moving average of closes, both of the m_nType
+    /// kind, in hundredths of a percent of the slow one.
     /// </summary>
     class CRAVIIndicator : CIndicator
     {
@@ -110,22 +110,22 @@ namespace BrameRo.Indicators
             CMAIndicator.CalculateMAIndicator(oSymbol, SOURCE_FIELD.CLOSE, arMA2, m_nType, m_nPeriod2, 0);
             for (int i = 0; i<m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
-                float ind = float.MinValue;
+                float fValue = float.MinValue;
                 if (i < arMA1.Count)
                 {
-                    float f1 = (float)arMA1[i];
+                    float fFastMA = (float)arMA1[i];
                     if (i < arMA2.Count)
                     {
-                        float f2 = (float)arMA2[i];
-                        if (f1 != float.MinValue && f2 != float.MinValue && f2 != 0)
+                        float fSlowMA = (float)arMA2[i];
+                        if (fFastMA != float.MinValue && fSlowMA != float.MinValue && fSlowMA != 0)
                         {
                             // Example: fast 1.1050 and slow 1.1000 give 10000 * 0.005 / 1.1 ≈
                             // 45.45.
-                            ind = 10000 * (f1 - f2) / f2;
+                            fValue = 10000 * (fFastMA - fSlowMA) / fSlowMA;
                         }
                     }
                 }
-                m_arIndicatorLines[0].m_arData.Add(ind);
+                m_arIndicatorLines[0].m_arData.Add(fValue);
                 
             }
         }
@@ -140,8 +140,8 @@ namespace BrameRo.Indicators
             try
             {
                 CSymbol oSymbol = m_oGraphic.m_oSymbol;
-                ArrayList arMA1 = new ArrayList();
-                ArrayList arMA2 = new ArrayList();
+                ArrayList arMA1;
+                ArrayList arMA2;
                 // The base call also takes off the placeholders of bars that have no value yet;
                 // they are put back so that the new value stays on its bar.
                 while (m_arIndicatorLines[0].m_arData.Count < oSymbol.m_arData.Count - 1)
