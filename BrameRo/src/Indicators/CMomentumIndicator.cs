@@ -100,15 +100,15 @@ namespace BrameRo.Indicators
                 // i = 20 also stays MinValue.
                 if (i > m_nAverangingPeriod)
                 {
-                    float fCurrentPrice = m_oGraphic.m_oSymbol.GetFieldData(i, m_nField); ;
-                    float fAveragingPrice = m_oGraphic.m_oSymbol.GetFieldData(i - m_nAverangingPeriod, m_nField); ;
+                    float fCurrentPrice = m_oGraphic.m_oSymbol.GetFieldData(i, m_nField);
+                    float fEarlierPrice = m_oGraphic.m_oSymbol.GetFieldData(i - m_nAverangingPeriod, m_nField);
                     // A blank (free-space) candle skips the Add entirely, so from here on the line
                     // is shorter than the candle list.
-                    if (fCurrentPrice == float.MinValue || fAveragingPrice == float.MinValue) continue;
+                    if (fCurrentPrice == float.MinValue || fEarlierPrice == float.MinValue) continue;
                     // Dividing by the current price, not the earlier one: current 110, earlier 100
                     // gives 100 + 100 * 10 / 110 = 109.09.
                     if (fCurrentPrice != 0)
-                        fData = 100.0f + 100.0f * (fCurrentPrice - fAveragingPrice) / fCurrentPrice;
+                        fData = 100.0f + 100.0f * (fCurrentPrice - fEarlierPrice) / fCurrentPrice;
                 }
                 m_arIndicatorLines[0].m_arData.Add(fData);
             }
@@ -137,12 +137,12 @@ namespace BrameRo.Indicators
                 // The line length is used as the candle index, as the line has exactly one entry
                 // per earlier candle.
                 float fCurrentPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count, m_nField);
-                float fAveragingPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod, m_nField);
+                float fEarlierPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod, m_nField);
                 // Returning here after the RemoveAt leaves the line one shorter than before.
-                if (fCurrentPrice == float.MinValue || fAveragingPrice == float.MinValue) return;
+                if (fCurrentPrice == float.MinValue || fEarlierPrice == float.MinValue) return;
 
                 if (fCurrentPrice != 0)
-                    fData = 100.0f + 100.0f * (fCurrentPrice - fAveragingPrice) / fCurrentPrice;
+                    fData = 100.0f + 100.0f * (fCurrentPrice - fEarlierPrice) / fCurrentPrice;
                 
                 m_arIndicatorLines[0].m_arData.Add(fData);
 
