@@ -191,8 +191,7 @@ namespace BrameRo.Indicators
                 arData.Add(Single.MinValue);
             //---
             // рассчитать MA
-            List<float> arMA = new List<float>();
-            arMA = CMathematics.CalculateMA(oSymbol.GetListByFild(nField), nType, nAverangingPeriod, 0, oSymbol.m_arData.Count - 1);
+            List<float> arMA = CMathematics.CalculateMA(oSymbol.GetListByFild(nField), nType, nAverangingPeriod, 0, oSymbol.m_arData.Count - 1);
 
             for (int i = 0; i < arMA.Count; i++)
             {
@@ -230,9 +229,8 @@ namespace BrameRo.Indicators
                 arData.Add(Single.MinValue);
             //---
             // рассчитать MA
-            List<float> arMA = new List<float>();
             // The fYShift argument is not applied in this overload.
-            arMA = CMathematics.CalculateMA(arSourceData, nType, nAverangingPeriod);
+            List<float> arMA = CMathematics.CalculateMA(arSourceData, nType, nAverangingPeriod);
 
             for (int i = 0; i < arMA.Count; i++)
                 arData.Add(arMA[i]);
@@ -260,15 +258,13 @@ namespace BrameRo.Indicators
                 if (m_oGraphic.m_oSymbol.m_arData.Count + Math.Max(m_nTimeShift, 0) == m_arIndicatorLines[0].m_arData.Count)
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
 
-                Single fValue = 0;
-                List<float> arTempSourceArray = new List<float>();
                 // Takes all the candles, so an exponential average has the same history as in
                 // CalculateData.
-                arTempSourceArray = LogicMehanic.CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField,
+                List<float> arTempSourceArray = LogicMehanic.CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField,
                     0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 // Only the last value is kept, shifted by fYShift as in CalculateData; the
                 // time-shift padding is already in the line.
-                fValue = CMathematics.CalculateMA(arTempSourceArray, m_nType, m_nAverangingPeriod, 0, arTempSourceArray.Count - 1)[arTempSourceArray.Count - 1];
+                Single fValue = CMathematics.CalculateMA(arTempSourceArray, m_nType, m_nAverangingPeriod, 0, arTempSourceArray.Count - 1)[arTempSourceArray.Count - 1];
                 if (fValue != Single.MinValue)
                     fValue += fValue * m_fYShift / 100;
 
