@@ -74,7 +74,7 @@ namespace BrameRo.Indicators
             for (int i = 0; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
                 CCandle oCandle = (CCandle)m_oGraphic.m_oSymbol.m_arData[i];
-                if (((CCandle)m_oGraphic.m_oSymbol.m_arData[i]).fOpen != Single.MinValue)
+                if (oCandle.fOpen != Single.MinValue)
                     m_arIndicatorLines[0].m_arData.Add((float)oCandle.nVolume);
             }
         }
