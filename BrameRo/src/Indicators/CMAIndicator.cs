@@ -273,11 +273,11 @@ namespace BrameRo.Indicators
     }
             catch (ArgumentOutOfRangeException e)
             {
-                Program.Log("MA: Выход за границы массива " + e.Message.ToString());
+                Program.Log("MA: Выход за границы массива " + e.Message);
             }
             catch (Exception e)
             {
-                Program.Log("Ошибка обновления последнего значения в MA " + e.Message.ToString());
+                Program.Log("Ошибка обновления последнего значения в MA " + e.Message);
             }
         }
 

@@ -149,7 +149,7 @@ namespace BrameRo.Indicators
             }
             catch (Exception oEx)
             {
-                Program.Log("Ошибка при попытке обновления Momentum-идикатора " + oEx.Message.ToString());
+                Program.Log("Ошибка при попытке обновления Momentum-идикатора " + oEx.Message);
             }
 
         }

@@ -171,7 +171,7 @@ namespace BrameRo.Indicators
          m_arIndicatorLines[1].m_arData.Add(fLow);
         }
 	   } 
-  	 catch(Exception eX) {Program.Log("Ошибка при попытке обновления PriceChannal "+ eX.Message.ToString());} 
+  	 catch(Exception eX) {Program.Log("Ошибка при попытке обновления PriceChannal "+ eX.Message);} 
     }
 
 //--------------------------------------------

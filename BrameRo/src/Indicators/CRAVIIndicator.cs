@@ -172,7 +172,7 @@ namespace BrameRo.Indicators
             }
             catch (Exception oException)
             {
-                Program.Log("Ошибка при попытке обновления RAVI " + oException.Message.ToString());
+                Program.Log("Ошибка при попытке обновления RAVI " + oException.Message);
             }
         }
 

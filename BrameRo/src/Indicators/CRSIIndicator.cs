@@ -435,7 +435,7 @@ namespace BrameRo.Indicators
 			catch(Exception E)
 			{
 				// Failures are only logged, and the line keeps whatever data it holds.
-				Program.Log("Ошибка при попытке обновления RSI "+E.Message.ToString());
+				Program.Log("Ошибка при попытке обновления RSI "+E.Message);
 			}
 		}
 		#endregion

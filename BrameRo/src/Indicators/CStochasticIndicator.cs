@@ -402,7 +402,7 @@ namespace BrameRo.Indicators
             }
             catch (Exception ex)
             {
-                Program.Log("Ошибка обновления Stohastic-индикатора " + ex.Message.ToString());
+                Program.Log("Ошибка обновления Stohastic-индикатора " + ex.Message);
             }
         }
 

@@ -96,7 +96,7 @@ namespace BrameRo.Indicators
             catch(Exception e)
             {
                 // Errors are logged and swallowed, leaving the line as it was.
-                Program.Log("Ошибка обновления Volome " + e.Message.ToString());
+                Program.Log("Ошибка обновления Volome " + e.Message);
             }
         }
         //---

@@ -549,7 +549,7 @@ namespace BrameRo.Indicators
             }
             catch (Exception ex)
             {
-                Program.Log("Ошибка при попытке обновления ZigZag индикатора " + ex.Message.ToString());
+                Program.Log("Ошибка при попытке обновления ZigZag индикатора " + ex.Message);
             }
         }
 
