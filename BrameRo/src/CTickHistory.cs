@@ -13,8 +13,8 @@ namespace BrameRo
         {
             m_fValue = -1;
             m_arSymbols = new List<CSymbol>();
-            miX = 0;
-            miY = 0;
+            m_nX = 0;
+            m_nY = 0;
         }
         public String sName
         {
@@ -83,21 +83,20 @@ namespace BrameRo
         //---
         public int X
         {
-            get { return miX; }
-            set { miX = value; }
+            get { return m_nX; }
+            set { m_nX = value; }
         }
         //---
         public int Y
         {
-            get { return miY; }
-            set { miY = value; }
+            get { return m_nY; }
+            set { m_nY = value; }
         }
         //---
         public int CompareTo(object obj)
         {
-            CTickHistory otick1 = (CTickHistory)obj;
-            int result = this.m_dtValueTime.CompareTo(otick1.m_dtValueTime);
-            return result;
+            CTickHistory oTick = (CTickHistory)obj;
+            return this.m_dtValueTime.CompareTo(oTick.m_dtValueTime);
         }
 
         private String m_sName; // Имя инструмента
@@ -105,8 +104,8 @@ namespace BrameRo
         private float m_fValue; // тик
         private DateTime m_dtValueTime; // время тика
         private float m_fVolume; // тик объема
-        private int miX; // Координаты точки в ТРиглерах
-        private int miY; // Координаты точки в ТРиглерах
+        private int m_nX; // Координаты точки в ТРиглерах
+        private int m_nY; // Координаты точки в ТРиглерах
         public List<CSymbol> m_arSymbols; // ссылки на symbol который строил и на кот. пришел триглер
 
     }
