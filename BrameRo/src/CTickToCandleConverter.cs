@@ -14,20 +14,20 @@ namespace BrameRo
         }
         /// <summary>
         /// Steps forward from the last candle's time by whole periods until at or past the tick time.
-        /// Example: last 10:00, period 5, tick 10:07 gives 10:10. Loops forever if nNPeriodMinutes
+        /// Example: last 10:00, period 5, tick 10:07 gives 10:10. Loops forever if nPeriodMinutes
         /// is zero or negative.
         /// </summary>
         private static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCanleCorrectTime)
         {
             DateTime tempTime = dtLastCanleCorrectTime;
-            bool bStop = true;
-            while (bStop)
+            bool bContinue = true;
+            while (bContinue)
             {
                 tempTime = tempTime.AddMinutes(nPeriodMinutes);
                 // At or after the tick: a candle's time is its end, so a tick exactly on a
                 // boundary time belongs to the candle that ends there.
-                if (tempTime - dtValueTime >= TimeSpan.FromSeconds(0))
-                    bStop = false;
+                if (tempTime - dtValueTime >= TimeSpan.Zero)
+                    bContinue = false;
             }
             return tempTime;
         }
@@ -35,35 +35,35 @@ namespace BrameRo
         /// Does nothing when the symbol has no candles yet, because a new candle's time is derived
         /// from the previous one.
         /// </summary>
-        public static void OnTickResive(CSymbol m_oSymbol)
+        public static void OnTickResive(CSymbol oSymbol)
         {
-            CQuotesInstrument oInstrument = m_oSymbol.oInstrument;
+            CQuotesInstrument oInstrument = oSymbol.oInstrument;
             if (!oInstrument.bValidValue)
                 return;
 
             CCandle ocandle = null;
-            if (m_oSymbol.m_arData.Count > 0)
+            if (oSymbol.m_arData.Count > 0)
             {
-                ocandle = (CCandle)m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1];
+                ocandle = (CCandle)oSymbol.m_arData[oSymbol.m_arData.Count - 1];
                 // A candle's time is its end: a tick later than it belongs to a new candle, a tick
                 // at or before it updates the current one.
-                if (oInstrument.dtValueTime - ocandle.dtDateTime > TimeSpan.FromMinutes(0))
+                if (oInstrument.dtValueTime - ocandle.dtDateTime > TimeSpan.Zero)
                     ocandle = null;
                 //---
                 // если нет котира с таким временем создаем новый
                 if (ocandle == null)
                 {
                     ocandle = new CCandle();
-                    ocandle.dtDateTime = GetCorrectCandleTime(oInstrument.dtValueTime, m_oSymbol.nPeriodMinutes, ((CCandle)m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1]).dtDateTime);
+                    ocandle.dtDateTime = GetCorrectCandleTime(oInstrument.dtValueTime, oSymbol.nPeriodMinutes, ((CCandle)oSymbol.m_arData[oSymbol.m_arData.Count - 1]).dtDateTime);
                     ocandle.fOpen = oInstrument.fValue;
                     ocandle.fHigh = oInstrument.fValue;
                     ocandle.fLow = oInstrument.fValue;
                     ocandle.fClose = oInstrument.fValue;
                     // The candle is added before its volume is set; CheckTheLimit runs after it is
                     // in the list.
-                    m_oSymbol.m_arData.Add(ocandle);
+                    oSymbol.m_arData.Add(ocandle);
                     ocandle.nVolume = (int)oInstrument.fTickVolume;
-                    m_oSymbol.CheckTheLimit();
+                    oSymbol.CheckTheLimit();
                 }
                 else
                 {
