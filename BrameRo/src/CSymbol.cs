@@ -415,24 +415,24 @@ namespace BrameRo
             if (m_arData.Count == 0)
                 return 0;
 
-            int L = -1; // Lower boundary
-            int R = m_arData.Count; // Upper boundary
-            int A = 0; // The found position in array
+            int nLow = -1; // Lower boundary
+            int nHigh = m_arData.Count; // Upper boundary
+            int nFound = 0; // The found position in array
 
-            while (L + 1 < R)
+            while (nLow + 1 < nHigh)
             {
-                // Rounds the midpoint up: L = -1, R = 4 gives A = 2.
-                A = L + (int)((R - L) / 2.0 + 0.5);
-                if (((CCandle)m_arData[A]).dtDateTime >= oDateTime)
-                    R = A;
-                else L = A;
+                // Rounds the midpoint up: nLow = -1, nHigh = 4 gives nFound = 2.
+                nFound = nLow + (int)((nHigh - nLow) / 2.0 + 0.5);
+                if (((CCandle)m_arData[nFound]).dtDateTime >= oDateTime)
+                    nHigh = nFound;
+                else nLow = nFound;
             }
 
-            A = R;
-            if (A != 0 && A == m_arData.Count)
-                A--;
+            nFound = nHigh;
+            if (nFound != 0 && nFound == m_arData.Count)
+                nFound--;
 
-            return A;
+            return nFound;
         }
         
 
@@ -447,31 +447,31 @@ namespace BrameRo
             return ((CCandle)m_arData[nIndex]).dtDateTime;
         }
         
-        public List<float> GetListByFild(SOURCE_FIELD m_rec_Fild)
+        public List<float> GetListByFild(SOURCE_FIELD nField)
         {
-            List<float> m_List = new List<float>();
-            foreach (CCandle m_candle in m_arData)
+            List<float> arList = new List<float>();
+            foreach (CCandle oCandle in m_arData)
             {
-                switch(m_rec_Fild)
+                switch(nField)
                 {
                     case SOURCE_FIELD.CLOSE:
-                        m_List.Add(m_candle.fClose);
+                        arList.Add(oCandle.fClose);
                         break;
                     case SOURCE_FIELD.HIGH:
-                        m_List.Add(m_candle.fHigh);
+                        arList.Add(oCandle.fHigh);
                         break;
                     case SOURCE_FIELD.OPEN:
-                        m_List.Add(m_candle.fOpen);
+                        arList.Add(oCandle.fOpen);
                         break;
                     case SOURCE_FIELD.LOW:
-                        m_List.Add(m_candle.fLow);
+                        arList.Add(oCandle.fLow);
                         break;
                     case SOURCE_FIELD.VOLUME:
-                        m_List.Add((float)m_candle.nVolume);
+                        arList.Add((float)oCandle.nVolume);
                         break;
                 }
             }
-            return m_List; 
+            return arList; 
         }
 
     }
