@@ -86,7 +86,7 @@ namespace BrameRo
                                 float fData = (float) m_arData[nIndex];
                                 float fPrevData = (float) m_arData[nIndex - 1];
                              
-                                int nStep = nIndex - 1;
+                                int nPrevIndex = nIndex - 1;
 
                                 if (fData != float.MinValue)
                                 {
@@ -99,7 +99,7 @@ namespace BrameRo
                                             fPrevData = (float)m_arData[i];
                                             if (fPrevData != float.MinValue)
                                             {
-                                                nStep = i;
+                                                nPrevIndex = i;
                                                 break;
                                             }
                                         }
@@ -107,7 +107,7 @@ namespace BrameRo
                                     if (fPrevData != float.MinValue)
                                     {
                                         int nX1 = (int)(0.5F * fStepWidth) + r.X + r.Width * (nIndex - nStartIndex) / nScreenDataPoints;
-                                        int nX2 = (int)(0.5F * fStepWidth) + r.X + r.Width * (nStep - nStartIndex) / nScreenDataPoints;
+                                        int nX2 = (int)(0.5F * fStepWidth) + r.X + r.Width * (nPrevIndex - nStartIndex) / nScreenDataPoints;
                                         int nY1 = r.Bottom - (int)(fYRatio * (fData - m_fLocalMin));
                                         int nY2 = r.Bottom - (int)(fYRatio * (fPrevData - m_fLocalMin));
                                         g.DrawLine(pen, nX1, nY1, nX2, nY2);
@@ -139,15 +139,15 @@ namespace BrameRo
                         Program.ExceptionMessage(e); 
                     }
                 }
-                Pen pen1 = new Pen(m_oHorisontalLinesColor);
-                pen1.Width = (float)m_nHorisontalLinesWidth;
-                foreach (float value in m_arHorisontalLines)
+                Pen oHorisontalLinesPen = new Pen(m_oHorisontalLinesColor);
+                oHorisontalLinesPen.Width = (float)m_nHorisontalLinesWidth;
+                foreach (float fLevel in m_arHorisontalLines)
                 {
-                    int y = r.Bottom - (int)(fYRatio * (value - m_fLocalMin));
-                    g.DrawLine(pen1, r.Left, y, r.Right, y);
+                    int nY = r.Bottom - (int)(fYRatio * (fLevel - m_fLocalMin));
+                    g.DrawLine(oHorisontalLinesPen, r.Left, nY, r.Right, nY);
                 }
                 pen.Dispose();
-                pen1.Dispose();
+                oHorisontalLinesPen.Dispose();
             }
         }
 
@@ -198,10 +198,10 @@ namespace BrameRo
             }
 
             // Horizontal levels always stay in view even when the data never reaches them.
-            foreach (float value in m_arHorisontalLines)
+            foreach (float fLevel in m_arHorisontalLines)
             {
-                if (value < m_fLocalMin) m_fLocalMin = value;
-                if (value > m_fLocalMax) m_fLocalMax = value;
+                if (fLevel < m_fLocalMin) m_fLocalMin = fLevel;
+                if (fLevel > m_fLocalMax) m_fLocalMax = fLevel;
             }
             
 
