@@ -9,24 +9,24 @@ namespace BrameRo
     /// </summary>
     static class CMathematics
     {
-        static public List<float> CalculateMA(ArrayList Values, MA_TYPE mType, int Level, int Start, int End)
+        static public List<float> CalculateMA(ArrayList Values, MA_TYPE nType, int Level, int Start, int End)
         {
             // The slice Start..End is copied first, so the inner call works on indexes 0..Count-1
             // of the copy.
             List<float> list = LogicMehanic.CConverter.ArrayListToList(Values, Start, End);
-            return CalculateMA(list, mType, Level, 0, list.Count - 1);
+            return CalculateMA(list, nType, Level, 0, list.Count - 1);
         }
 
-        static public List<float> CalculateMA(ArrayList Values, MA_TYPE mType, int Level)
+        static public List<float> CalculateMA(ArrayList Values, MA_TYPE nType, int Level)
         {
-           return  CalculateMA(Values, mType, Level, 0, Values.Count - 1);
+           return  CalculateMA(Values, nType, Level, 0, Values.Count - 1);
         }
 
-        static public List<float> CalculateMA(List<float> Values, MA_TYPE mType, int Level, int Start, int End)
+        static public List<float> CalculateMA(List<float> Values, MA_TYPE nType, int Level, int Start, int End)
         {
             List<float> Result = new List<float>();
             // An MA_TYPE outside these three cases returns an empty list.
-            switch (mType)
+            switch (nType)
             {
                 case MA_TYPE.SIMPLE:
                     {
@@ -47,19 +47,18 @@ namespace BrameRo
             return Result;
         }
 
-        static public void CalculateMA(ArrayList Values, SOURCE_FIELD nField, out ArrayList Result, MA_TYPE mType, int Level, int Start, int End)
+        static public void CalculateMA(ArrayList Values, SOURCE_FIELD nField, out ArrayList Result, MA_TYPE nType, int Level, int Start, int End)
         {
-            Result = CalculateMA(Values, nField, mType, Level, Start, End);
+            Result = CalculateMA(Values, nField, nType, Level, Start, End);
         }
         /// <summary>
         /// Extracts the chosen candle field for candles Start..End, averages it, and returns the
         /// values boxed in an ArrayList.
         /// </summary>
-        static public ArrayList CalculateMA(ArrayList Values, SOURCE_FIELD nField, MA_TYPE mType, int Level, int Start, int End)
+        static public ArrayList CalculateMA(ArrayList Values, SOURCE_FIELD nField, MA_TYPE nType, int Level, int Start, int End)
         {
-            List<float> list = new List<float>();
-            list = LogicMehanic.CConverter.ArrayListToList(Values, nField, Start, End);
-            List<float> Result = CalculateMA(list, mType, Level, 0, list.Count - 1);
+            List<float> list = LogicMehanic.CConverter.ArrayListToList(Values, nField, Start, End);
+            List<float> Result = CalculateMA(list, nType, Level, 0, list.Count - 1);
       
             return LogicMehanic.CConverter.ListToArrayList(Result);
         }
@@ -106,7 +105,7 @@ namespace BrameRo
             double res = 0;            
             for (int i = Start; i <= End; i++)
             {
-				if ((float)Values[i] != Single.MinValue)
+				if (Values[i] != Single.MinValue)
 					res += Values[i];
             }
             return res;
@@ -232,7 +231,7 @@ namespace BrameRo
             for (i = 1; i <= Level; i++)
                 Koefs.Add(i);
 
-            List<float> TempMayfers = new List<float>();
+            List<float> arWeightedValues = new List<float>();
             List<float> TempKoefs = new List<float>();
 
 
@@ -244,15 +243,15 @@ namespace BrameRo
                     // A missing value adds neither its product nor its weight.
                     if (Values[j] != Single.MinValue)
                     {
-                        TempMayfers.Add(Values[j] * Koefs[j - i + Level - 1]);
+                        arWeightedValues.Add(Values[j] * Koefs[j - i + Level - 1]);
                         TempKoefs.Add(Koefs[j - i + Level - 1]);
                     }
                 }
                 if (Values[i] != Single.MinValue)
-                    _Result.Add((float)(SumOfArray(TempMayfers) / SumOfArray(TempKoefs)));
+                    _Result.Add((float)(SumOfArray(arWeightedValues) / SumOfArray(TempKoefs)));
                 else
                     _Result.Add(Single.MinValue);
-                TempMayfers.Clear();
+                arWeightedValues.Clear();
                 TempKoefs.Clear();
             }
             return _Result;
