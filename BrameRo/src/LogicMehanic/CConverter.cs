@@ -75,7 +75,7 @@ namespace BrameRo.LogicMehanic
             }
             catch (Exception oException)
             {
-                Program.Log("Ошибка конвертирования Массива обектов к листу объектов - " + oException.Message.ToString());
+                Program.Log("Ошибка конвертирования Массива обектов к листу объектов - " + oException.Message);
             }
 
             return listRetVal;
@@ -88,9 +88,8 @@ namespace BrameRo.LogicMehanic
         public static ArrayList ListToArrayList(List<float> Values)
         {
             ArrayList listRetVal = new ArrayList();
-            foreach (float aValue in Values)
+            foreach (float fValue in Values)
             {
-                float fValue = (float)aValue;
                 listRetVal.Add(fValue);
             }
 
