@@ -264,7 +264,7 @@ namespace BrameRo
             int nWidth = 0;
 
             Font oFont = new Font("Tahoma", 7, FontStyle.Regular);
-            SizeF size = new SizeF(); size = g.MeasureString("00", oFont);
+            SizeF size = g.MeasureString("00", oFont);
 
             float minStep = (float)Math.Pow(10, -m_oSymbol.oInstrument.nPrecisionDigits);
             // Fits as many grid rows as there is room for with one label height plus 4 px each.
@@ -272,7 +272,7 @@ namespace BrameRo
             int nStepsCount = (int)(m_nSymbolAreaHeight / (size.Height + 4));
             // The grid spans 2% less on each side than the padded range, so the outermost lines
             // stay clear of the edges.
-            float addOffset = ((float)((m_fLocalMax - m_fLocalMin) * (double)0.02));
+            float addOffset = ((float)((m_fLocalMax - m_fLocalMin) * 0.02));
             float fMin = m_fLocalMin + addOffset;
             float fMax = m_fLocalMax - addOffset;
             float fDelta = (fMax - fMin) / nStepsCount;
@@ -318,9 +318,9 @@ namespace BrameRo
 
             // A darker variant of the grid colour, 40 lower per channel; the default 200 gives
             // 160. Grid channels below 40 would make FromArgb throw.
-            Color oColor2 = Color.FromArgb(m_gridColor.R - 40, m_gridColor.G - 40, m_gridColor.B - 40);
+            Color oDarkGridColor = Color.FromArgb(m_gridColor.R - 40, m_gridColor.G - 40, m_gridColor.B - 40);
             System.Drawing.Pen oPen = new Pen(m_gridColor);
-            Pen oPenDouble = new Pen(oColor2);
+            Pen oPenDark = new Pen(oDarkGridColor);
 
             if (m_fLocalMax != Single.MinValue && m_fLocalMin != Single.MaxValue)
             {
@@ -332,10 +332,10 @@ namespace BrameRo
                     fValue = fValue + fDelta;
                     // Maps a price to a pixel row, with the price minimum at the bottom edge of
                     // the price area and higher prices further up.
-                    int nHeight = 1 + (int)(m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight - fK * (fValue - m_fLocalMin));
+                    int nY = 1 + (int)(m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight - fK * (fValue - m_fLocalMin));
                     // Draws only lines strictly between the caption and the time scale, so they do
                     // not cover those bands.
-                    if (nHeight > m_rect.Top + m_nCaptionHeight && nHeight < m_rect.Bottom - m_nTimeScaleHeight - m_nScrollBarHeight)  // hide label lapping
+                    if (nY > m_rect.Top + m_nCaptionHeight && nY < m_rect.Bottom - m_nTimeScaleHeight - m_nScrollBarHeight)  // hide label lapping
                     {
                         string sValue = fValue.ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
                         size = g.MeasureString(sValue, oFont);
@@ -345,20 +345,20 @@ namespace BrameRo
                         // on every 0.01: 1.2300 is darker and 1.2350 is plain.
                         if (Math.Abs(100 * minStep * (int)((Math.Abs(fValue) / (100 * minStep)) + 0.5) - Math.Abs(fValue)) < (minStep - minStep / 10))
                         {
-                            g.DrawLine(oPenDouble, m_rect.Right - 3, nHeight, m_rect.Left, nHeight);
+                            g.DrawLine(oPenDark, m_rect.Right - 3, nY, m_rect.Left, nY);
                             // A label is drawn only when it fits above the bottom of the price
                             // area. The line itself is still drawn.
-                            if (nHeight + 2 + size.Height < m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight)
+                            if (nY + 2 + size.Height < m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight)
                             {
-                                g.DrawString(sValue, oFont, new SolidBrush(oColor2), m_rect.Right - nWidth + 1, (int)(nHeight + 2));
+                                g.DrawString(sValue, oFont, new SolidBrush(oDarkGridColor), m_rect.Right - nWidth + 1, nY + 2);
                             }
                         }
                         else
                         {
-                            g.DrawLine(oPen, m_rect.Right - 3, nHeight, m_rect.Left, nHeight);
-                            if (nHeight + 2 + size.Height < m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight)
+                            g.DrawLine(oPen, m_rect.Right - 3, nY, m_rect.Left, nY);
+                            if (nY + 2 + size.Height < m_rect.Top + m_nSymbolAreaHeight + m_nCaptionHeight)
                             {
-                                g.DrawString(sValue, oFont, new SolidBrush(m_gridColor), m_rect.Right - nWidth + 1, (int)(nHeight + 2));
+                                g.DrawString(sValue, oFont, new SolidBrush(m_gridColor), m_rect.Right - nWidth + 1, nY + 2);
                             }
                         }
                     }
@@ -407,8 +407,8 @@ namespace BrameRo
             string sValue;
             DateTime dTime;
 
-            TimeSpan dt = dEndTimeScale.Subtract(dFirstTimeScale);
-            int nDays = dt.Days;
+            TimeSpan tsSpan = dEndTimeScale.Subtract(dFirstTimeScale);
+            int nDays = tsSpan.Days;
 
             // Spans under 5 days show dates on the lower row and clock times on the upper row.
             // Longer spans switch to months and days, or to years and months.
@@ -473,7 +473,7 @@ namespace BrameRo
                     }
                 }
                 // Lower - draw time
-                int nDifTime = (int)dt.TotalSeconds;
+                int nDifTime = (int)tsSpan.TotalSeconds;
                 // Spans over 24 hours put a line at each change to hour 0 or 12, labelled with the
                 // hour of the previous line.
                 if (nDifTime > 24 * 3600)
@@ -923,7 +923,7 @@ namespace BrameRo
                         }
                     }
                 }
-                else // More than 70 days
+                else // 70 days or more
                 {
                     // Spans of 70 days or more show years on the lower row. A window inside one
                     // year shows that year centred.
@@ -1076,7 +1076,7 @@ namespace BrameRo
 
             g.FillRectangle(Brushes.White, 0, 0, m_bitmap.Width, m_bitmap.Height);
 
-            Font cFont = new Font("Tahoma", 8, FontStyle.Regular);
+            Font oFont = new Font("Tahoma", 8, FontStyle.Regular);
 
             string sCaption = m_oSymbol.oInstrument.sName + " " + m_oSymbol.oInstrument.cField.ToString() + " " + m_oSymbol.sPeriod;
             foreach (CIndicator oIndicator in m_arIndicators)
@@ -1086,13 +1086,12 @@ namespace BrameRo
                 sCaption = oIndicator.m_sName + ", " + sCaption;
             }
 
-            SizeF oSize = new SizeF();
-            oSize = g.MeasureString(sCaption, cFont);
+            SizeF oSize = g.MeasureString(sCaption, oFont);
             m_nCaptionHeight = (int)(oSize.Height) + 4;
             // The time-scale band uses the same height as the caption.
             m_nTimeScaleHeight = m_nCaptionHeight;
             g.DrawLine(oBlackPen, m_rect.Left, m_rect.Top + m_nCaptionHeight, m_rect.Right, m_rect.Top + m_nCaptionHeight);
-            g.DrawString(sCaption, cFont, m_blackBrush, m_rect.Right - oSize.Width - 10, m_rect.Top + 2);
+            g.DrawString(sCaption, oFont, m_blackBrush, m_rect.Right - oSize.Width - 10, m_rect.Top + 2);
 
             g.DrawLine(oBlackPen, m_rect.Left, m_rect.Bottom - 3, m_rect.Right, m_rect.Bottom - 3);
 
@@ -1238,7 +1237,7 @@ namespace BrameRo
                 }
                 // Pane indicators stack below the price area, each offset by the heights of those
                 // before it, in list order. OnMouseDown walks the same order to find separators.
-                Rectangle rColumns2 = new Rectangle(rColumns.Left, rColumns.Bottom, rColumns.Width + nRightScaleWidth, 0);
+                Rectangle rIndicatorArea = new Rectangle(rColumns.Left, rColumns.Bottom, rColumns.Width + nRightScaleWidth, 0);
                 foreach (CIndicator oIndicator in m_arIndicators)
                 {
                     if (oIndicator.m_bSymbolArea)
@@ -1249,9 +1248,9 @@ namespace BrameRo
                     }
                     else
                     {
-                        rColumns2.Height = oIndicator.m_nIndicatorAreaHeight;
-                        oIndicator.Draw(g, rColumns2, true);
-                        rColumns2.Offset(0, oIndicator.m_nIndicatorAreaHeight);
+                        rIndicatorArea.Height = oIndicator.m_nIndicatorAreaHeight;
+                        oIndicator.Draw(g, rIndicatorArea, true);
+                        rIndicatorArea.Offset(0, oIndicator.m_nIndicatorAreaHeight);
                     }
                 }
                 penDn.Dispose();
@@ -1261,7 +1260,7 @@ namespace BrameRo
             // The Graphics is created per call from the bitmap, so it is released here with the
             // font and pen made in this method.
             oBlackPen.Dispose();
-            cFont.Dispose();
+            oFont.Dispose();
             g.Dispose();
         }
 
@@ -1308,24 +1307,24 @@ namespace BrameRo
                 int nDifY = m_mouseDownLocation.Y - nMouseY;
                 if (nDifY != 0)
                 {
-                    int k = 0;
-                    CIndicator prevIndicator = null;
+                    int nPaneIndex = 0;
+                    CIndicator oPrevIndicator = null;
                     foreach (CIndicator oIndicator in m_arIndicators)
                     {
                         if (!oIndicator.m_bSymbolArea)
                         {
-                            // Separator k lies between the (k-1)th and the kth pane. Dragging it
-                            // moves height between those two panes.
-                            if (k == m_nIndicatorAreaHeightChangeNumber && prevIndicator != null)
+                            // Separator nPaneIndex lies between pane nPaneIndex - 1 and pane nPaneIndex.
+                            // Dragging it moves height between those two panes.
+                            if (nPaneIndex == m_nIndicatorAreaHeightChangeNumber && oPrevIndicator != null)
                             {
                                 oIndicator.m_nIndicatorAreaHeight += nDifY;
-                                prevIndicator.m_nIndicatorAreaHeight -= nDifY;
+                                oPrevIndicator.m_nIndicatorAreaHeight -= nDifY;
                                 break;
                             }
                             else
                             {
-                                k++;
-                                prevIndicator = oIndicator;
+                                nPaneIndex++;
+                                oPrevIndicator = oIndicator;
                             }
                         }
                     }
@@ -1381,9 +1380,7 @@ namespace BrameRo
         /// </summary>
         public static Color GetNextColor(Color oColor)
         {
-            Color oNextColor = new Color();
-            oNextColor = Color.FromArgb(oColor.ToArgb() + 128);
-            return oNextColor;
+            return Color.FromArgb(oColor.ToArgb() + 128);
         }
         
         /// <summary>
@@ -1394,7 +1391,7 @@ namespace BrameRo
         {
             Rectangle rArea = new Rectangle(m_rect.Left, m_rect.Top + m_nCaptionHeight, m_rect.Width - nRightScaleWidth, m_rect.Height - m_nCaptionHeight - m_nScrollBarHeight - m_nTimeScaleHeight);
             Rectangle rColumns = new Rectangle(rArea.Left, rArea.Top, rArea.Width + 3, m_nSymbolAreaHeight);
-            Rectangle rColumns2 = new Rectangle(rColumns.Left, rColumns.Bottom, rColumns.Width + nRightScaleWidth, 0);
+            Rectangle rIndicatorArea = new Rectangle(rColumns.Left, rColumns.Bottom, rColumns.Width + nRightScaleWidth, 0);
 
             // The candle index under the cursor, from the x position across the chart width
             // without the price scale. With 30 points on 560 px, x = 280 gives m_nStartIndex + 15.
@@ -1444,14 +1441,14 @@ namespace BrameRo
                         if (!oIndicator.m_bSymbolArea)
                         {
                             nIndicatorAreas++;
-                            rColumns2.Height = oIndicator.m_nIndicatorAreaHeight;
+                            rIndicatorArea.Height = oIndicator.m_nIndicatorAreaHeight;
                             // Records the number of the pane whose bottom edge lies within 5 px of
                             // the press. The bottom of the last pane is not a separator.
-                            if (Math.Abs(e.Y - rColumns2.Bottom) < 5)
+                            if (Math.Abs(e.Y - rIndicatorArea.Bottom) < 5)
                             {
                                 nClickedSeparator = nIndicatorAreas;
                             }
-                            rColumns2.Offset(0, oIndicator.m_nIndicatorAreaHeight);
+                            rIndicatorArea.Offset(0, oIndicator.m_nIndicatorAreaHeight);
                         }
                     }
                     // Only separators between two panes start a pane resize. Zero means none was
