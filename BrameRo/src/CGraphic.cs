@@ -1708,8 +1708,8 @@ namespace BrameRo
                 {
                     m_oPropertiesForm.dateTimePicker1.Enabled = false;
                 }
-                m_oPropertiesForm.pictureBox3.BackColor = m_oColorUp;
-                m_oPropertiesForm.pictureBox4.BackColor = m_oColorDown;
+                m_oPropertiesForm.comboBoxColorUp.BackColor = m_oColorUp;
+                m_oPropertiesForm.comboBoxColorDown.BackColor = m_oColorDown;
                 foreach (CIndicator oIndicator in m_arIndicators)
                 {
                     oIndicator.ShowProperties();
@@ -1729,8 +1729,8 @@ namespace BrameRo
                 m_oSymbol.RequestData(m_oPropertiesForm.dateTimePicker1.Value, ((CCandle)m_oSymbol.m_arData[0]).dtDateTime);
             }
 
-            m_oColorUp = m_oPropertiesForm.pictureBox3.BackColor;
-            m_oColorDown = m_oPropertiesForm.pictureBox4.BackColor;
+            m_oColorUp = m_oPropertiesForm.comboBoxColorUp.BackColor;
+            m_oColorDown = m_oPropertiesForm.comboBoxColorDown.BackColor;
 
             foreach (CIndicator oIndicator in m_arIndicators)
             {

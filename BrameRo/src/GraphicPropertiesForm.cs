@@ -25,8 +25,8 @@ namespace BrameRo
         private System.Windows.Forms.Label label28;
         public System.Windows.Forms.DateTimePicker dateTimePicker1;
         public System.Windows.Forms.ComboBox comboBox5;
-        public System.Windows.Forms.ComboBox pictureBox3;
-        public System.Windows.Forms.ComboBox pictureBox4;
+        public System.Windows.Forms.ComboBox comboBoxColorUp;
+        public System.Windows.Forms.ComboBox comboBoxColorDown;
 
         protected override void Dispose(bool disposing)
         {
@@ -43,8 +43,8 @@ namespace BrameRo
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.menuItem2 = new System.Windows.Forms.MenuItem();
             this.panel1 = new System.Windows.Forms.Panel();
-            this.pictureBox4 = new System.Windows.Forms.ComboBox();
-            this.pictureBox3 = new System.Windows.Forms.ComboBox();
+            this.comboBoxColorDown = new System.Windows.Forms.ComboBox();
+            this.comboBoxColorUp = new System.Windows.Forms.ComboBox();
             this.dateTimePicker1 = new System.Windows.Forms.DateTimePicker();
             this.comboBox5 = new System.Windows.Forms.ComboBox();
             this.label31 = new System.Windows.Forms.Label();
@@ -61,8 +61,8 @@ namespace BrameRo
             // menuItem2
             this.menuItem2.Text = "Cancel";
             // panel1
-            this.panel1.Controls.Add(this.pictureBox4);
-            this.panel1.Controls.Add(this.pictureBox3);
+            this.panel1.Controls.Add(this.comboBoxColorDown);
+            this.panel1.Controls.Add(this.comboBoxColorUp);
             this.panel1.Controls.Add(this.dateTimePicker1);
             this.panel1.Controls.Add(this.comboBox5);
             this.panel1.Controls.Add(this.label31);
@@ -72,16 +72,16 @@ namespace BrameRo
             this.panel1.Location = new System.Drawing.Point(0, 0);
             this.panel1.Name = "panel1";
             this.panel1.Size = new System.Drawing.Size(176, 180);
-            // pictureBox4
-            this.pictureBox4.Location = new System.Drawing.Point(104, 128);
-            this.pictureBox4.Name = "pictureBox4";
-            this.pictureBox4.Size = new System.Drawing.Size(60, 22);
-            this.pictureBox4.TabIndex = 16;
-            // pictureBox3
-            this.pictureBox3.Location = new System.Drawing.Point(104, 104);
-            this.pictureBox3.Name = "pictureBox3";
-            this.pictureBox3.Size = new System.Drawing.Size(60, 22);
-            this.pictureBox3.TabIndex = 16;
+            // comboBoxColorDown
+            this.comboBoxColorDown.Location = new System.Drawing.Point(104, 128);
+            this.comboBoxColorDown.Name = "comboBoxColorDown";
+            this.comboBoxColorDown.Size = new System.Drawing.Size(60, 22);
+            this.comboBoxColorDown.TabIndex = 16;
+            // comboBoxColorUp
+            this.comboBoxColorUp.Location = new System.Drawing.Point(104, 104);
+            this.comboBoxColorUp.Name = "comboBoxColorUp";
+            this.comboBoxColorUp.Size = new System.Drawing.Size(60, 22);
+            this.comboBoxColorUp.TabIndex = 16;
             // dateTimePicker1
             this.dateTimePicker1.CustomFormat = "dd.MM.yyyy HH:mm:ss";
             this.dateTimePicker1.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
@@ -138,73 +138,73 @@ namespace BrameRo
 
             // Each item is an 8-digit ARGB hex string that the change handler parses into a
             // colour; "FF000000" appears twice in the list.
-            pictureBox3.Items.Add("FF000000");
-            pictureBox3.Items.Add("FF0000FF");
-            pictureBox3.Items.Add("FF00FF00");
-            pictureBox3.Items.Add("FFFF0000");
-            pictureBox3.Items.Add("FF00FFFF");
-            pictureBox3.Items.Add("FFFF00FF");
-            pictureBox3.Items.Add("FFFFFF00");
-            pictureBox3.Items.Add("FF000000");
-            pictureBox3.Items.Add("FF00007F");
-            pictureBox3.Items.Add("FF007F00");
-            pictureBox3.Items.Add("FF7F0000");
-            pictureBox3.Items.Add("FF007F7F");
-            pictureBox3.Items.Add("FF7F007F");
-            pictureBox3.Items.Add("FF7F7F00");
-            pictureBox3.Items.Add("FF007FFF");
-            pictureBox3.Items.Add("FF7F00FF");
-            pictureBox3.Items.Add("FF7FFF00");
-            pictureBox3.Items.Add("FF00FF7F");
-            pictureBox3.Items.Add("FFFF007F");
-            pictureBox3.Items.Add("FFFF7F00");
-            pictureBox3.Items.Add("FF7FFFFF");
-            pictureBox3.Items.Add("FFFF7FFF");
-            pictureBox3.Items.Add("FFFFFF7F");
-            pictureBox3.Items.Add("FFFF7F7F");
-            pictureBox3.Items.Add("FF7FFF7F");
-            pictureBox3.Items.Add("FF7F7FFF");
-            pictureBox3.Items.Add("FF7F7F7F");
-            pictureBox3.Items.Add("FFFFFFFF");
+            comboBoxColorUp.Items.Add("FF000000");
+            comboBoxColorUp.Items.Add("FF0000FF");
+            comboBoxColorUp.Items.Add("FF00FF00");
+            comboBoxColorUp.Items.Add("FFFF0000");
+            comboBoxColorUp.Items.Add("FF00FFFF");
+            comboBoxColorUp.Items.Add("FFFF00FF");
+            comboBoxColorUp.Items.Add("FFFFFF00");
+            comboBoxColorUp.Items.Add("FF000000");
+            comboBoxColorUp.Items.Add("FF00007F");
+            comboBoxColorUp.Items.Add("FF007F00");
+            comboBoxColorUp.Items.Add("FF7F0000");
+            comboBoxColorUp.Items.Add("FF007F7F");
+            comboBoxColorUp.Items.Add("FF7F007F");
+            comboBoxColorUp.Items.Add("FF7F7F00");
+            comboBoxColorUp.Items.Add("FF007FFF");
+            comboBoxColorUp.Items.Add("FF7F00FF");
+            comboBoxColorUp.Items.Add("FF7FFF00");
+            comboBoxColorUp.Items.Add("FF00FF7F");
+            comboBoxColorUp.Items.Add("FFFF007F");
+            comboBoxColorUp.Items.Add("FFFF7F00");
+            comboBoxColorUp.Items.Add("FF7FFFFF");
+            comboBoxColorUp.Items.Add("FFFF7FFF");
+            comboBoxColorUp.Items.Add("FFFFFF7F");
+            comboBoxColorUp.Items.Add("FFFF7F7F");
+            comboBoxColorUp.Items.Add("FF7FFF7F");
+            comboBoxColorUp.Items.Add("FF7F7FFF");
+            comboBoxColorUp.Items.Add("FF7F7F7F");
+            comboBoxColorUp.Items.Add("FFFFFFFF");
 
-            // Same palette as pictureBox3, in the same order, so an index means the same colour in
-            // both lists.
-            pictureBox4.Items.Add("FF000000");
-            pictureBox4.Items.Add("FF0000FF");
-            pictureBox4.Items.Add("FF00FF00");
-            pictureBox4.Items.Add("FFFF0000");
-            pictureBox4.Items.Add("FF00FFFF");
-            pictureBox4.Items.Add("FFFF00FF");
-            pictureBox4.Items.Add("FFFFFF00");
-            pictureBox4.Items.Add("FF000000");
-            pictureBox4.Items.Add("FF00007F");
-            pictureBox4.Items.Add("FF007F00");
-            pictureBox4.Items.Add("FF7F0000");
-            pictureBox4.Items.Add("FF007F7F");
-            pictureBox4.Items.Add("FF7F007F");
-            pictureBox4.Items.Add("FF7F7F00");
-            pictureBox4.Items.Add("FF007FFF");
-            pictureBox4.Items.Add("FF7F00FF");
-            pictureBox4.Items.Add("FF7FFF00");
-            pictureBox4.Items.Add("FF00FF7F");
-            pictureBox4.Items.Add("FFFF007F");
-            pictureBox4.Items.Add("FFFF7F00");
-            pictureBox4.Items.Add("FF7FFFFF");
-            pictureBox4.Items.Add("FFFF7FFF");
-            pictureBox4.Items.Add("FFFFFF7F");
-            pictureBox4.Items.Add("FFFF7F7F");
-            pictureBox4.Items.Add("FF7FFF7F");
-            pictureBox4.Items.Add("FF7F7FFF");
-            pictureBox4.Items.Add("FF7F7F7F");
-            pictureBox4.Items.Add("FFFFFFFF");
+            // Same palette as comboBoxColorUp, in the same order, so an index means the same
+            // colour in both lists.
+            comboBoxColorDown.Items.Add("FF000000");
+            comboBoxColorDown.Items.Add("FF0000FF");
+            comboBoxColorDown.Items.Add("FF00FF00");
+            comboBoxColorDown.Items.Add("FFFF0000");
+            comboBoxColorDown.Items.Add("FF00FFFF");
+            comboBoxColorDown.Items.Add("FFFF00FF");
+            comboBoxColorDown.Items.Add("FFFFFF00");
+            comboBoxColorDown.Items.Add("FF000000");
+            comboBoxColorDown.Items.Add("FF00007F");
+            comboBoxColorDown.Items.Add("FF007F00");
+            comboBoxColorDown.Items.Add("FF7F0000");
+            comboBoxColorDown.Items.Add("FF007F7F");
+            comboBoxColorDown.Items.Add("FF7F007F");
+            comboBoxColorDown.Items.Add("FF7F7F00");
+            comboBoxColorDown.Items.Add("FF007FFF");
+            comboBoxColorDown.Items.Add("FF7F00FF");
+            comboBoxColorDown.Items.Add("FF7FFF00");
+            comboBoxColorDown.Items.Add("FF00FF7F");
+            comboBoxColorDown.Items.Add("FFFF007F");
+            comboBoxColorDown.Items.Add("FFFF7F00");
+            comboBoxColorDown.Items.Add("FF7FFFFF");
+            comboBoxColorDown.Items.Add("FFFF7FFF");
+            comboBoxColorDown.Items.Add("FFFFFF7F");
+            comboBoxColorDown.Items.Add("FFFF7F7F");
+            comboBoxColorDown.Items.Add("FF7FFF7F");
+            comboBoxColorDown.Items.Add("FF7F7FFF");
+            comboBoxColorDown.Items.Add("FF7F7F7F");
+            comboBoxColorDown.Items.Add("FFFFFFFF");
 
-            pictureBox3.SelectedIndexChanged += new EventHandler(pictureBox3_SelectedIndexChanged);
-            pictureBox4.SelectedIndexChanged += new EventHandler(pictureBox4_SelectedIndexChanged);
+            comboBoxColorUp.SelectedIndexChanged += new EventHandler(comboBoxColorUp_SelectedIndexChanged);
+            comboBoxColorDown.SelectedIndexChanged += new EventHandler(comboBoxColorDown_SelectedIndexChanged);
             
             // The designer's "Cancel" label is replaced: this item applies the settings and closes
             // the form.
             menuItem2.Text = "OK";     
-            this.menuItem2.Click += new System.EventHandler(this.button6_Click);
+            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
 
             menuItem1.Text = Program.m_oLocalization.sMenu;
 
@@ -228,7 +228,7 @@ namespace BrameRo
             panel1.Show();
         }
 
-        private void button6_Click(object sender, EventArgs e)
+        private void menuItem2_Click(object sender, EventArgs e)
         {
             // Settings are applied before the form hides, so the chart is updated with the current
             // values.
@@ -240,22 +240,20 @@ namespace BrameRo
         /// The hex text is parsed as an int, so values with a high byte above 7F, such as
         /// "FF000000", become negative. The colour keeps all four bytes, alpha included.
         /// </summary>
-        private void pictureBox3_SelectedIndexChanged(object sender, EventArgs e)
+        private void comboBoxColorUp_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Color c = new Color();
-            c = Color.FromArgb(int.Parse(pictureBox3.Text, NumberStyles.HexNumber));
+            Color oColor = Color.FromArgb(int.Parse(comboBoxColorUp.Text, NumberStyles.HexNumber));
             // Back and fore colours are set to the same value, so the box shows only a colour
             // swatch.
-            pictureBox3.BackColor = c;
-            pictureBox3.ForeColor = c;
+            comboBoxColorUp.BackColor = oColor;
+            comboBoxColorUp.ForeColor = oColor;
         }
 
-        private void pictureBox4_SelectedIndexChanged(object sender, EventArgs e)
+        private void comboBoxColorDown_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Color c = new Color();
-            c = Color.FromArgb(int.Parse(pictureBox4.Text, NumberStyles.HexNumber));
-            pictureBox4.BackColor = c;
-            pictureBox4.ForeColor = c;
+            Color oColor = Color.FromArgb(int.Parse(comboBoxColorDown.Text, NumberStyles.HexNumber));
+            comboBoxColorDown.BackColor = oColor;
+            comboBoxColorDown.ForeColor = oColor;
         }
 
 
