@@ -24,8 +24,8 @@ namespace BrameRo
 		private System.Windows.Forms.Label label6;
         private System.Windows.Forms.MenuItem menuItem1;
         private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.Label CurrentAskLabel;
-        private Label CurrentBidlabel;
+        private System.Windows.Forms.Label CurrentBidLabel;
+        private Label CurrentAskLabel;
         private CultureInfo m_oCulture = new CultureInfo("en-US");
 
 		public NewOCOOrderForm()
@@ -78,8 +78,8 @@ namespace BrameRo
 	        this.Hide();
 	        menuItem1.Enabled = true;
 	        label6.Hide();
-            CurrentBidlabel.Show();
             CurrentAskLabel.Show();
+            CurrentBidLabel.Show();
             textBox1.Enabled = true;
             textBox2.Enabled = true;
             comboBox1.Enabled = true;
@@ -92,8 +92,8 @@ namespace BrameRo
 	    {
 	        menuItem1.Enabled = true;
 	        label6.Hide();
-            CurrentBidlabel.Show();
             CurrentAskLabel.Show();
+            CurrentBidLabel.Show();
             textBox1.Enabled = true;
             textBox2.Enabled = true;
             comboBox1.Enabled = true;
@@ -134,8 +134,8 @@ namespace BrameRo
     	    
 	        // The quote labels sit where the waiting label is drawn, so they are hidden while it
 	        // shows.
-	        CurrentBidlabel.Hide();
-            CurrentAskLabel.Hide();
+	        CurrentAskLabel.Hide();
+            CurrentBidLabel.Hide();
     	    
 	        textBox1.Enabled = false;
             textBox2.Enabled = false;
@@ -160,8 +160,8 @@ namespace BrameRo
 		        menuItem1.Enabled = true;
 		        label6.Hide();
 
-		        CurrentBidlabel.Show();
 		        CurrentAskLabel.Show();
+		        CurrentBidLabel.Show();
 
 		        textBox1.Enabled = true;
 		        textBox2.Enabled = true;
@@ -191,11 +191,11 @@ namespace BrameRo
                 {
                     if (oInstrument.cField == 'B' || oInstrument.cField == 'L')
 	                {
-	                    CurrentAskLabel.Text = "Bid: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits, m_oCulture);
+	                    CurrentBidLabel.Text = "Bid: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits, m_oCulture);
 	                }
 	                else
 	                {
-	                    CurrentBidlabel.Text = "Ask: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits, m_oCulture);
+	                    CurrentAskLabel.Text = "Ask: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits, m_oCulture);
 	                }
                 }
 		    }
@@ -214,10 +214,10 @@ namespace BrameRo
         {
             // Both labels are cleared first, so no quote from the previous instrument is left
             // showing.
-            CurrentAskLabel.Text = ""; CurrentBidlabel.Text = "";
+            CurrentBidLabel.Text = ""; CurrentAskLabel.Text = "";
 
             CQuotesInstrument oInstrument = null; string sCurrentInstrumentName=comboBox5.Text;
-            // The first label takes the A field, falling back to P. The second takes B, falling
+            // The ask label takes the A field, falling back to P. The bid label takes B, falling
             // back to L. Either lookup may find nothing, and then that label stays blank.
             oInstrument = Program.GetInstrument(sCurrentInstrumentName, 'A');
             if (oInstrument == null)
@@ -278,8 +278,8 @@ namespace BrameRo
             this.menuItem2 = new System.Windows.Forms.MenuItem();
             this.label8 = new System.Windows.Forms.Label();
             this.label6 = new System.Windows.Forms.Label();
+            this.CurrentBidLabel = new System.Windows.Forms.Label();
             this.CurrentAskLabel = new System.Windows.Forms.Label();
-            this.CurrentBidlabel = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // comboBox2
@@ -470,17 +470,17 @@ namespace BrameRo
             this.label6.Size = new System.Drawing.Size(137, 20);
             this.label6.Text = "Ждите подтверждение...";
             // 
+            // CurrentBidLabel
+            // 
+            this.CurrentBidLabel.Location = new System.Drawing.Point(7, 152);
+            this.CurrentBidLabel.Name = "CurrentBidLabel";
+            this.CurrentBidLabel.Size = new System.Drawing.Size(78, 28);
+            // 
             // CurrentAskLabel
             // 
-            this.CurrentAskLabel.Location = new System.Drawing.Point(7, 152);
+            this.CurrentAskLabel.Location = new System.Drawing.Point(91, 152);
             this.CurrentAskLabel.Name = "CurrentAskLabel";
-            this.CurrentAskLabel.Size = new System.Drawing.Size(78, 28);
-            // 
-            // CurrentBidlabel
-            // 
-            this.CurrentBidlabel.Location = new System.Drawing.Point(91, 152);
-            this.CurrentBidlabel.Name = "CurrentBidlabel";
-            this.CurrentBidlabel.Size = new System.Drawing.Size(79, 28);
+            this.CurrentAskLabel.Size = new System.Drawing.Size(79, 28);
             // 
             // NewOCOOrderForm
             // 
@@ -501,8 +501,8 @@ namespace BrameRo
             this.Controls.Add(this.label1);
             this.Controls.Add(this.comboBox2);
             this.Controls.Add(this.label6);
+            this.Controls.Add(this.CurrentBidLabel);
             this.Controls.Add(this.CurrentAskLabel);
-            this.Controls.Add(this.CurrentBidlabel);
             this.Menu = this.mainMenu1;
             this.Name = "NewOCOOrderForm";
             this.Text = "BrameRo";

@@ -23,8 +23,8 @@ namespace BrameRo
 		private PictureBox pictureBox1;
 		private Label label4;
 		private Label label5;
+		private Label CurrentBidLabel;
 		private Label CurrentAskLabel;
-		private Label CurrentBidlabel;
         private Label label1;
         private Label label2;
 		
@@ -94,8 +94,8 @@ namespace BrameRo
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.label4 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
+            this.CurrentBidLabel = new System.Windows.Forms.Label();
             this.CurrentAskLabel = new System.Windows.Forms.Label();
-            this.CurrentBidlabel = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // mainMenu1
@@ -219,17 +219,17 @@ namespace BrameRo
             this.label5.Name = "label5";
             this.label5.Size = new System.Drawing.Size(50, 23);
             // 
+            // CurrentBidLabel
+            // 
+            this.CurrentBidLabel.Location = new System.Drawing.Point(7, 122);
+            this.CurrentBidLabel.Name = "CurrentBidLabel";
+            this.CurrentBidLabel.Size = new System.Drawing.Size(78, 34);
+            // 
             // CurrentAskLabel
             // 
-            this.CurrentAskLabel.Location = new System.Drawing.Point(7, 122);
+            this.CurrentAskLabel.Location = new System.Drawing.Point(91, 122);
             this.CurrentAskLabel.Name = "CurrentAskLabel";
-            this.CurrentAskLabel.Size = new System.Drawing.Size(78, 34);
-            // 
-            // CurrentBidlabel
-            // 
-            this.CurrentBidlabel.Location = new System.Drawing.Point(91, 122);
-            this.CurrentBidlabel.Name = "CurrentBidlabel";
-            this.CurrentBidlabel.Size = new System.Drawing.Size(79, 34);
+            this.CurrentAskLabel.Size = new System.Drawing.Size(79, 34);
             // 
             // NewPositionForm
             // 
@@ -237,8 +237,8 @@ namespace BrameRo
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.AutoScroll = true;
             this.ClientSize = new System.Drawing.Size(176, 180);
+            this.Controls.Add(this.CurrentBidLabel);
             this.Controls.Add(this.CurrentAskLabel);
-            this.Controls.Add(this.CurrentBidlabel);
             this.Controls.Add(this.label5);
             this.Controls.Add(this.label4);
             this.Controls.Add(this.pictureBox2);
@@ -290,8 +290,8 @@ namespace BrameRo
 			comboBox1.Enabled = false;
 			comboBox2.Enabled = false;
 
-			CurrentBidlabel.Hide();
 			CurrentAskLabel.Hide();
+			CurrentBidLabel.Hide();
 
 			label4.Show();
 			label5.Show();
@@ -331,8 +331,8 @@ namespace BrameRo
 		/// </summary>
 		private void ResetButtonState()
 		{		
-			CurrentBidlabel.Show();
 			CurrentAskLabel.Show();
+			CurrentBidLabel.Show();
 
 			menuItem1.Text = Program.m_oLocalization.sRequestPrice;
 			menuItem1.Enabled = true;
@@ -481,11 +481,11 @@ namespace BrameRo
 				{
 					if(oInstrument.cField=='B' || oInstrument.cField=='L')
 					{
-						CurrentAskLabel.Text = @"Bid: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(),m_oCulture);
+						CurrentBidLabel.Text = @"Bid: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(),m_oCulture);
 					}
 					else
 					{
-						CurrentBidlabel.Text =@"Ask: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);;
+						CurrentAskLabel.Text =@"Ask: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);;
 					}
 				}
 			}
@@ -494,7 +494,7 @@ namespace BrameRo
 			// the main form is told to refresh.
 			if(!oInstrument.bIsSubscribed)
 			{
-				//Запрашиваем цены для данного инструмента в CurrentAskLabel и CurrentBidlabel
+				//Запрашиваем цены для данного инструмента в CurrentBidLabel и CurrentAskLabel
 				Program.m_oQuotesServer.SubscribeInstrument(oInstrument.sName, 'A');
 				Program.m_oQuotesServer.SubscribeInstrument(oInstrument.sName, 'B');
 
@@ -509,8 +509,8 @@ namespace BrameRo
 		private void OnInstrumentNameChanged(object sender, EventArgs e)
 		{
 			// Cleared so prices from the previously selected instrument do not linger.
+			CurrentBidLabel.Text = "";
 			CurrentAskLabel.Text = "";
-			CurrentBidlabel.Text = "";
 			
 			CQuotesInstrument oInstrument = null;
 			
