@@ -54,9 +54,9 @@ namespace BrameRo
             // differs from the known instruments.
             if (comboBox5.Items.Count > 0 && comboBox5.Items.Count == Program.m_oDataServer.m_arInstruments.Count) return;
             comboBox5.Items.Clear();
-            foreach (CInstrument con_InstrReqParams in Program.m_oDataServer.m_arInstruments)
+            foreach (CInstrument oInstrument in Program.m_oDataServer.m_arInstruments)
             {
-                comboBox5.Items.Add(con_InstrReqParams.sName);
+                comboBox5.Items.Add(oInstrument.sName);
             }
             // With no instruments, nothing is selected in the instrument box. The other four boxes
             // always have designer items, so index 0 is valid for them.
@@ -105,8 +105,8 @@ namespace BrameRo
 
 		private void menuItem1_Click(object sender, System.EventArgs e)
 		{
-			CInstrument InstrReqParams = Program.m_oDataServer.GetInstrument(comboBox5.Text);
-			if (InstrReqParams == null) return;
+			CInstrument oInstrument = Program.m_oDataServer.GetInstrument(comboBox5.Text);
+			if (oInstrument == null) return;
 			
 			// Lots and prices are parsed with en-US, so "0.100" reads the same whatever the device
 			// locale is. Text that won't parse is refused before any order is sent.
@@ -126,7 +126,7 @@ namespace BrameRo
 			float fPrice1 = float.Parse(textBox1.Text, NumberStyles.Float, m_oCulture);
 			float fPrice2 = float.Parse(textBox2.Text, NumberStyles.Float, m_oCulture);
 			
-			Program.m_oDealerServer.AddOCOOrder(InstrReqParams, fLot1, fLot2, fPrice1, fPrice2);
+			Program.m_oDealerServer.AddOCOOrder(oInstrument, fLot1, fLot2, fPrice1, fPrice2);
 	        // Until a confirm, reject or cancel arrives, a disabled Place item marks a request as
 	        // pending. menuItem2_Click relies on this flag.
 	        menuItem1.Enabled = false;
