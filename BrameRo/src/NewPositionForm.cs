@@ -265,9 +265,9 @@ namespace BrameRo
 		{
 			if (comboBox1.Items.Count > 0 && comboBox1.Items.Count == Program.m_oDataServer.m_arInstruments.Count) return;
 			comboBox1.Items.Clear();
-			foreach (CInstrument instrument in Program.m_oDataServer.m_arInstruments)
+			foreach (CInstrument oInstrument in Program.m_oDataServer.m_arInstruments)
 			{
-				comboBox1.Items.Add(instrument.sName);
+				comboBox1.Items.Add(oInstrument.sName);
 			}
 			// With no instruments there is no index 0 to select.
 			if(Program.m_oDataServer.m_arInstruments.Count>0)
@@ -354,12 +354,12 @@ namespace BrameRo
 		/// <summary>
 		/// 
 		/// </summary>
-		/// <param name="cPosition"></param>
-		public void SetPositionAsDefault(CPosition cPosition)
+		/// <param name="oPosition"></param>
+		public void SetPositionAsDefault(CPosition oPosition)
 		{
-			comboBox1.Text = cPosition.oInstrument.sName;
+			comboBox1.Text = oPosition.oInstrument.sName;
 			// The absolute value is used because the lot list holds only positive sizes.
-			comboBox2.Text = Math.Abs(cPosition.fLot).ToString(m_oCulture);
+			comboBox2.Text = Math.Abs(oPosition.fLot).ToString(m_oCulture);
 		}
 		#endregion
 
