@@ -457,7 +457,7 @@ namespace BrameRo.Tests
                 {
                     foreach (string sBox in new[] { "textBoxPwd", "textBoxPwdCnfrm" })
                         ((TextBox)oForm.GetType().GetField(sBox, nFlags).GetValue(oForm)).Text = "fresh1";
-                    oForm.GetType().GetMethod("sOkPwd_Click", nFlags).Invoke(oForm, new object[] { null, EventArgs.Empty });
+                    oForm.GetType().GetMethod("menuItemOk_Click", nFlags).Invoke(oForm, new object[] { null, EventArgs.Empty });
                 }));
                 StubSession.WaitFor(() => Program.m_oSpeshalForm == null, "password form closed");
                 StubSession.WaitFor(() => oSession.m_oStub.m_oData.GetAccount("1003").nCondition == 0, "condition cleared");

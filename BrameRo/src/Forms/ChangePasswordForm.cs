@@ -24,12 +24,12 @@ namespace BrameRo.Forms
 			InitializeComponent();
 
 			this.Text=CLocalization.Instance .sPasswordNote;
-			sAlert.Text=CLocalization.Instance .sAlert;
-			sComent.Text=CLocalization.Instance.sComent;
-			sPassword.Text=CLocalization.Instance.sPasswordNote;
-			sPasswordConfim.Text=CLocalization.Instance.sPasswordConfim;
-			sOkPwd.Text=CLocalization.Instance.sOkPwd;
-			sCancel.Text=CLocalization.Instance.sCancelPwdChange;
+			labelAlert.Text=CLocalization.Instance .sAlert;
+			labelComment.Text=CLocalization.Instance.sComent;
+			labelPassword.Text=CLocalization.Instance.sPasswordNote;
+			labelPasswordConfirm.Text=CLocalization.Instance.sPasswordConfim;
+			menuItemOk.Text=CLocalization.Instance.sOkPwd;
+			menuItemCancel.Text=CLocalization.Instance.sCancelPwdChange;
 
 
 		}
@@ -54,32 +54,32 @@ namespace BrameRo.Forms
 		private void InitializeComponent()
 		{
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.sOkPwd = new System.Windows.Forms.MenuItem();
-            this.sCancel = new System.Windows.Forms.MenuItem();
+            this.menuItemOk = new System.Windows.Forms.MenuItem();
+            this.menuItemCancel = new System.Windows.Forms.MenuItem();
             this.textBoxPwdCnfrm = new System.Windows.Forms.TextBox();
             this.textBoxPwd = new System.Windows.Forms.TextBox();
-            this.sPasswordConfim = new System.Windows.Forms.Label();
-            this.sPassword = new System.Windows.Forms.Label();
-            this.sComent = new System.Windows.Forms.Label();
-            this.sAlert = new System.Windows.Forms.Label();
+            this.labelPasswordConfirm = new System.Windows.Forms.Label();
+            this.labelPassword = new System.Windows.Forms.Label();
+            this.labelComment = new System.Windows.Forms.Label();
+            this.labelAlert = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.sOkPwd);
-            this.mainMenu1.MenuItems.Add(this.sCancel);
+            this.mainMenu1.MenuItems.Add(this.menuItemOk);
+            this.mainMenu1.MenuItems.Add(this.menuItemCancel);
             
             // 
-            // sOkPwd
+            // menuItemOk
             // 
-            this.sOkPwd.Enabled = false;
-            this.sOkPwd.Text = "Ok";
-            this.sOkPwd.Click += new System.EventHandler(this.sOkPwd_Click);
+            this.menuItemOk.Enabled = false;
+            this.menuItemOk.Text = "Ok";
+            this.menuItemOk.Click += new System.EventHandler(this.menuItemOk_Click);
             // 
-            // sCancel
+            // menuItemCancel
             // 
-            this.sCancel.Text = "Cancel";
-            this.sCancel.Click += new System.EventHandler(this.sCancel_Click);
+            this.menuItemCancel.Text = "Cancel";
+            this.menuItemCancel.Click += new System.EventHandler(this.menuItemCancel_Click);
             // 
             // textBoxPwdCnfrm
             // 
@@ -105,42 +105,42 @@ namespace BrameRo.Forms
             this.textBoxPwd.TabIndex = 12;
             this.textBoxPwd.TextChanged += new System.EventHandler(this.textBoxPwd_TextChanged);
             // 
-            // sPasswordConfim
+            // labelPasswordConfirm
             // 
-            this.sPasswordConfim.Font = new System.Drawing.Font("Segoe Condensed", 7F, System.Drawing.FontStyle.Bold);
-            this.sPasswordConfim.Location = new System.Drawing.Point(0, 132);
-            this.sPasswordConfim.Name = "sPasswordConfim";
-            this.sPasswordConfim.Size = new System.Drawing.Size(173, 30);
-            this.sPasswordConfim.Text = "Confirm password";
+            this.labelPasswordConfirm.Font = new System.Drawing.Font("Segoe Condensed", 7F, System.Drawing.FontStyle.Bold);
+            this.labelPasswordConfirm.Location = new System.Drawing.Point(0, 132);
+            this.labelPasswordConfirm.Name = "labelPasswordConfirm";
+            this.labelPasswordConfirm.Size = new System.Drawing.Size(173, 30);
+            this.labelPasswordConfirm.Text = "Confirm password";
             // 
-            // sPassword
+            // labelPassword
             // 
-            this.sPassword.Font = new System.Drawing.Font("Segoe Condensed", 7F, System.Drawing.FontStyle.Bold);
-            this.sPassword.Location = new System.Drawing.Point(0, 83);
-            this.sPassword.Name = "sPassword";
-            this.sPassword.Size = new System.Drawing.Size(176, 35);
-            this.sPassword.Text = "New Password";
+            this.labelPassword.Font = new System.Drawing.Font("Segoe Condensed", 7F, System.Drawing.FontStyle.Bold);
+            this.labelPassword.Location = new System.Drawing.Point(0, 83);
+            this.labelPassword.Name = "labelPassword";
+            this.labelPassword.Size = new System.Drawing.Size(176, 35);
+            this.labelPassword.Text = "New Password";
             // 
-            // sComent
+            // labelComment
             // 
-            this.sComent.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            this.labelComment.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.sComent.BackColor = System.Drawing.SystemColors.Info;
-            this.sComent.Font = new System.Drawing.Font("Segoe Condensed", 6F, System.Drawing.FontStyle.Bold);
-            this.sComent.Location = new System.Drawing.Point(0, 51);
-            this.sComent.Name = "sComent";
-            this.sComent.Size = new System.Drawing.Size(176, 32);
-            this.sComent.Text = "You should change your password last 15 days";
+            this.labelComment.BackColor = System.Drawing.SystemColors.Info;
+            this.labelComment.Font = new System.Drawing.Font("Segoe Condensed", 6F, System.Drawing.FontStyle.Bold);
+            this.labelComment.Location = new System.Drawing.Point(0, 51);
+            this.labelComment.Name = "labelComment";
+            this.labelComment.Size = new System.Drawing.Size(176, 32);
+            this.labelComment.Text = "You should change your password last 15 days";
             // 
-            // sAlert
+            // labelAlert
             // 
-            this.sAlert.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            this.labelAlert.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.sAlert.Font = new System.Drawing.Font("Segoe Condensed", 6F, System.Drawing.FontStyle.Bold);
-            this.sAlert.Location = new System.Drawing.Point(0, 0);
-            this.sAlert.Name = "sAlert";
-            this.sAlert.Size = new System.Drawing.Size(176, 51);
-            this.sAlert.Text = "password lifetime more than 30 days";
+            this.labelAlert.Font = new System.Drawing.Font("Segoe Condensed", 6F, System.Drawing.FontStyle.Bold);
+            this.labelAlert.Location = new System.Drawing.Point(0, 0);
+            this.labelAlert.Name = "labelAlert";
+            this.labelAlert.Size = new System.Drawing.Size(176, 51);
+            this.labelAlert.Text = "password lifetime more than 30 days";
             // 
             // ChangePasswordForm
             // 
@@ -150,10 +150,10 @@ namespace BrameRo.Forms
             this.ClientSize = new System.Drawing.Size(176, 180);
             this.Controls.Add(this.textBoxPwdCnfrm);
             this.Controls.Add(this.textBoxPwd);
-            this.Controls.Add(this.sPasswordConfim);
-            this.Controls.Add(this.sPassword);
-            this.Controls.Add(this.sComent);
-            this.Controls.Add(this.sAlert);
+            this.Controls.Add(this.labelPasswordConfirm);
+            this.Controls.Add(this.labelPassword);
+            this.Controls.Add(this.labelComment);
+            this.Controls.Add(this.labelAlert);
             this.Menu = this.mainMenu1;
             this.Name = "ChangePasswordForm";
             this.Text = "ChangePasswordForm";
@@ -165,14 +165,14 @@ namespace BrameRo.Forms
         private MainMenu mainMenu1;
         private	TextBox textBoxPwdCnfrm;
         private	TextBox textBoxPwd;
-        private Label sPasswordConfim;
-        private Label sPassword;
-        private Label sComent;
-		private Label sAlert;
-		private MenuItem sOkPwd;
-		private MenuItem sCancel;
+        private Label labelPasswordConfirm;
+        private Label labelPassword;
+        private Label labelComment;
+		private Label labelAlert;
+		private MenuItem menuItemOk;
+		private MenuItem menuItemCancel;
 
-		private void sOkPwd_Click(object sender, EventArgs e)
+		private void menuItemOk_Click(object sender, EventArgs e)
 		{
 		// OK is enabled only when both boxes match and are not empty, and the check here repeats
 		// that.
@@ -183,17 +183,17 @@ namespace BrameRo.Forms
 						MessageBox.Show(Program.m_oLocalization .sErrorChangePassword );
 						return ;
 					}
-					string s=Program.m_oClient .oAccount .sPassword ;
-					string s1=textBoxPwd.Text;
+					string sOldPassword=Program.m_oClient .oAccount .sPassword ;
+					string sNewPassword=textBoxPwd.Text;
 					// Sends the change through the data server with the account's current
 					// password.
-					Program.m_oDataServer.ChangePassword(s,s1,PACKET_ID.ntChangePWDinUserSpecalCondition);
-					sCancel.Enabled =false;
+					Program.m_oDataServer.ChangePassword(sOldPassword,sNewPassword,PACKET_ID.ntChangePWDinUserSpecalCondition);
+					menuItemCancel.Enabled =false;
 					this.Close();
 				}
 		}
 
-		private void sCancel_Click(object sender, EventArgs e)
+		private void menuItemCancel_Click(object sender, EventArgs e)
 		{
 			// Declining the change exits the program instead of carrying on with the old password.
 			Program.Exit();
@@ -206,10 +206,10 @@ namespace BrameRo.Forms
 		{
 			if (textBoxPwd.Text == textBoxPwdCnfrm.Text && textBoxPwdCnfrm.Text.Length != 0)
 			{
-				sOkPwd.Enabled = true;
+				menuItemOk.Enabled = true;
 				return;
 			}
-			sOkPwd.Enabled = false;
+			menuItemOk.Enabled = false;
 		}
 
 		private void textBoxPwdCnfrm_TextChanged(object sender, EventArgs e)
