@@ -10,7 +10,7 @@ namespace BrameRo.Forms
     public class ErrorForm : Form
     {
         private System.ComponentModel.IContainer components;
-        private MainMenu sOk;
+        private MainMenu mainMenu1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.WebBrowser webMessage;
@@ -52,16 +52,16 @@ namespace BrameRo.Forms
         //---
         private void InitializeComponent()
         {
-            this.sOk = new System.Windows.Forms.MainMenu();
+            this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.label2 = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
             this.webMessage = new System.Windows.Forms.WebBrowser();
             this.SuspendLayout();
             // 
-            // sOk
+            // mainMenu1
             // 
-            this.sOk.MenuItems.Add(this.menuItem1);
+            this.mainMenu1.MenuItems.Add(this.menuItem1);
             this.menuItem1.Text = "Ok";
             this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
             // 
@@ -96,7 +96,7 @@ namespace BrameRo.Forms
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.webMessage);
-            this.Menu = this.sOk;
+            this.Menu = this.mainMenu1;
             this.Name = "ErrorForm";
             this.Text = "ErrorForm";
             this.ResumeLayout(false);
