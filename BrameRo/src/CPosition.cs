@@ -114,12 +114,12 @@ namespace BrameRo
             if (oInstrument == null)
                 return 0;
 
-            CQuotesInstrument qInstr = Program.GetInstrument(oInstrument.sName, cInstrumentRequestLetter);
+            CQuotesInstrument oQuotesInstrument = Program.GetInstrument(oInstrument.sName, cInstrumentRequestLetter);
 
-            if (qInstr == null)
+            if (oQuotesInstrument == null)
                 return 0;
 
-            if (!qInstr.bValidValue)
+            if (!oQuotesInstrument.bValidValue)
                 return 0;
 
             // Profit in pips is the price difference scaled by the precision; with 4 digits, a
@@ -129,9 +129,9 @@ namespace BrameRo
 
             // A zero lot falls into the sell branch.
             if (fLot > 0)
-                nProfit = System.Convert.ToInt32((qInstr.fValue - fCorrectRate) * nMult); 
+                nProfit = System.Convert.ToInt32((oQuotesInstrument.fValue - fCorrectRate) * nMult); 
             else
-                nProfit = System.Convert.ToInt32((fCorrectRate - qInstr.fValue) * nMult); 
+                nProfit = System.Convert.ToInt32((fCorrectRate - oQuotesInstrument.fValue) * nMult); 
 
             return nProfit;
         }
@@ -145,12 +145,12 @@ namespace BrameRo
             if (oInstrument == null)
                 return 0; 
 
-            CQuotesInstrument qInstr = Program.GetInstrument(oInstrument.sName, cInstrumentRequestLetter);
+            CQuotesInstrument oQuotesInstrument = Program.GetInstrument(oInstrument.sName, cInstrumentRequestLetter);
 
-            if (qInstr == null)
+            if (oQuotesInstrument == null)
                 return 0;
 
-            if (!qInstr.bValidValue)
+            if (!oQuotesInstrument.bValidValue)
                 return 0;
 
             float fProfit = 0;
@@ -163,7 +163,7 @@ namespace BrameRo
                 if (oInstrument.nReverse == 1)
                     fXQuote = 1;
                 else
-                    fXQuote = qInstr.fValue;
+                    fXQuote = oQuotesInstrument.fValue;
             }
             else
             {
@@ -179,7 +179,7 @@ namespace BrameRo
 
             // A non-positive conversion rate leaves the profit at zero instead of dividing by it.
             if (fXQuote > 0)
-                fProfit = ((qInstr.fValue - fCorrectRate) * 1000000.0f * m_fLot) / fXQuote;
+                fProfit = ((oQuotesInstrument.fValue - fCorrectRate) * 1000000.0f * m_fLot) / fXQuote;
 
             return fProfit; 
         }
