@@ -33,26 +33,26 @@ namespace CustumisationsS
         /// The caller owns the returned stream and should dispose it. A PictName value with no case
         /// returns Stream.Null. A resource name that is not found gives null.
         /// </summary>
-        public System.IO.Stream GetPict(PictName somePict)
+        public System.IO.Stream GetPict(PictName nPict)
         {
-            System.Reflection.Assembly thisExe = GetType().Assembly;
-            System.IO.Stream img = System.IO.Stream.Null;
-            switch (somePict)
+            System.Reflection.Assembly oAssembly = GetType().Assembly;
+            System.IO.Stream oStream = System.IO.Stream.Null;
+            switch (nPict)
             {
                 case PictName.Lightning:                    
                     // The resource name is scoped by this type's namespace, so the lookup is for
                     // "CustumisationsS.Images.ZigZag.PNG", and case matters.
-                    img = thisExe.GetManifestResourceStream(GetType(), "Images.ZigZag.PNG");
+                    oStream = oAssembly.GetManifestResourceStream(GetType(), "Images.ZigZag.PNG");
                     break;
                 case PictName.SmallLogo:
-                    img = thisExe.GetManifestResourceStream(GetType(), "Images.csLogoFx.png");
+                    oStream = oAssembly.GetManifestResourceStream(GetType(), "Images.csLogoFx.png");
                     break;
                 case PictName.BigLogo:
-                    img = thisExe.GetManifestResourceStream(GetType(), "Images.csBigLogoFx.png");
+                    oStream = oAssembly.GetManifestResourceStream(GetType(), "Images.csBigLogoFx.png");
                     break;
             }
 
-            return img;
+            return oStream;
         }
         /// <summary>
         /// Runs before the first use of Custumisation, so AllLang is complete before any reader
