@@ -285,15 +285,14 @@ namespace BrameRo.Indicators
             // value from bar 0 sits at index 26.
             for (int i = 0; i < m_nPeriod2; i++)
             {
-                float fIndikator = float.MinValue;
-                m_arIndicatorLines[2].m_arData.Add(fIndikator);
-                m_arIndicatorLines[3].m_arData.Add(fIndikator);
+                m_arIndicatorLines[2].m_arData.Add(float.MinValue);
+                m_arIndicatorLines[3].m_arData.Add(float.MinValue);
             }
             for (int i = 0; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
             {
-                float fLine1 = float.MinValue;
-                float fLine2 = float.MinValue;
-                float fLine3 = float.MinValue;
+                float fTenkan = float.MinValue;
+                float fKijun = float.MinValue;
+                float fSenkouB = float.MinValue;
 
                 // The window covers bars i - Period1 + 1 to i. Because the test is strict, the
                 // first value appears at index Period1 + 1. For example, with Period1 = 9, i = 10
@@ -302,9 +301,9 @@ namespace BrameRo.Indicators
                 {
                     float fMaxValue = float.MinValue;
                     float fMinValue = float.MaxValue;
-                    for (int el = 0; el < m_nPeriod1; el++)
+                    for (int nOffset = 0; nOffset < m_nPeriod1; nOffset++)
                     {
-                        float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                        float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                         // A missing close anywhere in the window resets both extremes, so the
                         // whole window gives no value. A missing low or high alone is only
                         // skipped.
@@ -314,8 +313,8 @@ namespace BrameRo.Indicators
                             fMinValue = float.MaxValue;
                             break;
                         }
-                        float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                        float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                        float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                        float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                         if (fLow != float.MinValue && fLow < fMinValue)
                         {
@@ -331,13 +330,13 @@ namespace BrameRo.Indicators
                     // example, a high of 110 and a low of 100 give 105.
                     if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                     {
-                        fLine1 = (fMinValue + fMaxValue) / 2.0f;
+                        fTenkan = (fMinValue + fMaxValue) / 2.0f;
                     }
                 }
 
                 // Exactly one value is appended per bar, so line 0 stays index-aligned with the
                 // symbol data.
-                m_arIndicatorLines[0].m_arData.Add(fLine1);
+                m_arIndicatorLines[0].m_arData.Add(fTenkan);
 
                 // Same midpoint rule over Period2 bars. The first value appears at index Period2 +
                 // 1.
@@ -345,17 +344,17 @@ namespace BrameRo.Indicators
                 {
                     float fMaxValue = float.MinValue;
                     float fMinValue = float.MaxValue;
-                    for (int el = 0; el < m_nPeriod2; el++)
+                    for (int nOffset = 0; nOffset < m_nPeriod2; nOffset++)
                     {
-                        float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                        float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                         if (fClose == float.MinValue)
                         {
                             fMaxValue = float.MinValue;
                             fMinValue = float.MaxValue;
                             break;
                         }
-                        float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                        float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                        float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                        float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                         if (fLow != float.MinValue && fLow < fMinValue)
                         {
@@ -369,23 +368,23 @@ namespace BrameRo.Indicators
                     }
                     if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                     {
-                        fLine2 = (fMinValue + fMaxValue) / 2.0f;
+                        fKijun = (fMinValue + fMaxValue) / 2.0f;
                     }
                 }
 
-                m_arIndicatorLines[1].m_arData.Add(fLine2);
+                m_arIndicatorLines[1].m_arData.Add(fKijun);
 
                 // Line 2 is the average of lines 0 and 1, for example (105 + 101) / 2 = 103. It is
                 // empty while either input is empty, so it begins only where both windows are
                 // filled.
-                float fLine4 = float.MinValue;
-                if (fLine1 != float.MinValue && fLine2 != float.MinValue)
+                float fSenkouA = float.MinValue;
+                if (fTenkan != float.MinValue && fKijun != float.MinValue)
                 {
-                    fLine4 = (fLine1 + fLine2) / 2.0f;
+                    fSenkouA = (fTenkan + fKijun) / 2.0f;
 
                 }
 
-                m_arIndicatorLines[2].m_arData.Add(fLine4);
+                m_arIndicatorLines[2].m_arData.Add(fSenkouA);
 
                 // Same midpoint rule over Period3 bars, stored in line 3. With the default 52, the
                 // first value appears at bar 53, then shifted to index 53 + Period2.
@@ -393,17 +392,17 @@ namespace BrameRo.Indicators
                 {
                     float fMaxValue = float.MinValue;
                     float fMinValue = float.MaxValue;
-                    for (int el = 0; el < m_nPeriod3; el++)
+                    for (int nOffset = 0; nOffset < m_nPeriod3; nOffset++)
                     {
-                        float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                        float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                         if (fClose == float.MinValue)
                         {
                             fMaxValue = float.MinValue;
                             fMinValue = float.MaxValue;
                             break;
                         }
-                        float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                        float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                        float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                        float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                         if (fLow != float.MinValue && fLow < fMinValue)
                         {
@@ -417,18 +416,17 @@ namespace BrameRo.Indicators
                     }
                     if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                     {
-                        fLine3 = (fMinValue + fMaxValue) / 2.0f;
+                        fSenkouB = (fMinValue + fMaxValue) / 2.0f;
                     }
                 }
 
-                m_arIndicatorLines[3].m_arData.Add(fLine3);
+                m_arIndicatorLines[3].m_arData.Add(fSenkouB);
 
                 // The first Period2 closes are never stored. Index k of line 4 therefore holds the
                 // close of bar k + Period2, which draws the closes Period2 bars back.
                 if (i >= m_nPeriod2)
                 {
-                    float fClose = oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE);
-                    m_arIndicatorLines[4].m_arData.Add(fClose);
+                    m_arIndicatorLines[4].m_arData.Add(oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE));
                 }
             }
         }
@@ -472,25 +470,25 @@ namespace BrameRo.Indicators
                 // This loop runs once, for the last bar index only.
                 for (int i = m_oGraphic.m_oSymbol.m_arData.Count - 1; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
                 {
-                    float fLine1 = float.MinValue;
-                    float fLine2 = float.MinValue;
-                    float fLine3 = float.MinValue;
+                    float fTenkan = float.MinValue;
+                    float fKijun = float.MinValue;
+                    float fSenkouB = float.MinValue;
 
                     if (i > m_nPeriod1)
                     {
                         float fMaxValue = float.MinValue;
                         float fMinValue = float.MaxValue;
-                        for (int el = 0; el < m_nPeriod1; el++)
+                        for (int nOffset = 0; nOffset < m_nPeriod1; nOffset++)
                         {
-                            float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                            float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                             if (fClose == float.MinValue)
                             {
                                 fMaxValue = float.MinValue;
                                 fMinValue = float.MaxValue;
                                 break;
                             }
-                            float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                            float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                            float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                            float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                             if (fLow != float.MinValue && fLow < fMinValue)
                             {
@@ -504,27 +502,27 @@ namespace BrameRo.Indicators
                         }
                         if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                         {
-                            fLine1 = (fMinValue + fMaxValue) / 2.0f;
+                            fTenkan = (fMinValue + fMaxValue) / 2.0f;
                         }
                     }
 
-                    m_arIndicatorLines[0].m_arData.Add(fLine1);
+                    m_arIndicatorLines[0].m_arData.Add(fTenkan);
 
                     if (i > m_nPeriod2)
                     {
                         float fMaxValue = float.MinValue;
                         float fMinValue = float.MaxValue;
-                        for (int el = 0; el < m_nPeriod2; el++)
+                        for (int nOffset = 0; nOffset < m_nPeriod2; nOffset++)
                         {
-                            float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                            float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                             if (fClose == float.MinValue)
                             {
                                 fMaxValue = float.MinValue;
                                 fMinValue = float.MaxValue;
                                 break;
                             }
-                            float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                            float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                            float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                            float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                             if (fLow != float.MinValue && fLow < fMinValue)
                             {
@@ -538,35 +536,35 @@ namespace BrameRo.Indicators
                         }
                         if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                         {
-                            fLine2 = (fMinValue + fMaxValue) / 2.0f;
+                            fKijun = (fMinValue + fMaxValue) / 2.0f;
                         }
                     }
 
-                    m_arIndicatorLines[1].m_arData.Add(fLine2);
+                    m_arIndicatorLines[1].m_arData.Add(fKijun);
 
-                    float fLine4 = float.MinValue;
-                    if (fLine1 != float.MinValue && fLine2 != float.MinValue)
+                    float fSenkouA = float.MinValue;
+                    if (fTenkan != float.MinValue && fKijun != float.MinValue)
                     {
-                        fLine4 = (fLine1 + fLine2) / 2.0f;
+                        fSenkouA = (fTenkan + fKijun) / 2.0f;
 
                     }
-                    m_arIndicatorLines[2].m_arData.Add(fLine4);
+                    m_arIndicatorLines[2].m_arData.Add(fSenkouA);
 
                     if (i > m_nPeriod3)
                     {
                         float fMaxValue = float.MinValue;
                         float fMinValue = float.MaxValue;
-                        for (int el = 0; el < m_nPeriod3; el++)
+                        for (int nOffset = 0; nOffset < m_nPeriod3; nOffset++)
                         {
-                            float fClose = oSymbol.GetFieldData(i - el, SOURCE_FIELD.CLOSE);
+                            float fClose = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.CLOSE);
                             if (fClose == float.MinValue)
                             {
                                 fMaxValue = float.MinValue;
                                 fMinValue = float.MaxValue;
                                 break;
                             }
-                            float fLow = oSymbol.GetFieldData(i - el, SOURCE_FIELD.LOW);
-                            float fHigh = oSymbol.GetFieldData(i - el, SOURCE_FIELD.HIGH);
+                            float fLow = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.LOW);
+                            float fHigh = oSymbol.GetFieldData(i - nOffset, SOURCE_FIELD.HIGH);
 
                             if (fLow != float.MinValue && fLow < fMinValue)
                             {
@@ -580,25 +578,24 @@ namespace BrameRo.Indicators
                         }
                         if (fMinValue != float.MaxValue && fMaxValue != float.MinValue)
                         {
-                            fLine3 = (fMinValue + fMaxValue) / 2.0f;
+                            fSenkouB = (fMinValue + fMaxValue) / 2.0f;
                         }
                     }
 
-                    m_arIndicatorLines[3].m_arData.Add(fLine3);
+                    m_arIndicatorLines[3].m_arData.Add(fSenkouB);
 
                     // Matches CalculateData: line 4 only receives closes once the index reaches
                     // Period2.
                     if (i >= m_nPeriod2)
                     {
-                        float fClose = oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE);
-                        m_arIndicatorLines[4].m_arData.Add(fClose);
+                        m_arIndicatorLines[4].m_arData.Add(oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE));
                     }
                 }
 
             }
             catch(Exception ex)
             {
-                Program.Log("Ошибка при попытке обновления Индикаотра Ишимоку " + ex.Message.ToString());
+                Program.Log("Ошибка при попытке обновления Индикаотра Ишимоку " + ex.Message);
             }
         }
 
@@ -610,12 +607,12 @@ namespace BrameRo.Indicators
         {
             base.Draw(g, r, bDrawDataScale);
 
-            CIndicatorLine oLine1 = m_arIndicatorLines[2];
-            CIndicatorLine oLine2 = m_arIndicatorLines[3];
+            CIndicatorLine oSenkouALine = m_arIndicatorLines[2];
+            CIndicatorLine oSenkouBLine = m_arIndicatorLines[3];
 
             
 
-            if (oLine1.m_arData.Count == 0 || oLine2.m_arData.Count == 0)
+            if (oSenkouALine.m_arData.Count == 0 || oSenkouBLine.m_arData.Count == 0)
             {
                 return;
             }
@@ -628,16 +625,16 @@ namespace BrameRo.Indicators
 
             // Pixels per price unit. For example, a height of 200 over a range from 100 to 110
             // gives 20, so the value 105 is drawn 100 px above r.Bottom.
-            float fCFk = r.Height / (m_fLocalMax - m_fLocalMin);
+            float fScaleFactor = r.Height / (m_fLocalMax - m_fLocalMin);
 
-            Pen oPen1 = new Pen(oLine1.m_oColor);
-            oPen1.Width = oLine1.m_nWidth;
-            oPen1.DashStyle = oLine1.m_nLineStyle;
-            Pen oPen2 = new Pen(oLine2.m_oColor);
-            oPen2.Width = oLine2.m_nWidth;
-            oPen2.DashStyle = oLine2.m_nLineStyle;
+            Pen oSenkouAPen = new Pen(oSenkouALine.m_oColor);
+            oSenkouAPen.Width = oSenkouALine.m_nWidth;
+            oSenkouAPen.DashStyle = oSenkouALine.m_nLineStyle;
+            Pen oSenkouBPen = new Pen(oSenkouBLine.m_oColor);
+            oSenkouBPen.Width = oSenkouBLine.m_nWidth;
+            oSenkouBPen.DashStyle = oSenkouBLine.m_nLineStyle;
             // Each candle uses 90% of its slot. For example, 900 px over 90 points gives 9 px, and
-            // X then starts 4 px into each 10 px slot.
+            // nX then starts 4 px into each 10 px slot.
             float fCandleWidth = 0.9f * r.Width / nDataPoints;
 
             for (int i = nStartPoint; i < nDataPoints + nStartPoint; i++)
@@ -646,30 +643,30 @@ namespace BrameRo.Indicators
                 {
                     // The visible range can run before the data or past the end of either line.
                     // Those bars are skipped rather than indexed.
-                    if (i < 0 || i > oLine1.m_arData.Count - 1 || i > oLine2.m_arData.Count - 1)
+                    if (i < 0 || i > oSenkouALine.m_arData.Count - 1 || i > oSenkouBLine.m_arData.Count - 1)
                     {
                         continue;
                     }
 
-                    float fValue1 = (float)oLine1.m_arData[i];
-                    float fValue2 = (float)oLine2.m_arData[i];
+                    float fSenkouA = (float)oSenkouALine.m_arData[i];
+                    float fSenkouB = (float)oSenkouBLine.m_arData[i];
 
                     // A segment is drawn only where both leading lines have a value, so the empty
                     // Period2 prefix leaves no shading.
-                    if (fValue1 != float.MinValue && fValue2 != float.MinValue)
+                    if (fSenkouA != float.MinValue && fSenkouB != float.MinValue)
                     {
-                        int X = (int)(fCandleWidth / 2.0f) + r.X + r.Width * (i - nStartPoint) / nDataPoints;
-                        int Y1 = r.Bottom - (int)(fCFk * (fValue1 - m_fLocalMin));
-                        int Y2 = r.Bottom - (int)(fCFk * (fValue2 - m_fLocalMin));
-                        // Screen Y grows downward, so Y1 < Y2 means line 2 lies above line 3. That
+                        int nX = (int)(fCandleWidth / 2.0f) + r.X + r.Width * (i - nStartPoint) / nDataPoints;
+                        int nY1 = r.Bottom - (int)(fScaleFactor * (fSenkouA - m_fLocalMin));
+                        int nY2 = r.Bottom - (int)(fScaleFactor * (fSenkouB - m_fLocalMin));
+                        // Screen Y grows downward, so nY1 < nY2 means line 2 lies above line 3. That
                         // case uses line 2's pen; otherwise line 3's pen is used.
-                        if (Y1 < Y2)
+                        if (nY1 < nY2)
                         {
-                            g.DrawLine(oPen1, X, Y1, X, Y2);
+                            g.DrawLine(oSenkouAPen, nX, nY1, nX, nY2);
                         }
                         else
                         {
-                            g.DrawLine(oPen2, X, Y1, X, Y2);
+                            g.DrawLine(oSenkouBPen, nX, nY1, nX, nY2);
                         }
                     }
                 }
@@ -682,8 +679,8 @@ namespace BrameRo.Indicators
                     Program.ExceptionMessage(ex);
                 }
             }
-            oPen1.Dispose();
-            oPen2.Dispose();
+            oSenkouAPen.Dispose();
+            oSenkouBPen.Dispose();
 
         }
 
