@@ -19,7 +19,6 @@ namespace BrameRo.Indicators
         private enum FRACTAL_COLOR { DOWN, COMMON, UP, EMPTY };
         private enum FRACTAL_COVER { TOP, BOTTOM, NONE };
 
-        CultureInfo m_oCulture = new CultureInfo("en-US");
         public Color m_oColor1 = Color.Blue;
         public Color m_oColor2 = Color.Red;
         public Color m_oColor3 = Color.Green;
@@ -29,7 +28,7 @@ namespace BrameRo.Indicators
         /// Highest index where a fractal was last found, so CalculateLastValue can rescan a short
         /// window instead of the whole history.
         /// </summary>
-        int LastCandleIndex = 2;
+        int m_nLastFractalIndex = 2;
 
         /// <summary>
         /// Both lists hold one entry per candle in the symbol; Draw and PaintFractalRow index them
@@ -126,31 +125,27 @@ namespace BrameRo.Indicators
              
             CSymbol oSymbol = m_oGraphic.m_oSymbol;
             int nStartIndex = m_oGraphic.m_nStartIndex;
-            // Named as an end index but holds the number of visible candles; the loop runs from
-            // nStartIndex for that many candles.
-            int nEndIndex = m_oGraphic.m_nScreenDataPoints;
+            int nDataPoints = m_oGraphic.m_nScreenDataPoints;
             // Takes the chart's vertical range so the marks line up with the candles drawn on the
             // same scale.
             m_fLocalMin = m_oGraphic.m_fLocalMin;
             m_fLocalMax = m_oGraphic.m_fLocalMax;
             // Pixels per price unit; a flat range (max equal to min) gives an infinite factor.
-            float fScaleFactor = (float)r.Height / (m_fLocalMax - m_fLocalMin);
+            float fScaleFactor = r.Height / (m_fLocalMax - m_fLocalMin);
 
-            // The pen names do not follow their colours: the "red" pen uses m_oColor2 and the
-            // "green" pen uses m_oColor1.
-            Pen oRedPen = new Pen(m_oColor2);
-            Pen oGreenPen = new Pen(m_oColor1);
-            Pen oLightGreenPen = new Pen(m_oColor3);
-            Pen oGreyPen = new Pen(m_oColor4);
+            Pen oDownPen = new Pen(m_oColor2);
+            Pen oUpPen = new Pen(m_oColor1);
+            Pen oCommonPen = new Pen(m_oColor3);
+            Pen oEmptyPen = new Pen(m_oColor4);
             
-            oRedPen.Width = m_nLineWidth;
-            oGreenPen.Width = m_nLineWidth;
-            oLightGreenPen.Width = m_nLineWidth;
-            oGreyPen.Width = m_nLineWidth;
+            oDownPen.Width = m_nLineWidth;
+            oUpPen.Width = m_nLineWidth;
+            oCommonPen.Width = m_nLineWidth;
+            oEmptyPen.Width = m_nLineWidth;
 
             // Each candle gets 90% of its slot; nX puts the mark in the middle of that width.
-            float fCandleWidth = (float)(0.9 * r.Width / nEndIndex);
-            for (int i = nStartIndex; i < nEndIndex + nStartIndex; i++)
+            float fCandleWidth = (float)(0.9 * r.Width / nDataPoints);
+            for (int i = nStartIndex; i < nDataPoints + nStartIndex; i++)
             {
                 try
                 {
@@ -166,35 +161,33 @@ namespace BrameRo.Indicators
                     // Blank free-space candles hold MinValue and are skipped.
                     if (fDataHigh != float.MinValue && fDataLow != float.MinValue)
                     {
-                        int nX = (int)(fCandleWidth / 2) + r.X + r.Width * (i - nStartIndex) / (nEndIndex);
+                        int nX = (int)(fCandleWidth / 2) + r.X + r.Width * (i - nStartIndex) / (nDataPoints);
                         // Screen Y grows downward, so the high gives the smaller Y.
-                        int nY_holder = r.Bottom - (int)(fScaleFactor * (fDataHigh - m_fLocalMin));
-                        int nY = r.Bottom - (int)(fScaleFactor * (fDataLow - m_fLocalMin));
+                        int nYHigh = r.Bottom - (int)(fScaleFactor * (fDataHigh - m_fLocalMin));
+                        int nYLow = r.Bottom - (int)(fScaleFactor * (fDataLow - m_fLocalMin));
                         
-                        FRACTAL_COLOR oColor = (FRACTAL_COLOR)m_arColorData[i];
-                        switch (oColor)
+                        switch ((FRACTAL_COLOR)m_arColorData[i])
                         {
-                            case FRACTAL_COLOR.DOWN: g.DrawLine(oRedPen, nX, nY_holder, nX, nY); break;
-                            case FRACTAL_COLOR.COMMON: g.DrawLine(oLightGreenPen, nX, nY_holder, nX, nY); break;
-                            case FRACTAL_COLOR.UP: g.DrawLine(oGreenPen, nX, nY_holder, nX, nY); break;
-                            case FRACTAL_COLOR.EMPTY: g.DrawLine(oGreyPen, nX, nY_holder, nX, nY); break;
+                            case FRACTAL_COLOR.DOWN: g.DrawLine(oDownPen, nX, nYHigh, nX, nYLow); break;
+                            case FRACTAL_COLOR.COMMON: g.DrawLine(oCommonPen, nX, nYHigh, nX, nYLow); break;
+                            case FRACTAL_COLOR.UP: g.DrawLine(oUpPen, nX, nYHigh, nX, nYLow); break;
+                            case FRACTAL_COLOR.EMPTY: g.DrawLine(oEmptyPen, nX, nYHigh, nX, nYLow); break;
                         }
 
-                        FRACTAL_COVER oCover = (FRACTAL_COVER)m_arCoverData[i];
-                        switch (oCover)
+                        switch ((FRACTAL_COVER)m_arCoverData[i])
                         {
                             case FRACTAL_COVER.TOP:
                                 {
                                     // The chevrons sit 5 to 8 pixels past the candle end and span
                                     // one candle width.
-                                    g.DrawLine(oGreenPen, nX, nY_holder - 8, nX - (int)(fCandleWidth / 2), nY_holder - 5);
-                                    g.DrawLine(oGreenPen, nX, nY_holder - 8, nX + (int)(fCandleWidth / 2), nY_holder - 5);
+                                    g.DrawLine(oUpPen, nX, nYHigh - 8, nX - (int)(fCandleWidth / 2), nYHigh - 5);
+                                    g.DrawLine(oUpPen, nX, nYHigh - 8, nX + (int)(fCandleWidth / 2), nYHigh - 5);
                                     break;
                                 }
                             case FRACTAL_COVER.BOTTOM:
                                 {
-                                    g.DrawLine(oRedPen, nX, nY + 8, nX - (int)(fCandleWidth / 2), nY + 5);
-                                    g.DrawLine(oRedPen, nX, nY + 8, nX + (int)(fCandleWidth / 2), nY + 5);
+                                    g.DrawLine(oDownPen, nX, nYLow + 8, nX - (int)(fCandleWidth / 2), nYLow + 5);
+                                    g.DrawLine(oDownPen, nX, nYLow + 8, nX + (int)(fCandleWidth / 2), nYLow + 5);
                                     break;
                                 }
                         }
@@ -207,10 +200,10 @@ namespace BrameRo.Indicators
                     Program.ExceptionMessage(oEx);
                 }
             }
-            oRedPen.Dispose();
-            oGreenPen.Dispose();
-            oLightGreenPen.Dispose();
-            oGreyPen.Dispose();
+            oDownPen.Dispose();
+            oUpPen.Dispose();
+            oCommonPen.Dispose();
+            oEmptyPen.Dispose();
         }
 
 
@@ -256,13 +249,13 @@ namespace BrameRo.Indicators
                         if (fHighCurrent >= fHighNext1 && fHighCurrent >= fHighNext2 && fHighCurrent >= fHighPrevious1 && fHighCurrent >= fHighPrevious2)
                         {
                             PaintFractalRow(i, true);
-                            LastCandleIndex = i;
+                            m_nLastFractalIndex = i;
                         }
                         // 2 вариант - свечка с минимумом
                         if (fLowCurrent <= fLowNext1 && fLowCurrent <= fLowNext2 && fLowCurrent <= fLowPrevious1 && fLowCurrent <= fLowPrevious2)
                         {
                             PaintFractalRow(i, false);
-                            LastCandleIndex = i;
+                            m_nLastFractalIndex = i;
                         }
                     }
                 }
@@ -291,7 +284,7 @@ namespace BrameRo.Indicators
             try
             {
                 // Math.Max keeps the start at 2 so i - 2 stays in range.
-                for (int i = Math.Max(2, LastCandleIndex - 10); i < oSymbol.m_arData.Count - 2; i++)
+                for (int i = Math.Max(2, m_nLastFractalIndex - 10); i < oSymbol.m_arData.Count - 2; i++)
                 {
                     float fHighCurrent = oSymbol.GetFieldData(i, SOURCE_FIELD.HIGH);
                     float fHighNext1 = oSymbol.GetFieldData(i + 1, SOURCE_FIELD.HIGH);
@@ -313,13 +306,13 @@ namespace BrameRo.Indicators
                             if (fHighCurrent >= fHighNext1 && fHighCurrent >= fHighNext2 && fHighCurrent >= fHighPrevious1 && fHighCurrent >= fHighPrevious2)
                             {
                                 PaintFractalRow(i, true);
-                                LastCandleIndex = i;
+                                m_nLastFractalIndex = i;
                             }
                             // 2 вариант - свечка с минимумом
                             if (fLowCurrent <= fLowNext1 && fLowCurrent <= fLowNext2 && fLowCurrent <= fLowPrevious1 && fLowCurrent <= fLowPrevious2)
                             {
                                 PaintFractalRow(i, false);
-                                LastCandleIndex = i;
+                                m_nLastFractalIndex = i;
                             }
                         }
                     }
@@ -327,7 +320,7 @@ namespace BrameRo.Indicators
             }
             catch (Exception oEx)
             {
-                Program.Log("Фрактал - Ошибка при попытке обновления индикатора: " + oEx.Message.ToString());
+                Program.Log("Фрактал - Ошибка при попытке обновления индикатора: " + oEx.Message);
             }
 
         }
