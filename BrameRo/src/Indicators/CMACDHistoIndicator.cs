@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
@@ -52,11 +51,11 @@ namespace BrameRo.Indicators
         /// <summary>
         /// Массив с данными MACD.
         /// </summary>
-        private ArrayList arMACDData;
+        private ArrayList m_arMACDData;
         /// <summary>
         /// Массив с данными сигнальной линии.
         /// </summary>
-        private ArrayList arMACDSignalData;
+        private ArrayList m_arSignalData;
 
         /// <summary>
         /// Draws a single histogram line: MACD minus its signal line, with a zero guide level.
@@ -186,24 +185,24 @@ namespace BrameRo.Indicators
         public override void CalculateData()
         {
             base.CalculateData();
-            arMACDData = new ArrayList();
-            arMACDSignalData = new ArrayList();
-            CMACDIndicator.CalculateMACDIndicator(m_oGraphic.m_oSymbol, m_nField, arMACDData, m_nPeriod1, m_nPeriod2);
-            CMAIndicator.CalculateMAIndicator(arMACDData, arMACDSignalData, m_nType, m_nPeriod3, 0);
-            for (int i = 0; i < arMACDData.Count; i++)
+            m_arMACDData = new ArrayList();
+            m_arSignalData = new ArrayList();
+            CMACDIndicator.CalculateMACDIndicator(m_oGraphic.m_oSymbol, m_nField, m_arMACDData, m_nPeriod1, m_nPeriod2);
+            CMAIndicator.CalculateMAIndicator(m_arMACDData, m_arSignalData, m_nType, m_nPeriod3, 0);
+            for (int i = 0; i < m_arMACDData.Count; i++)
             {
-                float l_Value = float.MinValue;
+                float fHisto = float.MinValue;
                 // Bars are added only where a signal value exists, so the histogram can be shorter
                 // than the MACD list.
-                if (i <= (arMACDSignalData.Count - 1))
+                if (i <= (m_arSignalData.Count - 1))
                 {
-                    float temp1 = (float)arMACDData[i];
-                    float temp2 = (float)arMACDSignalData[i];
-                    if (temp1 != float.MinValue && temp2 != float.MinValue)
+                    float fMACD = (float)m_arMACDData[i];
+                    float fSignal = (float)m_arSignalData[i];
+                    if (fMACD != float.MinValue && fSignal != float.MinValue)
                     {
-                        l_Value = temp1 - temp2;
+                        fHisto = fMACD - fSignal;
                     }
-                    m_arIndicatorLines[0].m_arData.Add(l_Value);
+                    m_arIndicatorLines[0].m_arData.Add(fHisto);
                 }
             }
         }
@@ -223,52 +222,52 @@ namespace BrameRo.Indicators
                     m_arIndicatorLines[0].m_arData.Add(float.MinValue);
                 // The full calculation also gave the blank candles entries, which the base call has
                 // taken off the histogram; the MACD and signal lists are cut to the same length.
-                arMACDData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, arMACDData.Count - m_arIndicatorLines[0].m_arData.Count);
-                arMACDSignalData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, arMACDSignalData.Count - m_arIndicatorLines[0].m_arData.Count);
+                m_arMACDData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, m_arMACDData.Count - m_arIndicatorLines[0].m_arData.Count);
+                m_arSignalData.RemoveRange(m_arIndicatorLines[0].m_arData.Count, m_arSignalData.Count - m_arIndicatorLines[0].m_arData.Count);
                 // Equal counts mean the last candle was updated in place, so its MACD, signal and
                 // bar are removed before recomputing.
-                if (m_oGraphic.m_oSymbol.m_arData.Count == arMACDData.Count)
+                if (m_oGraphic.m_oSymbol.m_arData.Count == m_arMACDData.Count)
                 {
-                    arMACDData.RemoveAt(arMACDData.Count - 1);
-                    arMACDSignalData.RemoveAt(arMACDSignalData.Count - 1);
+                    m_arMACDData.RemoveAt(m_arMACDData.Count - 1);
+                    m_arSignalData.RemoveAt(m_arSignalData.Count - 1);
                     m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count - 1);
                 }
-                ArrayList arMA1 = new ArrayList();
-                ArrayList arMA2 = new ArrayList();
+                ArrayList arFastMA;
+                ArrayList arSlowMA;
                 // Both averages here are always exponential, whatever m_nType is, and are computed
                 // over all the candles, as in CalculateData.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA1, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMA2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                float l_MacdData = float.MinValue;
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arFastMA, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arSlowMA, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                float fMACD = float.MinValue;
                 // Only the final average value is kept. An empty marker from either average makes
                 // the new MACD point empty too.
-                float l_MacdFastMaValue = (float)arMA1[arMA1.Count - 1];
-                float l_MacdFastMaValue1 = (float)arMA2[arMA2.Count - 1];
-                if (l_MacdFastMaValue != float.MinValue && l_MacdFastMaValue1 != float.MinValue)
+                float fFastMA = (float)arFastMA[arFastMA.Count - 1];
+                float fSlowMA = (float)arSlowMA[arSlowMA.Count - 1];
+                if (fFastMA != float.MinValue && fSlowMA != float.MinValue)
                 {
-                    l_MacdData = l_MacdFastMaValue - l_MacdFastMaValue1;
+                    fMACD = fFastMA - fSlowMA;
                 }
-                arMACDData.Add(l_MacdData);
+                m_arMACDData.Add(fMACD);
                 // The signal point uses m_nType over all the MACD values, as CalculateData does.
-                List<float> temp = CMathematics.CalculateMA(arMACDData, m_nType, m_nPeriod3, 0, arMACDData.Count - 1);
-                arMACDSignalData.Add(temp[temp.Count - 1]);
+                List<float> arSignal = CMathematics.CalculateMA(m_arMACDData, m_nType, m_nPeriod3, 0, m_arMACDData.Count - 1);
+                m_arSignalData.Add(arSignal[arSignal.Count - 1]);
                 // This loop runs once, for the last index. It expects the signal list to be the
                 // same length as the MACD list.
-                for (int i = arMACDData.Count - 1; i < arMACDData.Count; i++)
+                for (int i = m_arMACDData.Count - 1; i < m_arMACDData.Count; i++)
                 {
-                    float l_Value = float.MinValue;
-                    float temp1 = (float)arMACDData[i];
-                    float temp2 = (float)arMACDSignalData[i];
-                    if (temp1 != float.MinValue && temp2 != float.MinValue)
+                    float fHisto = float.MinValue;
+                    float fLastMACD = (float)m_arMACDData[i];
+                    float fLastSignal = (float)m_arSignalData[i];
+                    if (fLastMACD != float.MinValue && fLastSignal != float.MinValue)
                     {
-                        l_Value = temp1 - temp2;
+                        fHisto = fLastMACD - fLastSignal;
                     }
-                    m_arIndicatorLines[0].m_arData.Add(l_Value);
+                    m_arIndicatorLines[0].m_arData.Add(fHisto);
                 }
             }
             catch (Exception ex)
             {
-                Program.Log("Ошибка при попытке обновления MACDHist-индикатора " + ex.Message.ToString());
+                Program.Log("Ошибка при попытке обновления MACDHist-индикатора " + ex.Message);
             }
         }
 
