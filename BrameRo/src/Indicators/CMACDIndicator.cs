@@ -197,23 +197,23 @@ namespace BrameRo.Indicators
         /// </summary>
         public static void CalculateMACDIndicator(CSymbol oSymbol, SOURCE_FIELD nField, System.Collections.ArrayList arData, int nPeriod1, int nPeriod2)
         {
-            System.Collections.ArrayList Data1 = new System.Collections.ArrayList();
-            System.Collections.ArrayList Data2 = new System.Collections.ArrayList();
+            System.Collections.ArrayList arFastMA = new System.Collections.ArrayList();
+            System.Collections.ArrayList arSlowMA = new System.Collections.ArrayList();
             // Both averages are always exponential here, whatever type is chosen on the page.
-            CMAIndicator.CalculateMAIndicator(oSymbol, nField, Data1, MA_TYPE.EXPONENTIAL, nPeriod1, 0);
-            CMAIndicator.CalculateMAIndicator(oSymbol, nField, Data2, MA_TYPE.EXPONENTIAL, nPeriod2, 0);
+            CMAIndicator.CalculateMAIndicator(oSymbol, nField, arFastMA, MA_TYPE.EXPONENTIAL, nPeriod1, 0);
+            CMAIndicator.CalculateMAIndicator(oSymbol, nField, arSlowMA, MA_TYPE.EXPONENTIAL, nPeriod2, 0);
             // Cleared only after both averages are computed, so arData always ends up rebuilt from
             // scratch.
             arData.Clear();
-            for (int i = 0; i < Data1.Count; i++)
+            for (int i = 0; i < arFastMA.Count; i++)
             {
                 Single fData = Single.MinValue;
                 // Only indexes present in both averages are written, so arData is as long as the
                 // shorter of the two.
-                if (i <= Data2.Count - 1)
+                if (i <= arSlowMA.Count - 1)
                 {
-                    Single fData1 = (Single)(Data1[i]);
-                    Single fData2 = (Single)(Data2[i]);
+                    Single fData1 = (Single)(arFastMA[i]);
+                    Single fData2 = (Single)(arSlowMA[i]);
                     if (fData1 != Single.MinValue && fData2 != Single.MinValue)
                         fData = fData1 - fData2;
                     arData.Add(fData);
@@ -249,27 +249,27 @@ namespace BrameRo.Indicators
                     if (m_arIndicatorLines[1].m_arData.Count > 0)
                         m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
                 }
-                System.Collections.ArrayList arData1 = new System.Collections.ArrayList();
-                System.Collections.ArrayList arData2 = new System.Collections.ArrayList();
+                System.Collections.ArrayList arFastMA;
+                System.Collections.ArrayList arSlowMA;
                 // Averages all the candles, so the exponential values start from the same history
                 // as in the full rebuild.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData1, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arData2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arFastMA, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arSlowMA, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 Single fData = Single.MinValue;
-                Single fData1 = (Single)(arData1[arData1.Count - 1]);
-                Single fData2 = (Single)(arData2[arData2.Count - 1]);
+                Single fData1 = (Single)(arFastMA[arFastMA.Count - 1]);
+                Single fData2 = (Single)(arSlowMA[arSlowMA.Count - 1]);
                 if (fData1 != Single.MinValue && fData2 != Single.MinValue)
                     fData = fData1 - fData2;
                 m_arIndicatorLines[0].m_arData.Add(fData);
                 // The signal line is rebuilt with m_nType over the whole line, as CalculateData
                 // does.
-                List<Single> arData = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
-                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(arData);
+                List<Single> arSignal = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
+                m_arIndicatorLines[1].m_arData = LogicMehanic.CConverter.ListToArrayList(arSignal);
             }
             catch (Exception ex)
             {
                 // Any failure is logged and the lines are left as they were at that moment.
-                BrameRo.Program.Log("Ошибка при попытке обновления MACD-индикатора " + ex.Message.ToString());
+                BrameRo.Program.Log("Ошибка при попытке обновления MACD-индикатора " + ex.Message);
             }
         }
         public override void ShowProperties()
