@@ -111,7 +111,7 @@ namespace BrameRo.Indicators
             this.AlligatorSourceFieldCombo = new System.Windows.Forms.ComboBox();
             // Each group of controls shares the same Page and reuses the same label coordinates;
             // the groups differ only by the X position of their input column (125 for lips, 150
-            // for teeth, 175 for jaw).
+            // for teeth, 175 for jaw), except the lips type combo, which sits at 75.
             Page.Controls.Add(AlligatorSourceFieldCombo);
             Page.Controls.Add(label18);
             Page.Controls.Add(AlligatorLipsColorBox);
@@ -427,7 +427,7 @@ namespace BrameRo.Indicators
                 // Each line is put back to one entry per candle plus its shift, so the newest
                 // candle has an entry in every line, which the check below replaces.
                 int[] arTimeShifts = { m_nTimeShift1, m_nTimeShift2, m_nTimeShift3 };
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < arTimeShifts.Length; i++)
                     while (m_arIndicatorLines[i].m_arData.Count < m_oGraphic.m_oSymbol.m_arData.Count + Math.Max(arTimeShifts[i], 0))
                         m_arIndicatorLines[i].m_arData.Add(float.MinValue);
                 // The jaw line holds one value per candle plus m_nTimeShift1 shifted entries. When
@@ -440,18 +440,17 @@ namespace BrameRo.Indicators
                     m_arIndicatorLines[1].m_arData.RemoveAt(m_arIndicatorLines[1].m_arData.Count - 1);
                     m_arIndicatorLines[2].m_arData.RemoveAt(m_arIndicatorLines[2].m_arData.Count - 1);
                 }
-                float fValue1 = 0F, fValue2 = 0F, fValue3 = 0F;
-                List<float> values1 = new List<float>(), values2 = new List<float>(), values3 = new List<float>();
+                float fValue1, fValue2, fValue3;
                 // Takes all the values of the source field, so an exponential average has the
                 // same history as in CalculateData.
-                values1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                values2 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
-                values3 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
+                List<float> arValues1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                List<float> arValues2 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
+                List<float> arValues3 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count  - 1);
                 // The last element of the moving average is the value for the newest candle; a
                 // simple or weighted one over fewer candles than its period is float.MinValue.
-                fValue1 = CMathematics.CalculateMA(values1, m_nType1, m_nAverangingPeriod1, 0, values1.Count - 1)[values1.Count - 1];
-                fValue2 = CMathematics.CalculateMA(values2, m_nType2, m_nAverangingPeriod2, 0, values2.Count - 1)[values2.Count - 1];
-                fValue3 = CMathematics.CalculateMA(values3, m_nType3, m_nAverangingPeriod3, 0, values3.Count - 1)[values3.Count - 1];
+                fValue1 = CMathematics.CalculateMA(arValues1, m_nType1, m_nAverangingPeriod1, 0, arValues1.Count - 1)[arValues1.Count - 1];
+                fValue2 = CMathematics.CalculateMA(arValues2, m_nType2, m_nAverangingPeriod2, 0, arValues2.Count - 1)[arValues2.Count - 1];
+                fValue3 = CMathematics.CalculateMA(arValues3, m_nType3, m_nAverangingPeriod3, 0, arValues3.Count - 1)[arValues3.Count - 1];
                 m_arIndicatorLines[0].m_arData.Add(fValue1);
                 m_arIndicatorLines[1].m_arData.Add(fValue2);
                 m_arIndicatorLines[2].m_arData.Add(fValue3);
@@ -460,7 +459,7 @@ namespace BrameRo.Indicators
             {
                 // Any failure is only logged, so a line can be left one entry short after its last
                 // value was removed above.
-                Program.Log("Ошибка при попытке обнавления индикатора Aligator " + error.Message.ToString());
+                Program.Log("Ошибка при попытке обнавления индикатора Aligator " + error.Message);
             }
         }
 
