@@ -330,7 +330,7 @@ namespace BrameRo.Indicators
             {
                 // An exception leaves the lines as far as they got, so the lines may differ in
                 // length until the next full recalculation.
-                Program.Log("Ошибка при попытке обновления индикатора Болинджера - " + ex.Message.ToString());
+                Program.Log("Ошибка при попытке обновления индикатора Болинджера - " + ex.Message);
             }
 		}
 		
