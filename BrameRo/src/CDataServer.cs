@@ -190,12 +190,12 @@ namespace BrameRo
                                 for (int i = 0; i < nRows; i++)
                                 {
                                     string sInstrumentName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd('\0');
-                                    ushort nDivisor = oReader.ReadUInt16();
-                                    short nReverse = oReader.ReadInt16();
-                                    short nPrecisionDigits = oReader.ReadInt16();
-                                    ushort nPriceStep = oReader.ReadUInt16();
+                                    ushort nSpread = oReader.ReadUInt16();
+                                    short nLongSwap = oReader.ReadInt16();
+                                    short nShortSwap = oReader.ReadInt16();
+                                    ushort nPipsPrice = oReader.ReadUInt16();
 
-                                    CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sInstrumentName, nDivisor, nReverse, nPrecisionDigits, nPriceStep);
+                                    CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sInstrumentName, nSpread, nLongSwap, nShortSwap, nPipsPrice);
                                     m_arInstrumentInfos.Add(oInstrumentInfo);
                                 }
                                 break;

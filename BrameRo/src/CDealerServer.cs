@@ -235,13 +235,13 @@ namespace BrameRo
                                         for (int i = 0; i < nCount; i++)
                                         {
                                             string sName = Program.m_oEncoding.GetString(binReader.ReadBytes(7), 0, 7).TrimEnd('\0');
-                                            UInt16 nLotSize = binReader.ReadUInt16();
-                                            Int16 nLowerLimitOfVolumeForOneOrder = binReader.ReadInt16();
-                                            Int16 nUpperLimitOfVolumeForOneOrder = binReader.ReadInt16();
-                                            UInt16 nDivisor = binReader.ReadUInt16();
+                                            UInt16 nSpread = binReader.ReadUInt16();
+                                            Int16 nLongSwap = binReader.ReadInt16();
+                                            Int16 nShortSwap = binReader.ReadInt16();
+                                            UInt16 nPipsPrice = binReader.ReadUInt16();
                                             CInstrumentInfo oInstrumentInfo =
-                                                new CInstrumentInfo(sName, nLotSize, nLowerLimitOfVolumeForOneOrder,
-                                                                    nUpperLimitOfVolumeForOneOrder, nDivisor);
+                                                new CInstrumentInfo(sName, nSpread, nLongSwap,
+                                                                    nShortSwap, nPipsPrice);
                                             Program.m_oDataServer.m_arInstrumentInfos.Add(oInstrumentInfo);
                                         }
                                         break;

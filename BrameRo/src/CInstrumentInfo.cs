@@ -15,12 +15,12 @@ namespace BrameRo
         {
         }
 
-        public CInstrumentInfo(string sName, ushort nSpread, short nLong, short nShort, ushort nPipsPrice)
+        public CInstrumentInfo(string sName, ushort nSpread, short nLongSwap, short nShortSwap, ushort nPipsPrice)
         {
             m_sName = sName;
             m_nSpread = nSpread;
-            m_nLongSwap = nLong;
-            m_nShortSwap = nShort;
+            m_nLongSwap = nLongSwap;
+            m_nShortSwap = nShortSwap;
             m_nPipsPrice = nPipsPrice;
         }
 
