@@ -296,18 +296,18 @@ namespace BrameRo
 								// In this variant the price is a 16-bit integer, while
 								// ntChangePos2 sends a float rate.
 								ushort nPrice1 = oReader.ReadUInt16();
-								CInstrument oInstrument3 = GetInstrument(nInstrumentID1);
+								CInstrument oInstrument1 = GetInstrument(nInstrumentID1);
 								// Updates for instruments not yet in m_arInstruments are dropped
 								// entirely, so the instrument list has to arrive before position
 								// changes.
-								if (oInstrument3 != null)
+								if (oInstrument1 != null)
 								{
 									// A zero lot means the position was closed and is removed; any
 									// other lot creates or overwrites the position for that
 									// instrument.
 									if (fLot1 != 0)
 									{
-										CPosition oPosition = m_oAccount.GetPosition(oInstrument3);
+										CPosition oPosition = m_oAccount.GetPosition(oInstrument1);
 										if (oPosition == null)
 										{
 											oPosition = new CPosition();
@@ -319,10 +319,10 @@ namespace BrameRo
 									}
 									else
 									{
-										CPosition oPosition1 = m_oAccount.GetPosition(oInstrument3);
-										if (oPosition1 != null)
+										CPosition oPosition = m_oAccount.GetPosition(oInstrument1);
+										if (oPosition != null)
 										{
-											m_oAccount.DeletePosition(oPosition1);
+											m_oAccount.DeletePosition(oPosition);
 										}
 									}
 									m_oAccount.SubscribePositionsInstruments();
@@ -352,10 +352,10 @@ namespace BrameRo
 									}
 									else
 									{
-										CPosition oPosition1 = m_oAccount.GetPosition(oInstrument2);
-										if (oPosition1 != null)
+										CPosition oPosition = m_oAccount.GetPosition(oInstrument2);
+										if (oPosition != null)
 										{
-											m_oAccount.DeletePosition(oPosition1);
+											m_oAccount.DeletePosition(oPosition);
 										}
 									}
 									m_oAccount.SubscribePositionsInstruments();
@@ -412,8 +412,8 @@ namespace BrameRo
 							case PACKET_ID.ntRestricts:
 								m_oAccount.m_arRectricts.Clear();
 								// Records are 8 bytes: 1+2+1+4.
-								int n = nPacketLength / 8;
-								for (int i = 0; i < n; i++)
+								int nCount = nPacketLength / 8;
+								for (int i = 0; i < nCount; i++)
 								{
 									CRestrict oRestrict = new CRestrict();
 									oRestrict.nInstrumentID = oReader.ReadByte();
@@ -469,21 +469,21 @@ namespace BrameRo
 							case PACKET_ID.ntUserSpecalCondition:
                                 ushort nFirmID2 = oReader.ReadUInt16();
                                 // Read only to move past it.
-                                float fNeedLologin = oReader.ReadSingle();
+                                float fIgnore = oReader.ReadSingle();
                                 WORK_STATION nWorkStation = (WORK_STATION)oReader.ReadByte();
                                 ushort nMessageLength = oReader.ReadUInt16();
                                 // Starts as an empty string.
-                                string sMessage1 = new string(' ', 0);
+                                string sConditionText = new string(' ', 0);
                                 try
                                 {
                                     // The text is read as 16-bit characters. The first character
                                     // is read before the loop, so nMessageLength/2 + 1 characters
                                     // are taken; running out of data is swallowed by the empty
                                     // catch.
-                                    sMessage1 = new string((char)oReader.ReadUInt16(), 1);
+                                    sConditionText = new string((char)oReader.ReadUInt16(), 1);
                                     for (int i = 0; i < nMessageLength / 2; i++)
                                     {
-                                        sMessage1 += (char)oReader.ReadUInt16();
+                                        sConditionText += (char)oReader.ReadUInt16();
                                     }
                                 }
                                 catch
@@ -492,7 +492,7 @@ namespace BrameRo
                                 switch (nWorkStation)
                                 {
                                     case WORK_STATION.BLOCKED_USER:
-                                        Program.ShowErrorForm("Счет заблокирован", sMessage1);
+                                        Program.ShowErrorForm("Счет заблокирован", sConditionText);
                                         break;
 
                                     case WORK_STATION.NEED_TO_CHANGE_PWD:
@@ -612,15 +612,15 @@ namespace BrameRo
                 string sInfo = Resources.Version;
                 System.Text.Encoding utfEncoder = System.Text.Encoding.Unicode;
                 byte[] utfBytes = utfEncoder.GetBytes(sInfo);
-                // The length counts the language byte plus two bytes per UTF-16 character; for
+                // The length counts the format byte plus two bytes per UTF-16 character; for
                 // example, a 5-character version string gives 11.
                 ushort nPacketLength = (ushort)(sInfo.Length * 2 + 1);
-                byte nLanguageCode = 7;
+                byte nFormatID = (byte)TERMINAL_FORMAT.tfMOBILE;
                 MemoryStream oStream = new MemoryStream();
                 BinaryWriter oPackerWriter = new BinaryWriter(oStream);
                 oPackerWriter.Write((byte)nPacketID);
                 oPackerWriter.Write(nPacketLength);
-                oPackerWriter.Write(nLanguageCode);
+                oPackerWriter.Write(nFormatID);
                 oPackerWriter.Write(utfBytes);
                 oPackerWriter.Write((byte)nPacketID);
                 SendBuffer(oStream);
@@ -637,11 +637,11 @@ namespace BrameRo
             {
                 PACKET_ID nPacketID = PACKET_ID.ntLogin182;
                 // Version byte sent in the login frame.
-                byte nProtul3Version = 22;
-                byte[] arData1 = new byte[200];
+                byte nProtocolVersion = 22;
+                byte[] arBuffer = new byte[200];
                 byte nLanguageID = (byte)m_oAccount.language;
                 string sData = m_oAccount.sLogin + " " + m_oAccount.sPassword;
-                arData1 = Encrypt(Program.m_oEncoding.GetBytes(sData));
+                arBuffer = Encrypt(Program.m_oEncoding.GetBytes(sData));
                 // The length is 2 for the version and language bytes plus the character count of
                 // the login string. Only sData.Length encrypted bytes are written, so this assumes
                 // a single-byte encoding and that Encrypt does not shorten its output.
@@ -651,9 +651,9 @@ namespace BrameRo
 
                 oPackerWriter.Write((byte)nPacketID);
                 oPackerWriter.Write(nPacketLength);
-                oPackerWriter.Write(nProtul3Version);
+                oPackerWriter.Write(nProtocolVersion);
                 oPackerWriter.Write(nLanguageID);
-                oPackerWriter.Write(arData1, 0, sData.Length);
+                oPackerWriter.Write(arBuffer, 0, sData.Length);
                 oPackerWriter.Write((byte)nPacketID);
                 SendBuffer(oStream);
                 return true;
@@ -1020,14 +1020,13 @@ namespace BrameRo
             return true;
         }
 
-        public void ChangePassword(string sOldPassword, string sNewPassword,PACKET_ID tempPacketID)
+        public void ChangePassword(string sOldPassword, string sNewPassword,PACKET_ID nPacketID)
         {
             try
             {
-                PACKET_ID nPacketID = tempPacketID;
-                byte[] arData1 = new byte[1000];
+                byte[] arBuffer = new byte[1000];
                 string sData = sOldPassword + '\r' + sNewPassword;
-                arData1 = Encrypt(Program.m_oEncoding.GetBytes(sData));
+                arBuffer = Encrypt(Program.m_oEncoding.GetBytes(sData));
                 // The length equals the number of characters, which assumes one encrypted byte per
                 // character, as in UserLogin.
                 ushort nPacketLength = (ushort)(sData.Length);
@@ -1036,7 +1035,7 @@ namespace BrameRo
 
                 oPackerWriter.Write((byte)nPacketID);
                 oPackerWriter.Write(nPacketLength);
-                oPackerWriter.Write(arData1, 0, sData.Length);
+                oPackerWriter.Write(arBuffer, 0, sData.Length);
                 oPackerWriter.Write((byte)nPacketID);
                 SendBuffer(oStream);
             }
