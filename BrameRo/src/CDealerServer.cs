@@ -28,7 +28,7 @@ namespace BrameRo
         private PACKET_ID m_nPacketID;
         // Для reject 6 мобильного терминала учет того, не был ли он вызван   
         // внешними действиями вроде клика на кнопку маркет (bug 728)
-        private bool m_bReject6Enable = true;
+        private bool m_bRejectAfterDealEnable = true;
 
         private delegate void CloseMainFormDelegate();
         private delegate void OnConfirmIDOrderReceiveDelegate();
@@ -501,7 +501,7 @@ namespace BrameRo
                         case PACKET_ID.ntSoldNlf:
                             {
                                 m_oBuySellRequestInstrument = null;
-                                m_bReject6Enable = true;
+                                m_bRejectAfterDealEnable = true;
                                 int nInstrumentID = binReader.ReadByte(); int nIgnore = binReader.ReadUInt16();
                                 UInt16 nQuoteID = binReader.ReadUInt16();
                                 float fLot = binReader.ReadSingle();
@@ -613,7 +613,7 @@ namespace BrameRo
 
                                 if ((int)nReason >= Program.m_oLocalization.arsRejectReasons.Count)
                                 {
-                                    m_bReject6Enable = true;
+                                    m_bRejectAfterDealEnable = true;
                                     Program.Log("DealerServer receive ntReject. Code unknown: " + ((int)nReason).ToString());
                                     break;
                                 }
@@ -624,7 +624,7 @@ namespace BrameRo
                                 }
                                 if (nReason == REJECT_REASON.rrAfterDeal)
                                 {
-                                    if (!m_bReject6Enable)
+                                    if (!m_bRejectAfterDealEnable)
                                     {
                                         break;
                                     }
@@ -635,7 +635,7 @@ namespace BrameRo
                                 }
                                 else
                                 {
-                                    m_bReject6Enable = true;
+                                    m_bRejectAfterDealEnable = true;
                                     MessageBox.Show(Program.m_oLocalization.arsRejectReasons[(int)nReason]);
                                 }
                                 break;
@@ -1082,7 +1082,7 @@ namespace BrameRo
 
                 SendBuffer(mStream);
 
-                m_bReject6Enable = false;
+                m_bRejectAfterDealEnable = false;
 
             }
             catch (Exception error)
@@ -1118,7 +1118,7 @@ namespace BrameRo
 
                 SendBuffer(mStream);
 
-                m_bReject6Enable = false;
+                m_bRejectAfterDealEnable = false;
             }
             catch (Exception error)
             {
@@ -1276,8 +1276,8 @@ namespace BrameRo
                     while (m_arHostEndPoints.Count > 0)
                     {
                         Random oRand = new Random();
-                        int nPrimary = oRand.Next(0, m_arHostEndPoints.Count);
-                        IPEndPoint oEndPoint = m_arHostEndPoints[nPrimary];
+                        int nIndex = oRand.Next(0, m_arHostEndPoints.Count);
+                        IPEndPoint oEndPoint = m_arHostEndPoints[nIndex];
                         try
                         {
                             m_oSocket.Connect(oEndPoint);
@@ -1501,11 +1501,10 @@ namespace BrameRo
         }
 
         //CHANGE PASSWORD
-        public void ChangePassword(string sOldPassword, string sNewPassword, PACKET_ID tempPacketID)
+        public void ChangePassword(string sOldPassword, string sNewPassword, PACKET_ID nPacketID)
         {
             try
             {
-                PACKET_ID nPacketID = tempPacketID;
                 byte[] arBuffer = new Byte[1000];
                 string sTempStr = sOldPassword + "\r" + sNewPassword;
                 arBuffer = Encrypt(Program.m_oEncoding.GetBytes(sTempStr));
