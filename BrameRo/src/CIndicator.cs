@@ -145,10 +145,10 @@ namespace BrameRo
             fMax = (int)((fMax / fVertGridStep) - ((fMax < 0) ? 2.0 : 1) + 1) * fVertGridStep;
             int nNumCells = (int)((fMax - fMin) / fVertGridStep + 0.2);
             float fScale = height / (m_fLocalMax - m_fLocalMin);
-            Color left = m_oGraphic.m_gridColor;
-            Color itemColor = Color.FromArgb(Math.Max(0, left.R - 40), Math.Max(0, left.G - 40), Math.Max(0, left.B - 40));
-            Pen p = new Pen(left);
-            Pen p2 = new Pen(itemColor);
+            Color oGridColor = m_oGraphic.m_gridColor;
+            Color oDarkGridColor = Color.FromArgb(Math.Max(0, oGridColor.R - 40), Math.Max(0, oGridColor.G - 40), Math.Max(0, oGridColor.B - 40));
+            Pen oGridPen = new Pen(oGridColor);
+            Pen oDarkGridPen = new Pen(oDarkGridColor);
             if (m_fLocalMax != float.MinValue && m_fLocalMin != float.MaxValue)
             {
                 float fValue = fMin;
@@ -158,32 +158,32 @@ namespace BrameRo
                     int y = 1 + (int)(rect.Bottom - fScale * (fValue - m_fLocalMin));
                     if (y > rect.Top && y < rect.Bottom)
                     {
-                        string s = fValue.ToString("F" + m_nPrecisionDigits.ToString(), m_oCulture);
-                        oSize = g.MeasureString(s, oFont);
+                        string sValue = fValue.ToString("F" + m_nPrecisionDigits.ToString(), m_oCulture);
+                        oSize = g.MeasureString(sValue, oFont);
                         if (nWidth < oSize.Width + 2)
                         {
                             nWidth = (int)oSize.Width + 2;
                         }
                         if (Math.Abs(100.0 * fGridPrecision * (int)(Math.Abs(fValue) / (100.0 * fGridPrecision) + 0.5) - Math.Abs(fValue)) < fGridPrecision - fGridPrecision / 10)
                         {
-                            g.DrawLine(p2, rect.Right - 3, y, rect.Left, y);
-                            using (SolidBrush oBrush = new SolidBrush(itemColor))
-                                g.DrawString(s, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
+                            g.DrawLine(oDarkGridPen, rect.Right - 3, y, rect.Left, y);
+                            using (SolidBrush oBrush = new SolidBrush(oDarkGridColor))
+                                g.DrawString(sValue, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
                             continue;
                         }
 
-                        g.DrawLine(p, rect.Right - 3, y, rect.Left, y);
-                        using (SolidBrush oBrush = new SolidBrush(left))
-                            g.DrawString(s, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
+                        g.DrawLine(oGridPen, rect.Right - 3, y, rect.Left, y);
+                        using (SolidBrush oBrush = new SolidBrush(oGridColor))
+                            g.DrawString(sValue, oFont, oBrush, rect.Right - nWidth + 1, y + 2);
                     }
                 }
             }
-            g.DrawLine(p2, rect.Left, rect.Top, rect.Right, rect.Top);
+            g.DrawLine(oDarkGridPen, rect.Left, rect.Top, rect.Right, rect.Top);
             g.Clip = oPrevRegion;
             oPrevRegion.Dispose();
             oFont.Dispose();
-            p.Dispose();
-            p2.Dispose();
+            oGridPen.Dispose();
+            oDarkGridPen.Dispose();
             return nWidth;
         }
         public void OnDeleteIndicator(object sender, EventArgs e)
@@ -294,13 +294,13 @@ namespace BrameRo
             while (nNeeded > nRecv - oStream.Position)
             {
                 byte[] arBuffer = new byte[5000];
-                int nnRecv = m_oSocket.Receive(arBuffer);
-                if (nnRecv == 0)
+                int nRead = m_oSocket.Receive(arBuffer);
+                if (nRead == 0)
                     return false;
-                nRecv += nnRecv;
+                nRecv += nRead;
                 long nLastPosition = oStream.Position;
                 oStream.Seek(0, System.IO.SeekOrigin.End);
-                oStream.Write(arBuffer, 0, nnRecv);
+                oStream.Write(arBuffer, 0, nRead);
                 oStream.Seek(nLastPosition, System.IO.SeekOrigin.Begin);
             }
             return true;
