@@ -223,7 +223,7 @@ namespace BrameRo
 									// Lots come over the wire in hundredths, so a wire value of
 									// 150 is 1.5 lots.
 									oOrder.fLot = oReader.ReadSingle()/100;
-									oOrder.fPrice = (float)oReader.ReadUInt32();
+									oOrder.fPrice = oReader.ReadUInt32();
 									oOrder.nTypeID = oReader.ReadByte();
 									oOrder.nState = (ORDER_STATE)oReader.ReadByte();
                                     ushort nDate = oReader.ReadUInt16();
@@ -248,7 +248,7 @@ namespace BrameRo
 									CPosition oPosition = new CPosition();
 									oPosition.nInstrumentID = oReader.ReadByte();
 									oPosition.fLot = oReader.ReadSingle()/100;
-									oPosition.fRate = (float)oReader.ReadSingle();
+									oPosition.fRate = oReader.ReadSingle();
 									oPosition.fFullProfit = oReader.ReadSingle();
 									m_oAccount.AddPosition(oPosition);
 								}
@@ -265,7 +265,7 @@ namespace BrameRo
 									CPosition oPosition = new CPosition();
 									oPosition.nInstrumentID = oReader.ReadByte();
 									oPosition.fLot = oReader.ReadSingle()/100;
-									oPosition.fRate = (float)oReader.ReadUInt32();
+									oPosition.fRate = oReader.ReadUInt32();
 									m_oAccount.AddPosition(oPosition);
 								}
 								UpdateForm();
@@ -281,7 +281,7 @@ namespace BrameRo
 									CPosition oPosition = new CPosition();
 									oPosition.nInstrumentID = oReader.ReadByte();
 									oPosition.fLot = oReader.ReadSingle()/100;
-									oPosition.fRate = (float)oReader.ReadUInt32();
+									oPosition.fRate = oReader.ReadUInt32();
 									oPosition.fFullProfit = oReader.ReadSingle();
 									m_oAccount.AddPosition(oPosition);
 								}

@@ -401,7 +401,7 @@ namespace BrameRo
                         case PACKET_ID.ntChangePosNlf:
                             {
                                 binReader.ReadUInt16();
-                                int nInstrumentID = (int)binReader.ReadByte();
+                                int nInstrumentID = binReader.ReadByte();
                                 float fLot = binReader.ReadSingle();
                                 UInt16 nPrice = binReader.ReadUInt16();
 
@@ -510,7 +510,7 @@ namespace BrameRo
                                 {
                                     fLot *= 10000;
                                     string sMessage;
-                                    float fPrice = (float)nQuoteID / (float)oInstrument.nDivisor;
+                                    float fPrice = (float)nQuoteID / oInstrument.nDivisor;
                                     if (nPacketID == PACKET_ID.ntBoughtNlf)
                                     {
                                         sMessage = string.Format(Program.m_oLocalization.sYouBought, fLot.ToString(), oInstrument.sName, fPrice);
@@ -583,7 +583,7 @@ namespace BrameRo
 
                         case PACKET_ID.ntLoginReject:
                             {
-                                Byte nReason = (Byte)binReader.ReadByte();
+                                Byte nReason = binReader.ReadByte();
                                 m_oAccount.IsLogined = false;
 
                                 if ((nReason < 0) || (nReason >= Program.m_oLocalization.arsLoginRejectReasons.Count))
@@ -812,7 +812,7 @@ namespace BrameRo
                         case PACKET_ID.ntInstr:
                             {
                                 Program.m_oDataServer.m_arInstruments.Clear();
-                                int nCount = (int)nSize / 19;
+                                int nCount = nSize / 19;
                                 for (int i = 0; i < nCount; i++)
                                 {
                                     CInstrument oInstrument = new CInstrument();
@@ -820,8 +820,8 @@ namespace BrameRo
                                     oInstrument.sXQuote = Program.m_oEncoding.GetString(binReader.ReadBytes(7), 0, 7).TrimEnd('\0');
                                     oInstrument.nDivisor = binReader.ReadUInt16();
                                     oInstrument.nReverse = binReader.ReadByte();
-                                    oInstrument.nPrecisionDigits = (int)binReader.ReadByte();
-                                    oInstrument.nID = (int)binReader.ReadByte();
+                                    oInstrument.nPrecisionDigits = binReader.ReadByte();
+                                    oInstrument.nID = binReader.ReadByte();
                                     Program.m_oDataServer.m_arInstruments.Add(oInstrument);
                                 }
                                 m_oAccount.SubscribePositionsInstruments();
