@@ -912,7 +912,7 @@ namespace BrameRo
                         }
                         catch (SocketException se)
                         {
-                            if (se.NativeErrorCode.Equals(10035))
+                            if (se.NativeErrorCode == (int)SocketError.WouldBlock)
                             {
                                 Thread.Sleep(100);
                             }

@@ -1304,8 +1304,7 @@ namespace BrameRo
                             }
                              catch (SocketException oException)
                             {
-                                int errorCode = oException.NativeErrorCode;
-                                if (errorCode.Equals(10035))
+                                if (oException.NativeErrorCode == (int)SocketError.WouldBlock)
                                 {
                                     Thread.Sleep(100);
                                 }
