@@ -169,8 +169,7 @@ namespace BrameRo
                                 break;
 
                             case PACKET_ID.ntLoginAccept:
-                                ushort nLoginID = oReader.ReadUInt16();
-                                m_oAccount.nLoginID = nLoginID;
+                                m_oAccount.nLoginID = oReader.ReadUInt16();
                                 m_oAccount.IsLogined = true;
                                 m_oServerLoginedEvent.Set();
                                 // Init and the terminal info are sent only after a login is
@@ -381,10 +380,8 @@ namespace BrameRo
 								for (int i = 0; i < nRow; i++)
 								{
 									CInstrument oInstrument = new CInstrument();
-									string sName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7);
-									oInstrument.sName = sName.TrimEnd('\0');
-									string sXQuote = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7);
-									oInstrument.sXQuote = sXQuote.TrimEnd('\0');
+									oInstrument.sName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd('\0');
+									oInstrument.sXQuote = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd('\0');
 									oInstrument.nDivisor = oReader.ReadUInt16();
 									oInstrument.nReverse = oReader.ReadByte();
 									oInstrument.nPrecisionDigits = oReader.ReadByte();

@@ -339,8 +339,7 @@ namespace BrameRo
 
 					UInt16 nDate = binReader.ReadUInt16();
 					UInt16 nTime = binReader.ReadUInt16();
-					DateTime oDateTime = Program.IDSTimeToDateTime(nDate, nTime);
-					oOrder.dtDateTime = oDateTime;
+					oOrder.dtDateTime = Program.IDSTimeToDateTime(nDate, nTime);
 
 					oOrder.nLinkedOrder1ID = (int)binReader.ReadUInt32();
 					oOrder.nLinkedOrder2ID = (int)binReader.ReadUInt32();
@@ -476,9 +475,7 @@ namespace BrameRo
                         case PACKET_ID.ntLoginAccept:
                         case PACKET_ID.ntLoginAcceptCHGK:
                             {
-                                UInt16 nLoginID = binReader.ReadUInt16();
-
-                                m_oAccount.nLoginID = nLoginID;
+                                m_oAccount.nLoginID = binReader.ReadUInt16();
                                 m_oAccount.IsLogined = true;
 
                                 m_oServerLoginedEvent.Set();
