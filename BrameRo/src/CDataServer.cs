@@ -544,9 +544,8 @@ namespace BrameRo
                     return;
                 }
                 // The receive is re-armed after every buffer that parsed, so the link keeps
-                // listening; the length of 100000 assumes that the buffer in StateObject is at
-                // least that large.
-                oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000, SocketFlags.None, ReceiveCallback, oState);
+                // listening.
+                oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, ReceiveCallback, oState);
             }
             catch (SocketException)
             {
@@ -683,7 +682,7 @@ namespace BrameRo
                 }                
                 // Sends a ping every 10 seconds, starting after 10 seconds.
                 m_oKeepAliveTicker = new System.Threading.Timer(KeepAliveCallback, null, 10000, 10000);
-                m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000, SocketFlags.None, ReceiveCallback, oState);
+                m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, ReceiveCallback, oState);
             }
             catch (Exception oException)
             {

@@ -863,7 +863,7 @@ namespace BrameRo
                 if (oState.m_oSocket.Connected)
                 {
                     oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0,
-                                            100000, SocketFlags.None,
+                                            StateObject.m_nBufferSize, SocketFlags.None,
                                             new AsyncCallback(ReceiveCallback), oState);
                 }
             }
@@ -954,7 +954,7 @@ namespace BrameRo
                 }
                 m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallback), null,
                     10000, 10000);
-                m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000, 0,
+                m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
                 new AsyncCallback(ReceiveCallback), oState);
 
             }
