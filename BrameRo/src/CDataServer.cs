@@ -421,31 +421,31 @@ namespace BrameRo
 									// value.
 									switch (nRestrictType)
 									{
-										case 2:
+										case (byte)RESTRICT_TYPE.rstrMaxLotOper:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxLotOper ;
 											break;
-										case 4:
+										case (byte)RESTRICT_TYPE.rstrMaxLotPos:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxLotPos;
 											break;
-										case 5:
+										case (byte)RESTRICT_TYPE.rstrMaxLotAll:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxLotAll;
 											break;
-										case 7:
+										case (byte)RESTRICT_TYPE.rstrMinLot:
 											oRestrict.nType = RESTRICT_TYPE.rstrMinLot ;
 											break;
-										case 9:
+										case (byte)RESTRICT_TYPE.rstrMaxLosPos:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxLosPos;
 											break;
-										case 10:
+										case (byte)RESTRICT_TYPE.rstrMaxLosAll:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxLosAll;
 											break;
-										case 11:
+										case (byte)RESTRICT_TYPE.rstrMaxProfPos:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxProfPos ;
 											break;
-										case 12:
+										case (byte)RESTRICT_TYPE.rstrMaxProfAll:
 											oRestrict.nType = RESTRICT_TYPE.rstrMaxProfAll;
 											break;
-										case 14:
+										case (byte)RESTRICT_TYPE.rstrIstrProhibit:
 											oRestrict.nType = RESTRICT_TYPE.rstrIstrProhibit;
 											break;
 									}

@@ -782,15 +782,15 @@ namespace BrameRo
                                     oRestrict.fLot = binReader.ReadInt16() / 100f;
                                     switch (binReader.ReadByte())
                                     {
-                                        case 2: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotOper; break;
-                                        case 4: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotPos; break;
-                                        case 5: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotAll; break;
-                                        case 7: oRestrict.nType = RESTRICT_TYPE.rstrMinLot; break;
-                                        case 9: oRestrict.nType = RESTRICT_TYPE.rstrMaxLosPos; break;
-                                        case 10: oRestrict.nType = RESTRICT_TYPE.rstrMaxLosAll; break;
-                                        case 11: oRestrict.nType = RESTRICT_TYPE.rstrMaxProfPos; break;
-                                        case 12: oRestrict.nType = RESTRICT_TYPE.rstrMaxProfAll; break;
-                                        case 14: oRestrict.nType = RESTRICT_TYPE.rstrIstrProhibit; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxLotOper: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotOper; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxLotPos: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotPos; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxLotAll: oRestrict.nType = RESTRICT_TYPE.rstrMaxLotAll; break;
+                                        case (byte)RESTRICT_TYPE.rstrMinLot: oRestrict.nType = RESTRICT_TYPE.rstrMinLot; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxLosPos: oRestrict.nType = RESTRICT_TYPE.rstrMaxLosPos; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxLosAll: oRestrict.nType = RESTRICT_TYPE.rstrMaxLosAll; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxProfPos: oRestrict.nType = RESTRICT_TYPE.rstrMaxProfPos; break;
+                                        case (byte)RESTRICT_TYPE.rstrMaxProfAll: oRestrict.nType = RESTRICT_TYPE.rstrMaxProfAll; break;
+                                        case (byte)RESTRICT_TYPE.rstrIstrProhibit: oRestrict.nType = RESTRICT_TYPE.rstrIstrProhibit; break;
                                     }
                                     oRestrict.fDeposit = binReader.ReadSingle();
                                     m_oAccount.m_arRectricts.Add(oRestrict);
