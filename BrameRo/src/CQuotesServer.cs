@@ -153,14 +153,14 @@ namespace BrameRo
         {
             while (!sData.EndsWith(sEnd, StringComparison.Ordinal))
             {
-                byte[] buffer = new byte[5000];
-                int dataRead = m_oSocket.Receive(buffer);
-                if (dataRead == 0)
+                byte[] arBuffer = new byte[5000];
+                int nBytesRead = m_oSocket.Receive(arBuffer);
+                if (nBytesRead == 0)
                 {
                     Reconnect();
                     return false;
                 }
-                sData += Encoding.ASCII.GetString(buffer, 0, dataRead);
+                sData += Encoding.ASCII.GetString(arBuffer, 0, nBytesRead);
             }
             return true;
         }
@@ -170,16 +170,16 @@ namespace BrameRo
             StateObject so = (StateObject)ar.AsyncState;
             try
             {
-                int bytesRead = so.m_oSocket.EndReceive(ar);
-                if (bytesRead == 0)
+                int nBytesRead = so.m_oSocket.EndReceive(ar);
+                if (nBytesRead == 0)
                 {
                     Reconnect();
                     return;
                 }
-                if (bytesRead > 0)
+                if (nBytesRead > 0)
                 {
                     StringBuilder myStringBuilder = new StringBuilder();
-                    myStringBuilder.Append(Encoding.ASCII.GetString(so.m_arBuffer, 0, bytesRead));
+                    myStringBuilder.Append(Encoding.ASCII.GetString(so.m_arBuffer, 0, nBytesRead));
                     string sData=myStringBuilder.ToString();
                     m_sReceiveBuffer=sData;
 
@@ -250,14 +250,14 @@ namespace BrameRo
                             if (!ReceiveUntil(ref sData, ".\r\n"))
                                 return;
                             string[] arData = sData.Split('\n');
-                            foreach (string a in arData)
+                            foreach (string sLine in arData)
                             {
-                                if (a.Length != 0)
+                                if (sLine.Length != 0)
                                 {
                                     // Each line ends in '\r' after the split on '\n', so the last
                                     // character is dropped. The "." and "OK" lines only frame the
                                     // list.
-                                    string sRecord = a.Substring(0, a.Length - 1);
+                                    string sRecord = sLine.Substring(0, sLine.Length - 1);
                                     if (sRecord != "." && sRecord != "OK")
                                     {
                                         string[] arLineValues = sRecord.Split(' ');
@@ -388,13 +388,13 @@ namespace BrameRo
                                                 sName == Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.sName &&
                                                 oInstrument.cField == Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.cField)
                                             {
-                                                CTickHistory tHistory = new CTickHistory();
-                                                tHistory.cField = sField[0];
-                                                tHistory.dtValueTime = oInstrument.dtValueTime;
-                                                tHistory.fValue = oInstrument.fValue;
-                                                tHistory.sName = sName;
-                                                tHistory.fVolume = float.Parse(arLineValues[5],usCulture);
-												oInstrument.mTickHistory.Add(tHistory);
+                                                CTickHistory oTickHistory = new CTickHistory();
+                                                oTickHistory.cField = sField[0];
+                                                oTickHistory.dtValueTime = oInstrument.dtValueTime;
+                                                oTickHistory.fValue = oInstrument.fValue;
+                                                oTickHistory.sName = sName;
+                                                oTickHistory.fVolume = float.Parse(arLineValues[5],usCulture);
+												oInstrument.mTickHistory.Add(oTickHistory);
 												TickReceived();
                                             }
                                         }
@@ -604,10 +604,10 @@ namespace BrameRo
 								// Request block: REQU, one "name letter" line per instrument, then
 								// ".". The reply is handled in GET_ELST, which then asks for ELST.
 								SendString("REQU");
-								foreach (string instrument in arSubscribeSet)
+								foreach (string sInstrument in arSubscribeSet)
 								{
-									SendString(instrument);
-									m_arSubscribedInstruments.Add(instrument);
+									SendString(sInstrument);
+									m_arSubscribedInstruments.Add(sInstrument);
 								}
 								SendString(".");
 								UpdateSubscribedInstrument();
@@ -753,10 +753,10 @@ namespace BrameRo
 				try
 				{
 					IPHostEntry hostEntry = Dns.GetHostEntry(sHost);
-					foreach (IPAddress address2 in hostEntry.AddressList)
+					foreach (IPAddress address in hostEntry.AddressList)
 					{
-						IPEndPoint ipe2 = new IPEndPoint(address2, iPort);
-						m_arHostEndPoints.Add(ipe2);
+						IPEndPoint ipe = new IPEndPoint(address, iPort);
+						m_arHostEndPoints.Add(ipe);
 					}
 				}
 				catch (System.Exception){}
@@ -775,29 +775,29 @@ namespace BrameRo
 				{
 					// The endpoint is picked at random so load spreads across hosts. Failed ones
 					// are removed. When none remain, the outer loop resolves the hosts again.
-					Random randomGenerator = new Random();
-					int rId = randomGenerator.Next(0, m_arHostEndPoints.Count);
-					IPEndPoint ipe2 = m_arHostEndPoints[rId];
+					Random oRandom = new Random();
+					int nIndex = oRandom.Next(0, m_arHostEndPoints.Count);
+					IPEndPoint oEndPoint = m_arHostEndPoints[nIndex];
 					try
 					{
-						m_oSocket.Connect(ipe2);
+						m_oSocket.Connect(oEndPoint);
 					}
 					catch (System.Exception){
-						Program.Log("Quotes server connect failed " + ipe2.Address.ToString() + ":" + ipe2.Port.ToString());
-						m_arHostEndPoints.Remove(ipe2);
+						Program.Log("Quotes server connect failed " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
+						m_arHostEndPoints.Remove(oEndPoint);
 						continue;
 					}
 					while (true)
 					{
 						try
 						{
-							byte[] buffer = new byte[1];
+							byte[] arBuffer = new byte[1];
 							// A zero-byte send checks the connection without putting data on the
 							// stream.
-							m_oSocket.Send(buffer, 0, SocketFlags.None);
+							m_oSocket.Send(arBuffer, 0, SocketFlags.None);
 							if (m_oSocket.Connected)
 							{
-								Program.Log("Quotes server connected " + ipe2.Address.ToString() + ":" + ipe2.Port.ToString());
+								Program.Log("Quotes server connected " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
 								return true;
 							}
 						}
@@ -811,8 +811,8 @@ namespace BrameRo
 								System.Threading.Thread.Sleep(100);
 								continue;
 							}
-							Program.Log("Quotes server connect failed " + ipe2.Address.ToString() + ":" + ipe2.Port.ToString());
-							m_arHostEndPoints.Remove(ipe2);
+							Program.Log("Quotes server connect failed " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
+							m_arHostEndPoints.Remove(oEndPoint);
 							break;
 						}
 						catch (System.Exception){
@@ -826,28 +826,28 @@ namespace BrameRo
 		/*
 		 *	Парсит сообщения от сервера.
 		 */
-		public CTickHistory ParseTickHistory(string asData)
+		public CTickHistory ParseTickHistory(string sData)
 		{
-			CTickHistory aTickHistory = null;
-			string[] ld = asData.Split(' ');			
+			CTickHistory oTickHistory = null;
+			string[] arFields = sData.Split(' ');			
 			try
 			{
-				string lName = ld[0];
-				string lField = ld[1];
-				DateTime lTime = System.DateTime.ParseExact(ld[3] + " " + ld[2],"dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-				string lValue = ld[4];
+				string sName = arFields[0];
+				string sField = arFields[1];
+				DateTime dtTime = System.DateTime.ParseExact(arFields[3] + " " + arFields[2],"dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
+				string sValue = arFields[4];
 
-				aTickHistory = new CTickHistory();
-				aTickHistory.sName = lName;
-				aTickHistory.cField = lField[ 0 ];
-				aTickHistory.dtValueTime = lTime;
-				aTickHistory.fValue = float.Parse(lValue, mCulture);
+				oTickHistory = new CTickHistory();
+				oTickHistory.sName = sName;
+				oTickHistory.cField = sField[ 0 ];
+				oTickHistory.dtValueTime = dtTime;
+				oTickHistory.fValue = float.Parse(sValue, mCulture);
 			}catch(Exception oException){
 				Program.ExceptionMessage(oException);
-				Program.Log("ParseTickHistory() format Exception:" + asData + "|");
+				Program.Log("ParseTickHistory() format Exception:" + sData + "|");
 			}
 			
-			return aTickHistory;
+			return oTickHistory;
 		}
     }
 }
