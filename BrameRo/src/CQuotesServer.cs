@@ -17,7 +17,6 @@ namespace BrameRo
         private delegate void UpdateFormDelegate();
         private delegate void UpdatePositionsDelegate();
         private delegate void UpdateSubscribedInstrumentDelegate();
-        private delegate void HistoryTickReceivedDelegate();
         private delegate void TickReceivedDelegate();
         private string m_sServerIdentificationString;
         private bool m_bIsStarted;
@@ -79,7 +78,7 @@ namespace BrameRo
 					if (Program.m_oMainForm.m_oGraphic != null){
 						// Marshalled to the UI thread. Nothing is done when the call is already on
 						// that thread or the form is gone.
-						Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate(Program.m_oMainForm.m_oGraphic.TickReceived));
+						Program.m_oMainForm.Invoke(new TickReceivedDelegate(Program.m_oMainForm.m_oGraphic.TickReceived));
 					}
 				}
 			}catch(System.Exception oException){
