@@ -168,47 +168,47 @@ namespace BrameRo
                                     oStringBuilder.Append(Encoding.ASCII.GetString(arRecvBuffer, 0, iRecvBytes));
                                     sResult += oStringBuilder.ToString();
                                 }
-                                string[] ars1 = sResult.Split(new Char[] { '\n' });
+                                string[] arLines = sResult.Split(new Char[] { '\n' });
                                 ArrayList arCandles = new ArrayList();
-                                CSymbol symbol = null;
+                                CSymbol oSymbol = null;
 
-                                foreach (string s in ars1)
+                                foreach (string sLine in arLines)
                                 {
-                                    if (s.Length == 0) continue;
+                                    if (sLine.Length == 0) continue;
                                     // Each line still ends with '\r' after splitting on '\n', so
                                     // the last character is dropped. For example, "OK\r" becomes
                                     // "OK".
-                                    string s1 = s.Substring(0, s.Length - 1);
-                                    if (s1 == ".") continue;
-                                    if (s1 == "OK") continue;
-                                    string[] ars2 = s1.Split(new Char[] { ' ' });
+                                    string sRecord = sLine.Substring(0, sLine.Length - 1);
+                                    if (sRecord == ".") continue;
+                                    if (sRecord == "OK") continue;
+                                    string[] arLineValues = sRecord.Split(new Char[] { ' ' });
 
                                     // A candle line has ten space-separated fields: instrument,
                                     // field, period, time, date, open, high, low, close, volume.
                                     // Lines of any other shape are skipped.
-                                    if (ars2.Length == 10)
+                                    if (arLineValues.Length == 10)
                                     {
-                                        string sInstrument = ars2[0];
-                                        string sField = ars2[1];
-                                        string sPeriod = ars2[2];
+                                        string sInstrument = arLineValues[0];
+                                        string sField = arLineValues[1];
+                                        string sPeriod = arLineValues[2];
 
-                                        symbol = Program.GetSymbol(sInstrument, sField[0], sPeriod);
+                                        oSymbol = Program.GetSymbol(sInstrument, sField[0], sPeriod);
 
                                         CCandle oCandle = new CCandle();
                                         // The time comes before the date on the wire, so they are
                                         // swapped to match the "dd/MM/yyyy HH:mm:ss" pattern. For
                                         // example, "14:30:00 02/05/2013" becomes "02/05/2013
                                         // 14:30:00".
-                                        oCandle.dtDateTime = DateTime.ParseExact(ars2[4] + " " + ars2[3],
+                                        oCandle.dtDateTime = DateTime.ParseExact(arLineValues[4] + " " + arLineValues[3],
                                             "dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
                                         // Prices are parsed with the en-US culture so that '.' is
                                         // always read as the decimal separator, whatever the
                                         // machine locale.
-                                        oCandle.fOpen = float.Parse(ars2[5], ci);
-                                        oCandle.fHigh = float.Parse(ars2[6], ci);
-                                        oCandle.fLow = float.Parse(ars2[7], ci);
-                                        oCandle.fClose = float.Parse(ars2[8], ci);
-                                        oCandle.nVolume = Convert.ToInt32(ars2[9]);
+                                        oCandle.fOpen = float.Parse(arLineValues[5], ci);
+                                        oCandle.fHigh = float.Parse(arLineValues[6], ci);
+                                        oCandle.fLow = float.Parse(arLineValues[7], ci);
+                                        oCandle.fClose = float.Parse(arLineValues[8], ci);
+                                        oCandle.nVolume = Convert.ToInt32(arLineValues[9]);
                                         // Inserting at the front reverses the reply order, so
                                         // candles are added to the symbol in the opposite order to
                                         // how the server listed them.
@@ -217,13 +217,13 @@ namespace BrameRo
                                 }
                                 // Only the symbol from the last candle line is used. A reply with
                                 // no candle lines adds nothing, but the form is still notified.
-                                if (symbol != null)
+                                if (oSymbol != null)
                                 {
                                     foreach (CCandle oCandle in arCandles)
                                     {
-                                        symbol.AddCandle(oCandle, true);
+                                        oSymbol.AddCandle(oCandle, true);
                                     }
-                                    symbol.UpdateEmptyFreeSpaceCandles();
+                                    oSymbol.UpdateEmptyFreeSpaceCandles();
                                 }
                                 m_nState = SERVER_STATE.READY;
                                 HistoryDataReceived();
@@ -433,17 +433,17 @@ namespace BrameRo
                 // resolves the hosts again.
                 while (m_arHostEndPoints.Count > 0)
                 {
-                    Random rnd = new Random();
-                    int r = rnd.Next(0, m_arHostEndPoints.Count);
-                    IPEndPoint pe = m_arHostEndPoints[r];
+                    Random oRnd = new Random();
+                    int nIndex = oRnd.Next(0, m_arHostEndPoints.Count);
+                    IPEndPoint oEndPoint = m_arHostEndPoints[nIndex];
                     try
                     {
-                        m_oSocket.Connect(pe);
+                        m_oSocket.Connect(oEndPoint);
                     }
                     catch (Exception)
                     {
-                        Program.Log("History server connect failed " + pe.Address.ToString() + ":" + pe.Port.ToString());
-                        m_arHostEndPoints.Remove(pe);
+                        Program.Log("History server connect failed " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
+                        m_arHostEndPoints.Remove(oEndPoint);
                         continue;
                     }
                     while (true)
@@ -456,13 +456,13 @@ namespace BrameRo
                             m_oSocket.Send(data, 0, SocketFlags.None);
                             if (m_oSocket.Connected)
                             {
-                                Program.Log("History server connected " + pe.Address.ToString() + ":" + pe.Port.ToString());
+                                Program.Log("History server connected " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
                                 return true;
                             }
                         }
-                        catch (SocketException ge)
+                        catch (SocketException oException)
                         {
-                            int iErrorCode = ge.NativeErrorCode;
+                            int iErrorCode = oException.NativeErrorCode;
                             if (iErrorCode.Equals(10035))
                             {
                                 Thread.Sleep(100);
@@ -470,8 +470,8 @@ namespace BrameRo
                             }
                             else
                             {
-                                Program.Log("History server connect failed " + pe.Address.ToString() + ":" + pe.Port.ToString());
-                                m_arHostEndPoints.Remove(pe);
+                                Program.Log("History server connect failed " + oEndPoint.Address.ToString() + ":" + oEndPoint.Port.ToString());
+                                m_arHostEndPoints.Remove(oEndPoint);
                                 break;
                             }
                         }
