@@ -239,21 +239,21 @@ namespace BrameRo
                                             string sParam = sLine.Substring(0, sLine.Length - 1);
                                             if (sParam != "." && sParam != "OK")
                                             {
-                                                char chCh = sLine[0];
-                                                string sNewsID = sLine.Substring(2, 34);
+                                                char cOperation = sLine[0];
+                                                string sHeader = sLine.Substring(2, 34);
                                                 string sText = sLine.Substring(36, sLine.Length - 37);
 
-                                                string[] arParams = sNewsID.Split(new char[] {' '});
-                                                Int32 nID = Convert.ToInt32(arParams[0]);
-                                                string sTime = arParams[1];
-                                                string sDate = arParams[2];
+                                                string[] arHeaderFields = sHeader.Split(new char[] {' '});
+                                                Int32 nID = Convert.ToInt32(arHeaderFields[0]);
+                                                string sTime = arHeaderFields[1];
+                                                string sDate = arHeaderFields[2];
                                                 bool bRed = false;
-                                                if (Convert.ToInt32(arParams[3]) == 1)      bRed = true;
+                                                if (Convert.ToInt32(arHeaderFields[3]) == 1)      bRed = true;
                                                 bool bExtended = false;
-                                                if (Convert.ToInt32(arParams[4]) == 1)      bExtended = true;
+                                                if (Convert.ToInt32(arHeaderFields[4]) == 1)      bExtended = true;
                                                 CultureInfo provider = new CultureInfo("ru-RU");
                                                 DateTime dt = Convert.ToDateTime(sDate + " " + sTime, provider);
-                                                switch (chCh)
+                                                switch (cOperation)
                                                 {
                                                 case 'I':
                                                 {
@@ -314,18 +314,18 @@ namespace BrameRo
                                             string sParam = sLine.Substring(0, sLine.Length - 1);
                                             if (sParam != "." && sParam != "OK")
                                             {
-                                                string sNewsID = sLine.Substring(0, 34);
+                                                string sHeader = sLine.Substring(0, 34);
                                                 string sText = sLine.Substring(35, sLine.Length - 36);
 
-                                                string[] arParams = sNewsID.Split(new char[] {' '});
-                                                Int32 nID = Convert.ToInt32(arParams[0]);
-                                                string sTime = arParams[1];
-                                                string sDate = arParams[2];
+                                                string[] arHeaderFields = sHeader.Split(new char[] {' '});
+                                                Int32 nID = Convert.ToInt32(arHeaderFields[0]);
+                                                string sTime = arHeaderFields[1];
+                                                string sDate = arHeaderFields[2];
 
                                                 bool bRed = false;
-                                                if (Convert.ToInt32(arParams[3]) == 1)      bRed = true;
+                                                if (Convert.ToInt32(arHeaderFields[3]) == 1)      bRed = true;
                                                 bool bExtended = false;
-                                                if (Convert.ToInt32(arParams[4]) == 1)      bExtended = true;
+                                                if (Convert.ToInt32(arHeaderFields[4]) == 1)      bExtended = true;
 
                                                 CultureInfo provider = new CultureInfo("ru-RU");
                                                 DateTime dt = Convert.ToDateTime(sDate + " " + sTime, provider);
@@ -663,9 +663,9 @@ namespace BrameRo
                                 return true;
                             }
                         }
-                        catch (SocketException sEx)
+                        catch (SocketException oException)
                         {
-                            if (sEx.NativeErrorCode.Equals(10035))
+                            if (oException.NativeErrorCode.Equals(10035))
                             {
                                 Thread.Sleep(100);
                                 continue;
