@@ -80,7 +80,7 @@ namespace BrameRo
                 sData += "\r\n";
 
                 byte[] arSendBuffer = Encoding.ASCII.GetBytes(sData);
-                int nBytes = m_oSocket.Send(arSendBuffer, sData.Length, SocketFlags.None);
+                m_oSocket.Send(arSendBuffer, sData.Length, SocketFlags.None);
             }
             catch (SocketException e)
             {
@@ -119,8 +119,6 @@ namespace BrameRo
                             string sData = sb.ToString();
 
                             m_sReceiveBuffer = sData;
-
-                            CultureInfo ci = new CultureInfo("en-US", true);
 
                             switch (m_nState)
                             {
@@ -257,8 +255,7 @@ namespace BrameRo
                                                 {
                                                 case 'I':
                                                 {
-                                                    CNews oNewNews = new CNews(nID, sText, dt, bRed, bExtended);
-                                                    m_arNews.Insert(0, oNewNews);
+                                                    m_arNews.Insert(0, new CNews(nID, sText, dt, bRed, bExtended));
                                                 }
                                                 break;
 
@@ -330,8 +327,7 @@ namespace BrameRo
                                                 CultureInfo provider = new CultureInfo("ru-RU");
                                                 DateTime dt = Convert.ToDateTime(sDate + " " + sTime, provider);
 
-                                                CNews oNewNews = new CNews(nID, sText, dt, bRed, bExtended);
-                                                m_arNews.Add(oNewNews);
+                                                m_arNews.Add(new CNews(nID, sText, dt, bRed, bExtended));
                                             }
                                         }
                                     }
