@@ -80,9 +80,7 @@ namespace BrameRo
                     }
                     if (iBytesRead > 0)
                     {
-                        StringBuilder oStringBuilder = new StringBuilder();
-                        oStringBuilder.Append(Encoding.ASCII.GetString(so.m_arBuffer, 0, iBytesRead));
-                        string sResult = oStringBuilder.ToString();
+                        string sResult = Encoding.ASCII.GetString(so.m_arBuffer, 0, iBytesRead);
                         m_sReceiveBuffer = sResult;
                         CultureInfo ci = new CultureInfo("en-US", true);
                         // Protocol order: greeting, then USER login, then the OPT block, then
@@ -164,9 +162,7 @@ namespace BrameRo
                                         Reconnect();
                                         return;
                                     }
-                                    oStringBuilder = new StringBuilder();
-                                    oStringBuilder.Append(Encoding.ASCII.GetString(arRecvBuffer, 0, iRecvBytes));
-                                    sResult += oStringBuilder.ToString();
+                                    sResult += Encoding.ASCII.GetString(arRecvBuffer, 0, iRecvBytes);
                                 }
                                 string[] arLines = sResult.Split(new Char[] { '\n' });
                                 ArrayList arCandles = new ArrayList();

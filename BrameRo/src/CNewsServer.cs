@@ -114,9 +114,7 @@ namespace BrameRo
                     {
                         if (nBytes > 0)
                         {
-                            StringBuilder sb = new StringBuilder();
-                            sb.Append(Program.m_oEncoding.GetString(state.m_arBuffer, 0, nBytes));
-                            string sData = sb.ToString();
+                            string sData = Program.m_oEncoding.GetString(state.m_arBuffer, 0, nBytes);
 
                             m_sReceiveBuffer = sData;
 
@@ -224,9 +222,7 @@ namespace BrameRo
                                             Reconnect();
                                             return;
                                         }
-                                        StringBuilder sb1 = new StringBuilder();
-                                        sb1.Append(Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes));
-                                        sData += sb1.ToString();
+                                        sData += Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes);
                                     }
 
                                     string[] arLines = sData.Split(new char[] {'\n'});
@@ -297,9 +293,7 @@ namespace BrameRo
                                             Reconnect();
                                             return;
                                         }
-                                        StringBuilder sb1 = new StringBuilder();
-                                        sb1.Append(Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes));
-                                        sData += sb1.ToString();
+                                        sData += Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes);
                                     }
 
                                     m_arNews.Clear();
@@ -379,9 +373,7 @@ namespace BrameRo
                                             Reconnect();
                                             return;
                                         }
-                                        StringBuilder sb1 = new StringBuilder();
-                                        sb1.Append(Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes));
-                                        sData += sb1.ToString();
+                                        sData += Program.m_oEncoding.GetString(arBuffer, 0, nReceiveBytes);
                                     }
 
                                     {

@@ -177,9 +177,7 @@ namespace BrameRo
                 }
                 if (nBytesRead > 0)
                 {
-                    StringBuilder myStringBuilder = new StringBuilder();
-                    myStringBuilder.Append(Encoding.ASCII.GetString(so.m_arBuffer, 0, nBytesRead));
-                    string sData=myStringBuilder.ToString();
+                    string sData=Encoding.ASCII.GetString(so.m_arBuffer, 0, nBytesRead);
                     m_sReceiveBuffer=sData;
 
                     // Используется для разделения дробной и целой части в числах, получаемых от сервера.
