@@ -447,7 +447,7 @@ namespace BrameRo
                         try
                         {
                             byte[] data = new byte[1];
-                            // A zero-byte send checks that the connection is usable. 10035 is
+                            // A zero-byte send checks that the connection is usable. WouldBlock is
                             // retried after 100 ms; any other socket error drops this endpoint.
                             m_oSocket.Send(data, 0, SocketFlags.None);
                             if (m_oSocket.Connected)
@@ -458,8 +458,7 @@ namespace BrameRo
                         }
                         catch (SocketException oException)
                         {
-                            int iErrorCode = oException.NativeErrorCode;
-                            if (iErrorCode.Equals(10035))
+                            if (oException.NativeErrorCode == (int)SocketError.WouldBlock)
                             {
                                 Thread.Sleep(100);
                                 continue;

@@ -653,7 +653,7 @@ namespace BrameRo
                         }
                         catch (SocketException oException)
                         {
-                            if (oException.NativeErrorCode.Equals(10035))
+                            if (oException.NativeErrorCode == (int)SocketError.WouldBlock)
                             {
                                 Thread.Sleep(100);
                                 continue;

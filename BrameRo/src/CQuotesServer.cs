@@ -800,10 +800,9 @@ namespace BrameRo
 						}
 						catch (System.Net.Sockets.SocketException oException)
 						{
-							int SocketErrorCode = oException.NativeErrorCode;
-							// 10035 is the Winsock would-block code. The send is retried after 100
-							// ms instead of dropping the endpoint.
-							if (SocketErrorCode.Equals(10035) == true)
+							// WouldBlock (Winsock 10035) is retried after 100 ms instead of dropping the
+							// endpoint.
+							if (oException.NativeErrorCode == (int)SocketError.WouldBlock)
 							{
 								System.Threading.Thread.Sleep(100);
 								continue;
