@@ -279,10 +279,9 @@ namespace BrameRo
             try
             {
                 // Receiving is re-armed after every read, including reads that ended in a
-                // non-socket exception. The receive length passed here assumes the StateObject
-                // buffer holds 100000 bytes.
+                // non-socket exception.
                 if (m_nState != SERVER_STATE.QUIT && so.m_oSocket.Connected)
-                    so.m_oSocket.BeginReceive(so.m_arBuffer, 0, 100000, 0,
+                    so.m_oSocket.BeginReceive(so.m_arBuffer, 0, StateObject.m_nBufferSize, 0,
                         new AsyncCallback(ReceiveCallback), so);
             }
             catch (SocketException)
@@ -297,7 +296,7 @@ namespace BrameRo
                 Connect();
                 StateObject so = new StateObject();
                 so.m_oSocket = m_oSocket;
-                m_oSocket.BeginReceive(so.m_arBuffer, 0, 100000, 0,
+                m_oSocket.BeginReceive(so.m_arBuffer, 0, StateObject.m_nBufferSize, 0,
                     new AsyncCallback(ReceiveCallback), so);
             }
             catch (Exception e)

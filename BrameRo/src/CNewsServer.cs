@@ -436,7 +436,7 @@ namespace BrameRo
                 {
                     if (state.m_oSocket.Connected == true)
                     {
-                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, 0,
+                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, 0,
                         new AsyncCallback(ReceiveCallback), state);
                     }
                 }
@@ -501,7 +501,7 @@ namespace BrameRo
 
                 StateObject state = new StateObject();
                 state.m_oSocket = m_oSocket;
-                m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, 0,
+                m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, 0,
                     new AsyncCallback(ReceiveCallback), state);
             }
             catch (Exception e)

@@ -481,7 +481,7 @@ namespace BrameRo
 				// not quitting. This keeps exactly one read pending.
 				if (m_nState != SERVER_STATE.QUIT && so.m_oSocket.Connected)
 				{
-					so.m_oSocket.BeginReceive(so.m_arBuffer, 0, 100000, 0, new AsyncCallback(ReceiveCallback), so);
+					so.m_oSocket.BeginReceive(so.m_arBuffer, 0, StateObject.m_nBufferSize, 0, new AsyncCallback(ReceiveCallback), so);
 				}
 			}catch(SocketException){
 				Reconnect();
@@ -634,7 +634,7 @@ namespace BrameRo
                 Connect();
                 StateObject oClientState = new StateObject();
                 oClientState.m_oSocket = m_oSocket;
-                m_oSocket.BeginReceive(oClientState.m_arBuffer, 0, 100000, 0, new AsyncCallback(ReceiveCallback), oClientState);
+                m_oSocket.BeginReceive(oClientState.m_arBuffer, 0, StateObject.m_nBufferSize, 0, new AsyncCallback(ReceiveCallback), oClientState);
             }catch(System.Exception oException){
 				Program.ExceptionMessage(oException);
 			}
