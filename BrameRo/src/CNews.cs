@@ -50,8 +50,8 @@ namespace BrameRo
         //---
         public bool bIsPublished
         {
-            get { return m_IsPublished; }
-            set { m_IsPublished = value; }
+            get { return m_bIsPublished; }
+            set { m_bIsPublished = value; }
         }
         //---
         public bool m_bReaded;
@@ -60,7 +60,7 @@ namespace BrameRo
         private DateTime m_dtDateTime;
         private bool m_bRed;
         private bool m_bExtended;
-        private bool m_IsPublished;
+        private bool m_bIsPublished;
     }
     //****************************************************************
 }
