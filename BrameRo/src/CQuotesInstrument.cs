@@ -282,27 +282,27 @@ namespace BrameRo
 		}
 
         /// <summary>
-        /// Возвращает текущую свечу для периода sPeriod
+        /// Возвращает CSymbol (серию свечей) для периода sPeriod, создавая его при отсутствии
         /// </summary>
         public CSymbol GetSymbol(string sPeriod)
         {
-            CSymbol symbol = null;
-            foreach (CSymbol symb in m_arSymbols)
+            CSymbol oSymbol = null;
+            foreach (CSymbol oCandidate in m_arSymbols)
             {
-                if (symb.sPeriod == sPeriod)
+                if (oCandidate.sPeriod == sPeriod)
                 {
-                    symbol = symb;
+                    oSymbol = oCandidate;
                     break;
                 }
             }
 
-            if (symbol == null)
+            if (oSymbol == null)
             {
-                symbol = new CSymbol(this, sPeriod);
-                m_arSymbols.Add(symbol);
+                oSymbol = new CSymbol(this, sPeriod);
+                m_arSymbols.Add(oSymbol);
             }
 
-            return symbol;
+            return oSymbol;
         }
 
         /// <summary>
